@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Media.Animation;
+using System.Windows.Controls;
+using System.Windows.Interop;
+
+using NEAT;
+using PrinoZa;
+using MaestroLibrary;
+using MaestroLibrary.ResultTracking;
+using PrinoZa.GUI;
+using MaestroLibrary.Sequencing;
+using NEATVisuals;
+using IntervalTreeLib;
+using MidiLibrary.Exporting;
+using MidiLibrary.Importing;
+using Toub.Sound.Midi;
+using QuickGraph;
+
+namespace NEATVisuals
+{
+    /// <summary>
+    /// Items whose selection state can be read and set by the display.
+    /// </summary>
+    public interface iSelectableObject
+    {
+        bool IsSelected { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using MidiLibrary.MusicalInfo;
+using MidiLibrary.Helpers;
+using Toub.Sound.Midi;
+
+namespace MidiLibrary
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class empty
+    {
+    }
+}
