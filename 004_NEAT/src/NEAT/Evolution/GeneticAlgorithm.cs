@@ -1553,9 +1553,9 @@ namespace NEAT.Evolution
             {
                 // This only logs. Children whose held network differs from the champion's are
                 // still kept.
-                if (HoldPitchEvolution && !isNetworkEqual(GenotypeNetworkType.ObjectEvolution, first, newGenotypes[i]))
+                if (HoldPitchEvolution && !isNetworkEqual(GenotypeNetworkType.Pitch, first, newGenotypes[i]))
                     Console.WriteLine("Inequal Pitch Copied genomes on hold pitch evolution");
-                else if (HoldRhythmEvolution && !isNetworkEqual(GenotypeNetworkType.OrderEvolution, first, newGenotypes[i]))
+                else if (HoldRhythmEvolution && !isNetworkEqual(GenotypeNetworkType.Rhythm, first, newGenotypes[i]))
                     Console.WriteLine("Inequal Rhythm Copied genomes on hold rhythm evolution");
             }
             //create new population from species sample

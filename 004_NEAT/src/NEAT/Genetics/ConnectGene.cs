@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using NEAT.Exceptions;
 using NEAT.Networks;
-using QuickGraph;
+using QuikGraph;
 
 namespace NEAT.Genetics
 {

@@ -127,7 +127,7 @@ namespace NEAT.Genetics
         {
             // First() throws InvalidOperationException when no rhythmic network is present, for
             // example on a genotype built with the parameterless constructor before it is loaded.
-            get { return GenotypeNetworks.Where(n => n.Type == GenotypeNetworkType.Rhythmic).First(); }
+            get { return GenotypeNetworks.Where(n => n.Type == GenotypeNetworkType.Rhythm).First(); }
         }
         public GenotypeNetwork PitchNetwork
         {
@@ -165,7 +165,7 @@ namespace NEAT.Genetics
                 rnd = new System.Random(DateTime.Now.Millisecond);
             _genotypeNetworks = new List<GenotypeNetwork>();
             // -100 is passed as the network ID for both networks.
-            GenotypeNetwork rhythmNetwork = new GenotypeNetwork(GenotypeNetworkType.Rhythmic, -100);
+            GenotypeNetwork rhythmNetwork = new GenotypeNetwork(GenotypeNetworkType.Rhythm, -100);
             GenotypeNetwork pitchNetwork = new GenotypeNetwork(GenotypeNetworkType.Pitch, -100);
             _genotypeNetworks.Add(rhythmNetwork);
             _genotypeNetworks.Add(pitchNetwork);
@@ -558,7 +558,7 @@ namespace NEAT.Genetics
             {
                 if (_genotypeNetworks[i].Type == GenotypeNetworkType.Pitch && holdEvolution[1])
                     newNetworks.Add(_genotypeNetworks[i].CreateCopy(parent.GenotypeID));
-                else if (_genotypeNetworks[i].Type == GenotypeNetworkType.Rhythmic && holdEvolution[0])
+                else if (_genotypeNetworks[i].Type == GenotypeNetworkType.Rhythm && holdEvolution[0])
                     newNetworks.Add(_genotypeNetworks[i].CreateCopy(parent.GenotypeID));
                 else
                     newNetworks.Add(_genotypeNetworks[i].Mate(method, g2._genotypeNetworks[i], fitness1, fitness2, parent.GenotypeID, holdEvolution));

@@ -4,7 +4,6 @@ using NEAT.Enums;
 using NEAT.Evolution;
 using NEAT.Exceptions;
 
-using MaestroLibrary.Utilities;
 using MaestroLibrary.Settings;
 
 namespace NEAT.Genetics {

@@ -10,9 +10,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using NEAT.Utilities;
 using System.Windows.Media;
-using QuickGraph;
 using PrinoZa.Playback;
-using PrinoZa.Events;
 using MaestroLibrary.MasterManagers;
 using MaestroLibrary.Sequencing;
 using System.Collections;
@@ -379,10 +377,10 @@ namespace NEAT.MasterManagers {
                 return evlDict[semKey];
             } else {
                 evlDict[semKey].Clear();
-                // Time-based notes come first and dense-flat notes are appended after them, both
+                // Pitch notes come first and rhythm notes are appended after them, both
                 // spanning 0 to the full object time.
-                evlDict[semKey] = libObj.NotesToDisplay(GenotypeNetworkType.TimeBased, 0, libObj.TotalObjectTime, new LibraryFilter());
-                evlDict[semKey].AddRange(libObj.NotesToDisplay(GenotypeNetworkType.DenseFlat, 0, libObj.TotalObjectTime, new LibraryFilter()));
+                evlDict[semKey] = libObj.NotesToDisplay(GenotypeNetworkType.Pitch, 0, libObj.TotalObjectTime, new LibraryFilter());
+                evlDict[semKey].AddRange(libObj.NotesToDisplay(GenotypeNetworkType.Rhythm, 0, libObj.TotalObjectTime, new LibraryFilter()));
                 // Marking the object in sync makes later calls return the cache until something
                 // clears the flag.
                 libObj.InSync = true;

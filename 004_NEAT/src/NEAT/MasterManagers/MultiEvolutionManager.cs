@@ -7,14 +7,12 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Collections.Specialized;
 
-using NEAT.Genotypes;
 using NEAT.Utilities;
 using NEAT.Evolution;
 
 using PrinoZa;
 using PrinoZa.Playback;
 
-using MaestroLibrary.Utilities;
 using MaestroLibrary.Settings;
 using MaestroLibrary.MasterManagers;
 using MaestroLibrary.Sequencing;

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using NEAT.Evolution;
 using PrinoZa;
 using MidiLibrary;
-using MaestroLibrary.ConductorFunctionNode;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.FunctionEvaluation;
 using PrinoZa.Base;
@@ -18,9 +17,7 @@ using PrinoZa.TimelessData;
 using MaestroLibrary.Settings;
 using NEAT.Networks;
 using MidiLibrary.MusicalInfo;
-using MaestroLibrary.MeasurementNode;
 using MaestroLibrary.TimelessData;
-using NEAT.DefaultActivationFunctions;
 using NEAT.Genetics;
 using System.Windows;
 using System.Windows.Controls;
@@ -220,7 +217,7 @@ namespace NEAT.MasterManagers
                             int generation = reader.ReadContentAsInt();
                             reader.MoveToAttribute("GenotypeListUniqueKey");
                             int pdKey = reader.ReadContentAsInt();
-                            currentPop = new GenotypeList(pdKey);
+                            currentPop = new GenotypeList(pdKey, null);
                             // Duplicate generation numbers in the file make Dictionary.Add throw.
                             geneticHistory.Add(generation, currentPop);
                             break;

@@ -40,9 +40,9 @@ namespace NEAT.Mutators {
 			if( innovationManager.ConnectionInnovationList == null ) {
 				throw new GAException( "Innovation list is null." );
 			}
-			// holdEvolution[0] holds tactical genomes and holdEvolution[1] holds strategic ones. A
+			// holdEvolution[0] holds rhythm genomes and holdEvolution[1] holds pitch ones. A
 			// held genome passes through this empty branch untouched.
-			if( ( gn.Type == PrinoZa.GenotypeNetworkType.TACTICAL && holdEvolution[ 0 ] ) || ( gn.Type == PrinoZa.GenotypeNetworkType.STRATEGIC && holdEvolution[ 1 ] ) ) {
+			if( ( gn.Type == PrinoZa.GenotypeNetworkType.Rhythm && holdEvolution[ 0 ] ) || ( gn.Type == PrinoZa.GenotypeNetworkType.Pitch && holdEvolution[ 1 ] ) ) {
 			}
 			else {
 				// Counts picking attempts. Picking stops after 20 tries so a genome with no free

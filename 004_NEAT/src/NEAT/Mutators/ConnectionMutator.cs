@@ -46,7 +46,7 @@ namespace NEAT.Mutators
             // A new Random per call is seeded from the clock, so networks mutated in quick
             // succession get the same random sequence.
             Random rnd=new Random();
-            if ((gn.Type== GenotypeNetworkType.Rhythmic && holdEvolution[0]) ||
+            if ((gn.Type== GenotypeNetworkType.Rhythm && holdEvolution[0]) ||
                 (gn.Type== GenotypeNetworkType.Pitch && holdEvolution[1]))
                     return;
 

@@ -1,7 +1,7 @@
 using System;
 using NEAT.Exceptions;
 using NEAT.Genetics;
-using QuickGraph;
+using QuikGraph;
 
 namespace NEAT.Networks
 {
