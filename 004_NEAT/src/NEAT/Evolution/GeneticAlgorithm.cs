@@ -1601,8 +1601,8 @@ namespace NEAT.Evolution
             getNumberOfChildrenPerSpecies(speciesRepList, population);
             raiseGANewPopulationEvent(population);
 
-            // This repeats the adjustSpeciationThreshold rule inline, including the 0.5 floor,
-            // before the generation counter is advanced.
+            // This repeats the adjustSpeciationThreshold rule inline, including the 0.5 floor. The
+            // caller advances the generation counter (SingleEvolutionManager.nextGeneration).
             if (useDynamicThreshold && generationNumber > 1)
             {
                 if (speciesRepList.Count > idealSpeciesCount)
@@ -1618,9 +1618,6 @@ namespace NEAT.Evolution
                     speciesThreshold = .5;
 
             }
-
-
-            generationNumber++;
 
         }
 

@@ -129,11 +129,11 @@ namespace NEAT.Genetics
             child.MaxNodeDepth = fitterParent.MaxNodeDepth;
 
             // Bias and output nodes are added first so the connection copies below can find them
-            // by ID. The child gets the same NodeGene objects, not copies.
+            // by ID. The child gets copies, so mutating it leaves the parents unchanged.
             GenotypeNetwork nodeSource = hold ? parent1 : fitterParent;
             foreach (NodeGene node in nodeSource.NodesList.Where(node => node.NodeType == NetworkNodeType.Bias || node.NodeType == NetworkNodeType.Output))
             {
-                child.AddNodeGene(node);
+                child.AddNodeGene(copyNodeGene(node, node.Row));
             }
 
             // The end is inclusive, so the largest innovation ID in either parent is visited.
@@ -463,8 +463,7 @@ namespace NEAT.Genetics
             {
                 // A node created here sits at the midpoint row of the connection. For an in row of
                 // -1 and an out row of 2 that gives 0.5.
-                inNode = new NodeGene(con.InNode.ID, con.InNode.NodeType, (con.InNode.Row + con.OutNode.Row) / 2.0);
-                inNode.ActivationType = con.InNode.ActivationType;
+                inNode = copyNodeGene(con.InNode, (con.InNode.Row + con.OutNode.Row) / 2.0);
                 gn.AddNodeGene(inNode);
             }
             else
@@ -477,8 +476,7 @@ namespace NEAT.Genetics
             NodeGene outNode = null;
             if (!gn.NodeIDExists(con.OutNode.ID))
             {
-                outNode = new NodeGene(con.OutNode.ID, con.OutNode.NodeType, (con.InNode.Row + con.OutNode.Row) / 2.0);
-                outNode.ActivationType = con.OutNode.ActivationType;
+                outNode = copyNodeGene(con.OutNode, (con.InNode.Row + con.OutNode.Row) / 2.0);
                 gn.AddNodeGene(outNode);
             }
             else
@@ -487,6 +485,18 @@ namespace NEAT.Genetics
             }
 
             gn.AddConnectGene(new ConnectGene(inNode, outNode, weight, isEnabled, innovNum));
+        }
+
+        /// <summary>
+        /// A copy keeps the sensor's TimelessID and the output's PitchNodePurpose, by which inputs
+        /// and outputs are found when the network is activated.
+        /// </summary>
+        private static NodeGene copyNodeGene(NodeGene node, double row)
+        {
+            NodeGene copy = new NodeGene(node.ID, node.NodeType, node.ActivationType, row);
+            copy.TimelessID = node.TimelessID;
+            copy.PitchNodePurpose = node.PitchNodePurpose;
+            return copy;
         }
 
         private bool connectGeneInnovIDExists(uint id)
@@ -632,6 +642,10 @@ namespace NEAT.Genetics
             {
                 foreach (NodeGene output in outputData.GetNodesForNetwork(Type))
                 {
+                    // Outputs are found by their purpose (Network.GetOutputDict), so a further
+                    // instrument adds no second output of a purpose already present.
+                    if (outputs.Any(o => o.PitchNodePurpose == output.PitchNodePurpose))
+                        continue;
                     // The output nodes supplied by the output manager are changed in place: ID,
                     // type and row are overwritten.
                     output.ID = nodeId++;

@@ -345,12 +345,12 @@ namespace NEAT.MasterManagers
         public Dictionary<int, GenotypeList> AllGenerationHistory => geneticHistory;
 
         /// <summary>
-        /// The clone is stored before fitness is reset, so the history keeps the fitness values of
-        /// that generation.
+        /// The history holds the algorithm's own genotypes, so the ratings given through
+        /// CurrentPopulation are the fitness the next generation is bred from.
         /// </summary>
         public void addGenomesToHistory()
         {
-            geneticHistory.Add(geneticAlgorithm.GenerationNumber, geneticAlgorithm.CurrentPopulation.Clone(memKey, semKey));
+            geneticHistory.Add(geneticAlgorithm.GenerationNumber, geneticAlgorithm.CurrentPopulation.Clone(memKey, semKey, false));
 
             foreach (Genotype geno in geneticAlgorithm.CurrentPopulation)
             {

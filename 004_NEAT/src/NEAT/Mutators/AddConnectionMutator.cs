@@ -68,18 +68,21 @@ namespace NEAT.Mutators {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN2 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 					if( rN1.NodeType == NetworkNodeType.Output && rN2.NodeType == NetworkNodeType.Output ) {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN1 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 					else if( rN1.NodeType == NetworkNodeType.Sensor && rN2.NodeType == NetworkNodeType.Sensor ) {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN2 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 				} while( gn.ConnectionExists( rN1, rN2 ) && _count < 20 );
@@ -87,6 +90,7 @@ namespace NEAT.Mutators {
 					var counter = 0;
 					while( counter < 10 && rN1 == rN2 ) {
 						rN2 = gn.GetRandomNodeGene();
+						counter++;
 					}
 				}
 				// Nothing is added if the last pair already exists or the attempt cap was reached.
