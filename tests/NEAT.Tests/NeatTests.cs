@@ -60,6 +60,7 @@ namespace NEAT.Tests
             NodeGene hidden = new NodeGene(30, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0);
             gn.AddNodeGene(hidden);
             gn.AddConnectGene(new ConnectGene(split.InNode, hidden, 1.0, true, 31));
+            gn.AddConnectGene(new ConnectGene(gn.GetNodeByID(2), hidden, 0.5, true, 33));
             gn.AddConnectGene(new ConnectGene(hidden, split.OutNode, 0.5, true, 32));
 
             Network net = new Network(gn);
@@ -69,8 +70,9 @@ namespace NEAT.Tests
                 sensor.OutputLevel = sensor.BaseNodeGene.TimelessID == 11 ? 0.8 : 0.2;
             net.ActivateOperations();
 
-            // Weights into a node are normalised per sign: 0.5 and -0.5 become 1 and -1.
-            Assert.Equal(Sigmoid(Sigmoid(0.8) - 0.2), net.GetOutputDict()[PitchNodePurpose.Note].OutputLevel, 6);
+            // Weights into a node are normalised per sign: 1 and 0.5 become 2/3 and 1/3, 0.5 and
+            // -0.5 become 1 and -1.
+            Assert.Equal(Sigmoid(Sigmoid(0.8 * 2 / 3 + 0.2 / 3) - 0.2), net.GetOutputDict()[PitchNodePurpose.Note].OutputLevel, 6);
         }
 
         [Fact]
@@ -198,7 +200,7 @@ namespace NEAT.Tests
         }
 
         [Fact]
-        public void AddConnectionMutatorStopsRetryingOnASingleNodeNetwork()
+        public async Task AddConnectionMutatorStopsRetryingOnASingleNodeNetwork()
         {
             GenotypeNetwork gn = new GenotypeNetwork(GenotypeNetworkType.Rhythm, 1);
             gn.AddNodeGene(new NodeGene(5, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0));
@@ -206,7 +208,7 @@ namespace NEAT.Tests
 
             Task run = Task.Run(() => mutator.Mutate(gn, new InnovationManager(), new bool[2]));
 
-            Assert.True(run.Wait(5000), "AddConnectionMutator looped forever");
+            Assert.True(await Task.WhenAny(run, Task.Delay(5000)) == run, "AddConnectionMutator looped forever");
         }
 
         [Fact]

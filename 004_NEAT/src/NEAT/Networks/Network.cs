@@ -59,8 +59,8 @@ namespace NEAT.Networks
             //firstly group together any operations using the same target node, then put together their results
             foreach (NetworkConnection conn in connectionList)
             {
-                // nodesInNetwork holds targets in first-seen order. Because the list is sorted,
-                // that is also the order in which node values become ready.
+                // nodesInNetwork holds targets in the order of their last incoming connection.
+                // Because the list is sorted, that is the order in which node values become ready.
                 if (!nodesInNetwork.Contains(conn.Target))
                 {
                     nodesInNetwork.Add(conn.Target);
@@ -70,7 +70,8 @@ namespace NEAT.Networks
                 }
                 else
                 {
-
+                    nodesInNetwork.Remove(conn.Target);
+                    nodesInNetwork.Add(conn.Target);
                 }
                 if (!nodesAndSourceConnections.ContainsKey(conn.Target))
                     nodesAndSourceConnections.Add(conn.Target, new List<NetworkConnection>());
@@ -1623,12 +1624,13 @@ namespace NEAT.Networks
                 return;
 
             List<NetworkConnection> nodeConnections = nodesAndConnections[netNode];
-            // Drains all of this node's connections, resolving each source first.
+            // Drains all of this node's connections, resolving each source (all of its own
+            // incoming connections) first.
             while (nodeConnections.Count > 0)
             {
                 NetworkConnection netCon = nodeConnections[0];
 
-                examineNode(netCon.Source, nodesAndConnections, sortedConnections, visitedNodes);
+                examineNodeAlternate(netCon.Source, nodesAndConnections, sortedConnections, visitedNodes);
                 sortedConnections.Add(netCon);
                 nodeConnections.Remove(netCon);
             }
