@@ -76,6 +76,25 @@ namespace NEAT.Tests
         }
 
         [Fact]
+        public void NetworkWithALoopBehindTheFirstHiddenLayerIsRecurrent()
+        {
+            GenotypeNetwork gn = MakeNet(GenotypeNetworkType.Pitch, 0, 1);
+            ConnectGene direct = gn.ConnectList[0];
+            direct.IsEnabled = false;
+            NodeGene h1 = new NodeGene(30, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0);
+            NodeGene h2 = new NodeGene(31, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0);
+            gn.AddNodeGene(h1);
+            gn.AddNodeGene(h2);
+            gn.AddConnectGene(new ConnectGene(direct.InNode, h1, 1.0, true, 40));
+            gn.AddConnectGene(new ConnectGene(h1, h2, 1.0, true, 41));
+            gn.AddConnectGene(new ConnectGene(h2, h2, 1.0, true, 42));
+            gn.AddConnectGene(new ConnectGene(h2, direct.OutNode, 1.0, true, 43));
+
+            // Loops are rejected through IsRecurrent; a loop taken as loop-free cannot be sorted.
+            Assert.True(new Network(gn).IsRecurrent);
+        }
+
+        [Fact]
         public void AddNodeMutatorGivesBothNetworksAHiddenNodeWithSharedInnovations()
         {
             InnovationManager im = new InnovationManager();

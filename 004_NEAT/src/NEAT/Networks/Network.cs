@@ -1072,7 +1072,7 @@ namespace NEAT.Networks
                 // The layer number only advances when this layer received nodes.
                 int nextLayerNumber = layerNodes[currentLayer].Count > 0 ? currentLayer + 1 : currentLayer;
 
-                rCheckRecurrent(nextLayerNumber, targetCons, nodesAndTargets, layerNodes, nextOuterConnections, investigatedConnections);
+                returnVal = rCheckRecurrent(nextLayerNumber, targetCons, nodesAndTargets, layerNodes, nextOuterConnections, investigatedConnections);
 
             }
             return returnVal;
