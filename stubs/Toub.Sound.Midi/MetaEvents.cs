@@ -156,9 +156,9 @@ namespace Toub.Sound.Midi
 
         internal override NA.MidiEvent ToNAudio(long absoluteTime)
         {
-            NA.SmpteOffsetEvent e = new NA.SmpteOffsetEvent(Hours, Minutes, Seconds, Frames, FractionalFrames);
-            e.AbsoluteTime = absoluteTime;
-            return e;
+            // NAudio's SmpteOffsetEvent constructor writes a zero length, so the raw form is used.
+            return new NA.RawMetaEvent(NA.MetaEventType.SmpteOffset, absoluteTime,
+                new byte[] { Hours, Minutes, Seconds, Frames, FractionalFrames });
         }
     }
 
