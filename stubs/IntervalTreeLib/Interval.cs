@@ -63,11 +63,6 @@ namespace IntervalTreeLib
             return c != 0 ? c : End.CompareTo(other.End);
         }
 
-        public override string ToString()
-        {
-            return String.Format(CultureInfo.InvariantCulture, "[{0}, {1}] {2}", Start, End, Data);
-        }
-
         #region IXmlSerializable
 
         public XmlSchema GetSchema()
