@@ -377,14 +377,14 @@ namespace MaestroLibrary.FunctionEvaluation
         }
 
         /// <summary>
-        /// Maps an interval to a sensor value. HitState and Regular data pass the raw note through.
+        /// Maps an interval to a sensor value. Bias and conductor data pass the raw note through.
         /// Pitch data is folded by modSensorInput and rescaled from [0,1] to [-1,1]. Rhythm data
         /// gives the fraction of the interval still left at the query point: 1 at its start,
         /// falling toward 0 at its end. A zero-length interval divides by zero.
         /// </summary>
         public static double NoteData(double queryPoint, GenotypeNetworkType genotypeNetworkType, PlaybackSettings ps, int tonicIx, Interval<NoteEvent, double> interval)
         {
-            if (interval.Data.DataType == DataType.HitState || interval.Data.DataType == DataType.Regular)
+            if (interval.Data.DataType == DataType.Bias || interval.Data.DataType == DataType.Conductor)
                 return interval.Data.Note;
             else if(genotypeNetworkType == GenotypeNetworkType.Pitch)
             {
@@ -398,7 +398,7 @@ namespace MaestroLibrary.FunctionEvaluation
         }
         #region timeless data
         /// <summary>
-        /// For each list, picks the latest-starting non-suspension interval covering the point,
+        /// For each list, picks the latest-starting non-silence interval covering the point,
         /// keyed by the list's UniqueKey. A duplicate UniqueKey would throw.
         /// </summary>
         private Dictionary<int, Interval<NoteEvent, double>> QueryDataPoint(double queryPoint, List<EventIntervalList> evlList)
@@ -407,7 +407,7 @@ namespace MaestroLibrary.FunctionEvaluation
             foreach (EventIntervalList elist in evlList)
             {
 
-                IEnumerable<Interval<NoteEvent, double>> e = elist.GetIntervals(queryPoint, StubMode.All).Where(x => x.Data.NoteType != NoteType.Suspension);
+                IEnumerable<Interval<NoteEvent, double>> e = elist.GetIntervals(queryPoint, StubMode.All).Where(x => x.Data.NoteType != NoteType.Silence);
                 if (e.Count() > 0)
                 {
                     dict.Add(elist.UniqueKey, e.OrderByDescending(x => x.Start).First()); //ordering by descending start is a hueristic for choosing pitches, but left/right choice should be evolvable
@@ -587,7 +587,7 @@ namespace MaestroLibrary.FunctionEvaluation
                 {
                     lastModified = false;
                     if (volume2 > 0)
-                        return new Interval<NoteEvent, double>(start, start + tickAmount, new NoteEvent(note, volume, newNote) { NoteType = NoteType.PitchRepeated, DataType = DataType.Generated });
+                        return new Interval<NoteEvent, double>(start, start + tickAmount, new NoteEvent(note, volume, newNote) { NoteType = NoteType.Voice, DataType = DataType.Genetic });
                     return null;
                 }
             }
@@ -606,7 +606,7 @@ namespace MaestroLibrary.FunctionEvaluation
                 {
                     lastModified = false;
                     if (volume2 > 0)
-                        return new Interval<NoteEvent, double>(start, start + tickAmount, new NoteEvent(note, volume, newNote) { NoteType = NoteType.PitchRepeated, DataType = DataType.Generated });
+                        return new Interval<NoteEvent, double>(start, start + tickAmount, new NoteEvent(note, volume, newNote) { NoteType = NoteType.Voice, DataType = DataType.Genetic });
                     return null;
                 }
             }

@@ -741,32 +741,32 @@ namespace MaestroLibrary.MasterManagers
         {
             //If a matching ProtoPitch exists, return uKey of that ProtoPitch;
             if (MasterDataManager.SharedDataManager.allDataDictionary.Any(x => x.Value.GetType() == typeof(MidiTimelessData)
-                       && x.Value.NetworkType == GenotypeNetworkType.PIT
+                       && x.Value.NetworkType == GenotypeNetworkType.Pitch
                         && ((MidiTimelessData)x.Value).SourceFile == sourceFile
                         && ((MidiTimelessData)x.Value).ChannelInformation == mInfo))
             {
                 return MasterDataManager.SharedDataManager.allDataDictionary.First(x => x.Value.GetType() == typeof(MidiTimelessData)
-                       && x.Value.NetworkType == GenotypeNetworkType.PIT
+                       && x.Value.NetworkType == GenotypeNetworkType.Pitch
                         && ((MidiTimelessData)x.Value).SourceFile == sourceFile
                         && ((MidiTimelessData)x.Value).ChannelInformation == mInfo).Key;
             }
-            return MasterDataManager.SharedDataManager.allDataDictionary.Add(new MidiTimelessData(sourceFile, GenotypeNetworkType.PIT, mInfo.Clone(), events));
+            return MasterDataManager.SharedDataManager.allDataDictionary.Add(new MidiTimelessData(sourceFile, GenotypeNetworkType.Pitch, mInfo.Clone(), events));
         }
 
         public int createRhythmMidiData(string sourceFile, MidiInfo mInfo, EventIntervalList events)
         {
             //If a matching rhythm data exists, return uKey of that data;
             if (MasterDataManager.SharedDataManager.allDataDictionary.Any(x => x.Value.GetType() == typeof(MidiTimelessData)
-                       && x.Value.NetworkType == GenotypeNetworkType.RTH
+                       && x.Value.NetworkType == GenotypeNetworkType.Rhythm
                         && ((MidiTimelessData)x.Value).SourceFile == sourceFile
                         && ((MidiTimelessData)x.Value).ChannelInformation == mInfo))
             {
                 return MasterDataManager.SharedDataManager.allDataDictionary.First(x => x.Value.GetType() == typeof(MidiTimelessData)
-                       && x.Value.NetworkType == GenotypeNetworkType.RTH
+                       && x.Value.NetworkType == GenotypeNetworkType.Rhythm
                         && ((MidiTimelessData)x.Value).SourceFile == sourceFile
                         && ((MidiTimelessData)x.Value).ChannelInformation == mInfo).Key;
             }
-            return MasterDataManager.SharedDataManager.allDataDictionary.Add(new MidiTimelessData(sourceFile, GenotypeNetworkType.RTH, mInfo.Clone(), events));
+            return MasterDataManager.SharedDataManager.allDataDictionary.Add(new MidiTimelessData(sourceFile, GenotypeNetworkType.Rhythm, mInfo.Clone(), events));
         }
 
 

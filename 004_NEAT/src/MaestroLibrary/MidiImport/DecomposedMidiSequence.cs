@@ -637,8 +637,8 @@ namespace MaestroLibrary.MidiImport
                 Note = subnote.Key / 127.0,
                 BeginEventInterval = new Interval<MidiEvent, double>(evs[j].Start, evs[j].End, evs[j].Data.OriginalEvent),
                 StartTrackIndex = evs[j].Data.TrackEventIndex,
-                NoteType = NoteType.VoiceEvent,
-                DataType = DataType.Complete,
+                NoteType = NoteType.Voice,
+                DataType = DataType.Midi,
                 FinishEventInterval = new Interval<MidiEvent, double>(evs[j + 1].Start, evs[j + 1].End, evs[j + 1].Data.OriginalEvent),
                 EndTrackIndex = evs[j + 1].Data.TrackEventIndex
               };
@@ -714,7 +714,7 @@ namespace MaestroLibrary.MidiImport
       return new NoteEvent
       {
         BeginEventInterval = new Interval<MidiEvent, double>(nonVoiceEvent.Start, nonVoiceEvent.End, nonVoiceEvent.Data.OriginalEvent),
-        NoteType = NoteType.NonVoiceEvent,
+        NoteType = NoteType.NonVoice,
       };
     }
 

@@ -190,7 +190,7 @@ namespace MaestroLibrary.Sequencing
                 // LibraryVolume and clamped to 0..127, e.g. 100 * 1.5 = 150 becomes 127 and 100 *
                 // 0.5 gives 50. Only pitch intervals are touched; rhythm intervals keep their
                 // events unchanged.
-                eilList.ForEach(x => x.Intervals.Where(y => y.Data.NoteType == NoteType.Pitch).ToList().ForEach(m => velInfo.SetValue(m.Data.BeginEventInterval.Data, (byte)Math.Max(0, Math.Min(127, ((byte)velInfo.GetValue(m.Data.BeginEventInterval.Data, null)) * LibraryVolume)), null)));
+                eilList.ForEach(x => x.Intervals.Where(y => y.Data.NoteType == NoteType.Voice).ToList().ForEach(m => velInfo.SetValue(m.Data.BeginEventInterval.Data, (byte)Math.Max(0, Math.Min(127, ((byte)velInfo.GetValue(m.Data.BeginEventInterval.Data, null)) * LibraryVolume)), null)));
             }
 
             return eilList;
@@ -294,7 +294,7 @@ namespace MaestroLibrary.Sequencing
                 case DataType.Conductor:
                     identifier = "Conductors";
                     break;
-                case DataType.Output:
+                case DataType.Genetic:
                     identifier = string.Format("MKey:{0} EKey:{1}", (_itd as OutputTimelessData).MultiEvolutionKey,
                         (_itd as OutputTimelessData).SingleEvolutionKey);
 

@@ -72,11 +72,11 @@ namespace MaestroLibrary.TimelessData {
         }
         int uKey,
             semKey;
-        GenotypeNetworkType gnType = GenotypeNetworkType.BatchBased;
+        GenotypeNetworkType gnType = GenotypeNetworkType.Pitch;
         private PrinoZa.Midi.MidiInfo outputMidiInfo = new PrinoZa.Midi.MidiInfo(-1, -1, -1);
         List<int> channels = new List<int>();
         bool isBias = false;
-        DataType conType = DataType.Float;
+        DataType conType = DataType.Conductor;
         string dataIdentify = "";
         PairingDisplayDictionary pairedDisplays = new PairingDisplayDictionary();
 
@@ -106,7 +106,7 @@ namespace MaestroLibrary.TimelessData {
                 function = MaestroGlobals.BiasIdentifier;
                 dataIdentify = MaestroGlobals.BiasIdentifier;
                 isBias = true;
-                conType = DataType.Hidden;
+                conType = DataType.Bias;
             }
             initFunctionEngine(function);
             initFileForWrite();
@@ -464,7 +464,7 @@ namespace MaestroLibrary.TimelessData {
                 DataType = this.DataType,
                 Note = evaled,
                 BeginEventInterval = new Interval<MidiEvent, double>(eventStartPoint, eventStartPoint + queryMilliSecondResolution, (MidiEvent)null),
-                NoteType = PrinoZa.NoteType.Play
+                NoteType = PrinoZa.NoteType.Voice
             };
             if (recordConductorOutput) {
                 using (System.IO.StreamWriter file = new System.IO.StreamWriter(conductorFileName, true)) {

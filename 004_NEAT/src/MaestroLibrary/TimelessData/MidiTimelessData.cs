@@ -25,7 +25,7 @@ namespace MaestroLibrary.TimelessData
     [XmlRoot("MidiTimeless")]
     public class MidiTimelessData : iTimelessData, iKeyObject, iPairingData, iPlaybackHandler, IXmlSerializable
     {
-        private GenotypeNetworkType gnType = GenotypeNetworkType.Spline;
+        private GenotypeNetworkType gnType = GenotypeNetworkType.Pitch;
         private MidiInfo midiTrackInformation;
         private string sourceFile;
         private double songLength;
@@ -134,8 +134,8 @@ namespace MaestroLibrary.TimelessData
             allMidiEventList = allMidiEvents;
             // Voice and non-voice events are kept apart because the window cutting below treats
             // each kind by its own rules.
-            allVoiceEventList = new EventIntervalList(this.allMidiEventList.Intervals.Where(x => x.Data.NoteType == NoteType.VoiceNote).ToList());
-            allNonVoiceEventList = new EventIntervalList(this.allMidiEventList.Intervals.Where(x => x.Data.NoteType == NoteType.NonVoiceNote).ToList());
+            allVoiceEventList = new EventIntervalList(this.allMidiEventList.Intervals.Where(x => x.Data.NoteType == NoteType.Voice).ToList());
+            allNonVoiceEventList = new EventIntervalList(this.allMidiEventList.Intervals.Where(x => x.Data.NoteType == NoteType.NonVoice).ToList());
             MaxNoteValue = allMidiEvents.MaxNote;
             MinNoteValue = allMidiEvents.MinNote;
             // The length is the latest end of any voiced finish event. Max throws on an empty
@@ -316,7 +316,7 @@ namespace MaestroLibrary.TimelessData
 
         public DataType DataType
         {
-            get { return DataType.MIDI; }
+            get { return DataType.Midi; }
         }
 
         public string DataIdentifier
@@ -400,9 +400,9 @@ namespace MaestroLibrary.TimelessData
         public double defaultArrayValue(int semKey, MaestroLibrary.Settings.PlaybackSettings ps, double start)
         {
             double defaultArray = 0.0;
-            // Only spline networks use absolute pitch. For other types, every element starts at
+            // Only pitch networks use absolute pitch. For other types, every element starts at
             // zero.
-            if (NetworkType == GenotypeNetworkType.Spline) //absolute, empty discontinuities
+            if (NetworkType == GenotypeNetworkType.Pitch) //absolute, empty discontinuities
             {
                 if (ps.baseTrackSettings.SilenceType == NEAT.Enums.PitchSilenceTreatment.asZero)
                 {

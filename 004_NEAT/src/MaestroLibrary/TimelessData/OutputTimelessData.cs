@@ -208,11 +208,11 @@ namespace MaestroLibrary.TimelessData
                 switch (oType)
                 {
                     case OutputType.Pitch:
-                        return GenotypeNetworkType.PitchGenerator;
+                        return GenotypeNetworkType.Pitch;
                     case OutputType.Percussion:
-                        return GenotypeNetworkType.RhythmGenerator;
+                        return GenotypeNetworkType.Rhythm;
                     default:
-                        return GenotypeNetworkType.PitchGenerator;
+                        return GenotypeNetworkType.Pitch;
                 }
             }
         }
@@ -230,7 +230,7 @@ namespace MaestroLibrary.TimelessData
         {
             get
             {
-                return DataType.Output;
+                return DataType.Genetic;
             }
         }
 
@@ -372,7 +372,7 @@ namespace MaestroLibrary.TimelessData
 
             // The program change is added after the loop, so it keeps time 0 and gets no note
             // shift. It selects the instrument before any note plays.
-            eventsForOutput.AddInterval(new Interval<NoteEvent, double>(0, 0, new NoteEvent() { BeginEventInterval = new Interval<MidiEvent, double>(0, 0, new ProgramChange(0, 0, GeneratorConfiguration.ProgramIndexFromInstrument(instString))), NoteType = NoteType.NoteOn, DataType = DataType.Output }));
+            eventsForOutput.AddInterval(new Interval<NoteEvent, double>(0, 0, new NoteEvent() { BeginEventInterval = new Interval<MidiEvent, double>(0, 0, new ProgramChange(0, 0, GeneratorConfiguration.ProgramIndexFromInstrument(instString))), NoteType = NoteType.NonVoice, DataType = DataType.Genetic }));
 
             List<EventIntervalList> ret = new List<EventIntervalList>() { eventsForOutput };
           
@@ -632,9 +632,9 @@ namespace MaestroLibrary.TimelessData
         {
             switch (type)
             {
-                case GenotypeNetworkType.RhythmGenerator:
+                case GenotypeNetworkType.Rhythm:
                     return GetNodesForRhythmNetwork();
-                case GenotypeNetworkType.PitchGenerator:
+                case GenotypeNetworkType.Pitch:
                     return GetNodesForPitchNetwork();
                 default:
                     return new List<NodeGene>();
