@@ -19,8 +19,6 @@ using PrinoZa.MasterManagers;
 using PrinoZa.Sequencing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MaestroLibrary.TestResources;
-using MaestroLibrary.Analysis;
 
 namespace MaestroLibrary.FunctionEvaluation
 {

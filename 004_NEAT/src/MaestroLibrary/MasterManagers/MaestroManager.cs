@@ -17,7 +17,6 @@ using PrinoZa.Playback;
 using PrinoZa.Midi;
 using System.IO.Compression;
 using PrinoZa.Interfaces;
-using MaestroLibrary.Communication;
 using PrinoZa.MasterManagers;
 using Toub.Sound.Midi;
 using NEAT.MasterManagers;

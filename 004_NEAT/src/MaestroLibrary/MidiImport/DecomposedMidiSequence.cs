@@ -12,11 +12,8 @@ using Toub.Sound.Midi;
 using PrinoZa.Playback;
 using MidiLibrary.Helpers;
 using PrinoZa.IntervalTrees;
-using PrinoZa.Data.Pitch;
-using PrinoZa.Data.Rhythm;
 using PrinoZa.Midi;
 using MaestroLibrary.Sequencing;
-using System.Reflection;
 
 namespace MaestroLibrary.MidiImport
 {

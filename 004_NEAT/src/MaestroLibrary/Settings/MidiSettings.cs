@@ -1,4 +1,3 @@
-using MaestroLibrary.Helpers;
 using System;
 using System.Xml;
 using System.Xml.Linq;

@@ -73,7 +73,7 @@ namespace MaestroLibrary.TimelessData {
         int uKey,
             semKey;
         GenotypeNetworkType gnType = GenotypeNetworkType.Pitch;
-        private PrinoZa.Midi.MidiInfo outputMidiInfo = new PrinoZa.Midi.MidiInfo(-1, -1, -1);
+        private PrinoZa.Midi.MidiInfo outputMidiInfo = new PrinoZa.Midi.MidiInfo(-1, -1, -1, null);
         List<int> channels = new List<int>();
         bool isBias = false;
         DataType conType = DataType.Conductor;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Toub.Sound.Midi;
 
-using QuickGraph;
 
 using Newtonsoft.Json.Linq;
 
@@ -412,6 +411,18 @@ namespace MaestroLibrary.TimelessData
                 }
             }
             return silencedMidiTrack;
+        }
+
+        /// <summary>
+        /// A NoteOn comes back as a copy with velocity 0, so it keeps its time but sounds nothing;
+        /// any other event comes back as it is.
+        /// </summary>
+        MidiEvent returnSilencedEvent(MidiEvent me)
+        {
+            NoteOn noteOn = me as NoteOn;
+            if (noteOn == null)
+                return me;
+            return new NoteOn(noteOn.DeltaTime, noteOn.Channel, noteOn.Note, 0);
         }
 
         void printEventItems(List<EventInfo> eventItems)

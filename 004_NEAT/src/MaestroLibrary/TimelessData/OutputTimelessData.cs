@@ -221,7 +221,7 @@ namespace MaestroLibrary.TimelessData
         {
             get
             {
-                HarmonicContentInformation spawSen = MaestroManager.SharedDataManager.sensorsForEvolution(seKey);
+                MaestroLibrary.Sequencing.LibraryObject spawSen = MaestroManager.SharedDataManager.sensorsForEvolution(seKey);
                 return spawSen.TotalObjectTime;
             }
         }

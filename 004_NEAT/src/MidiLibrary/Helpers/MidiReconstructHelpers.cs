@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MidiLibrary.MusicalInfo;
-using MidiLibrary.Settings;
 using Toub.Sound.Midi;
 
 namespace MidiLibrary.Helpers
