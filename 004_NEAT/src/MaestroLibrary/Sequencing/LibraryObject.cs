@@ -292,7 +292,7 @@ namespace MaestroLibrary.Sequencing
                     identifier = "Bias";
                     break;
                 case DataType.Conductor:
-                    identifier = "Conductors";
+                    identifier = MaestroGlobals.ConductorIdentifier;
                     break;
                 case DataType.Genetic:
                     identifier = string.Format("MKey:{0} EKey:{1}", (_itd as OutputTimelessData).MultiEvolutionKey,
