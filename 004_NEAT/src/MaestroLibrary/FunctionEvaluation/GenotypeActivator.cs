@@ -37,8 +37,8 @@ namespace MaestroLibrary.FunctionEvaluation
         }
         /// <summary>
         /// Plays the sampled song points into the pitch and rhythm networks and turns each tick's
-        /// outputs into note intervals. Returns null when fewer than two query points fall in the
-        /// range; otherwise it returns a single list holding all generated intervals. The evalList
+        /// outputs into note intervals. Returns an empty list when fewer than two query points fall in
+        /// the range; otherwise it returns a single list holding all generated intervals. The evalList
         /// argument is not read.
         /// </summary>
         public List<EventIntervalList> Activate(Genotype gn, int semKey, double totalTickCount, double startTime, double endTime, List<EventIntervalList> evalList = null, bool caching = true)
@@ -111,7 +111,7 @@ namespace MaestroLibrary.FunctionEvaluation
                 MasterDebugManager.SharedDebug.PipeInformation("queryPoints", JArray.FromObject(queryPoints));
 
             if (queryPoints.Count < 2)
-                return null;
+                return new List<EventIntervalList>();
             JObject notesTracking = new JObject();
             List<PointSensorData> timelessDataList = lo.NotesAtPoints(queryPoints, null, caching, notesTracking);
             if (debugTracking)

@@ -190,8 +190,6 @@ namespace MaestroLibrary.MidiImport
     {
       if (tempoEvents.Count == 0) throw new NotImplementedException("No default tempo events error!");
         Tempo tempo = tempoEvents[0].Data;
-        // The tempo cursor k is shared across tracks and never reset. After the first track has
-        // passed a tempo change, later tracks stay on the newer tempo from their own tick 0.
         int k = 0;
         var currentTempo = absoluteTempoEvents[k];
         k++;
@@ -201,6 +199,10 @@ namespace MaestroLibrary.MidiImport
         List<Interval<MidiEvent, double>> allForOrdering = new List<Interval<MidiEvent, double>>();
         foreach (MidiTrack mTrack in ms.GetTracks())
         {
+          // Each track starts from tick 0, so its tempo cursor starts at the first tempo.
+          k = 1;
+          currentTempo = absoluteTempoEvents[0];
+          lastTempo = k == absoluteTempoEvents.Count;
           double song = 0.0;
           long midiSong = 0;
           foreach (MidiEvent me in mTrack.Events)
@@ -221,7 +223,7 @@ namespace MaestroLibrary.MidiImport
                   song += mtick * currentTempo.Data.Value;
                   k++;
                   lastTempo = k == absoluteTempoEvents.Count;
-                  if (!lastTempo) currentTempo = absoluteTempoEvents[k];
+                  currentTempo = absoluteTempoEvents[k - 1];
                 }
                 // A negative remainder would mean the boundaries consumed more ticks than the
                 // delta held.
