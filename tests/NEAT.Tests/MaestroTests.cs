@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using IntervalTreeLib;
+using MaestroLibrary.FunctionEvaluation;
+using MaestroLibrary.MasterManagers;
+using MaestroLibrary.MidiImport;
+using MaestroLibrary.Settings;
+using MidiLibrary.Helpers;
+using MidiLibrary.MusicalInfo;
+using NEAT.Enums;
+using PrinoZa;
+using Toub.Sound.Midi;
+using Xunit;
+
+namespace NEAT.Tests
+{
+    public class MaestroTests
+    {
+        static string SaveToTemp(MidiSequence ms)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mid");
+            ms.Save(path);
+            return path;
+        }
+
+        static MidiTrack Track(params MidiEvent[] events)
+        {
+            MidiTrack track = new MidiTrack();
+            foreach (MidiEvent e in events)
+                track.Events.Add(e);
+            track.Events.Add(new EndOfTrack(0));
+            return track;
+        }
+
+        // (absolute tick, event) for every event of a track.
+        static List<KeyValuePair<long, MidiEvent>> Absolute(MidiTrack track)
+        {
+            long time = 0;
+            List<KeyValuePair<long, MidiEvent>> list = new List<KeyValuePair<long, MidiEvent>>();
+            foreach (MidiEvent e in track.Events)
+            {
+                time += e.DeltaTime;
+                list.Add(new KeyValuePair<long, MidiEvent>(time, e));
+            }
+            return list;
+        }
+
+        // Job 1: a D major melody is imported as MasterMidiTrack does it, its key detected, and
+        // the key handed to the output settings as masterTrackChanged does.
+        [Fact]
+        public void ImportedMelodyKeyBecomesTheOutputKey()
+        {
+            MidiSequence ms = new MidiSequence(1, 384);
+            List<MidiEvent> events = new List<MidiEvent> { new Tempo(0, 500000) };
+            // D E F# G A B C# D, each a beat, with a short F natural passing note that must lose.
+            foreach (int note in new[] { 62, 64, 66, 67, 65, 69, 71, 73, 74 })
+            {
+                long length = note == 65 ? 48 : 384;
+                events.Add(new NoteOn(0, 0, (byte)note, 100));
+                events.Add(new NoteOff(length, 0, (byte)note, 0));
+            }
+            ms.AddTrack(Track(events.ToArray()));
+
+            MidiSequence imported = DecomposedMidiSequence.attemptAbsoluteConversion(MidiSequence.Import(SaveToTemp(ms)));
+            string key = new KeyDetection(imported).KeyDetected;
+
+            Assert.Equal("D Major", key);
+            OutputTrackSettings ots = OutputTrackSettings.DefaultOutputSettings();
+            ots.KeyConstraint = key;
+            Assert.Equal(2, ots.TonicIndex);
+            Assert.Equal(new[] { "D", "E", "F#", "G", "A", "B", "C#" },
+                Enumerable.Range(0, 7).Select(i => BinSettings.defaultBinSettings().noteForIndex(key, i)));
+        }
+
+        // Every name key detection can give is a key of MusicalKeys, with its tonic at the
+        // detected index, and every key's notes can be found in Notes (GAct:562 looks them up).
+        [Fact]
+        public void DetectedKeyNamesAreKnownKeys()
+        {
+            KeyDetection kd = new KeyDetection(new MidiSequence(1, 96));
+            foreach (KeyDetection.SharpFlatPreference pref in new[] { KeyDetection.SharpFlatPreference.Flat, KeyDetection.SharpFlatPreference.Sharp })
+            {
+                kd.SFPreference = pref;
+                for (int i = 0; i < 12; i++)
+                    Assert.Equal(i, MusicalKeys.GetTonicIndex(kd.ReturnKeyName(i)));
+            }
+            Assert.All(MusicalKeys.Keys.Values.SelectMany(x => x), n => Assert.Contains(n, MusicalKeys.Notes));
+            Assert.All(MusicalKeys.MajorMinorConvert, kv => Assert.Equal(
+                MusicalKeys.Keys[kv.Key].OrderBy(x => x), MusicalKeys.Keys[kv.Value].OrderBy(x => x)));
+        }
+
+        // Job 2: a format 1 file, tempo map on track 0 (halving at beat 1) and notes on track 1,
+        // flattened into one track at the first tempo. Wall-clock times must survive.
+        [Fact]
+        public void AbsoluteConversionKeepsTimesAcrossTempoChangeAndTracks()
+        {
+            MidiSequence ms = new MidiSequence(1, 384);
+            ms.AddTrack(Track(new Tempo(0, 500000), new Tempo(384, 250000)));
+            ms.AddTrack(Track(new NoteOn(0, 0, 60, 100), new NoteOff(384, 0, 60, 0),
+                new NoteOn(384, 0, 62, 100), new NoteOff(384, 0, 62, 0)));
+            MidiSequence imported = MidiSequence.Import(SaveToTemp(ms));
+            Assert.Equal(1152, MidiConstants.GetSongLength(imported));
+
+            MidiSequence flat = DecomposedMidiSequence.attemptAbsoluteConversion(imported);
+
+            Assert.Single(flat.GetTracks());
+            var all = Absolute(flat.GetTracks()[0]);
+            Assert.Equal(new long[] { 500000 }, all.Where(x => x.Value is Tempo).Select(x => (long)((Tempo)x.Value).Value));
+            // After the change a beat lasts half as long: 384 ticks become 192 at the first tempo.
+            Assert.Equal(new long[] { 0, 384, 576, 768 }, all.Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
+            Assert.Equal(768, MidiConstants.GetSongLength(flat));
+        }
+
+        // Job 3: the instrument an output picks by index must have a program (OTD:375) and a
+        // range (GAct:633, OTD:326) under the very same name.
+        [Fact]
+        public void EveryOfferedInstrumentHasProgramAndRange()
+        {
+            Assert.NotEmpty(GeneratorConfiguration.InstrumentNames);
+            foreach (string name in GeneratorConfiguration.InstrumentNames)
+            {
+                Assert.InRange(GeneratorConfiguration.ProgramIndexFromInstrument(name), 0, 127);
+                int[] range = GeneratorConfiguration.NoteRanges[name];
+                Assert.Equal(24, range[1] - range[0]);
+            }
+            Assert.Equal(32, GeneratorConfiguration.ProgramIndexFromInstrument("Bass: Acoustic Bass "));
+        }
+
+        // Job 3: playback settings are saved and read back as MasterSettingsManager does it.
+        [Fact]
+        public void PlaybackSettingsXmlRoundTrip()
+        {
+            PlaybackSettings ps = PlaybackSettings.DefaultPlaybackSettings();
+            ps.midiSettings.NumberOfMeasures = 8;
+            ps.midiSettings.BeatsPerMinute = 120;
+            ps.baseTrackSettings.SilenceType = PitchSilenceTreatment.asTonic;
+            ps.baseTrackSettings.RhythmSilenceType = RhythmSilenceTreatment.spikedRest;
+            ps.outTrackSettings.KeyConstraint = "Eb Major";
+            ps.outTrackSettings.VolumeThreshold = 0.5;
+            ps.binSettings = new BinSettings(new List<double> { 0.25, 0.75 });
+
+            PlaybackSettings back = PlaybackSettings.DefaultPlaybackSettings();
+            ReadBack("PlaybackSettings", ps.WriteXml, back.ReadXml);
+
+            Assert.Equal(8u, back.midiSettings.NumberOfMeasures);
+            Assert.Equal(120u, back.midiSettings.BeatsPerMinute);
+            Assert.Equal(PitchSilenceTreatment.asTonic, back.baseTrackSettings.SilenceType);
+            Assert.Equal(RhythmSilenceTreatment.spikedRest, back.baseTrackSettings.RhythmSilenceType);
+            Assert.Equal("Eb Major", back.outTrackSettings.KeyConstraint);
+            Assert.Equal(3, back.outTrackSettings.TonicIndex);
+            Assert.Equal(0.5, back.outTrackSettings.VolumeThreshold);
+            Assert.Equal(new List<double> { 0.25, 0.75 }, back.binSettings.BinProportions);
+        }
+
+        // Job 3: evolution settings inside the manager's wrapper element.
+        [Fact]
+        public void EvolutionSettingsXmlRoundTrip()
+        {
+            EvolutionSettings es = EvolutionSettings.DefaultEvolutionSettings();
+            es.HoldPitchEvolution = true;
+            es.MutationRate = 0.35;
+            es.AllowRecurrence = true;
+            es.MinimumPitchVariance = 0.02;
+            es.RhythmInstrumentCount = 2;
+
+            EvolutionSettings back = EvolutionSettings.DefaultEvolutionSettings();
+            ReadBack("EvolutionSettings", w => { w.WriteStartElement("EvoSetting"); es.WriteXml(w); w.WriteEndElement(); }, back.ReadXml);
+
+            Assert.True(back.HoldPitchEvolution);
+            Assert.False(back.HoldRhythmEvolution);
+            Assert.Equal(0.35, back.MutationRate);
+            Assert.True(back.AllowRecurrence);
+            Assert.Equal(0.02, back.MinimumPitchVariance);
+            Assert.Equal(1, back.PitchInstrumentCount);
+            Assert.Equal(2, back.RhythmInstrumentCount);
+        }
+
+        // SEM binds these three by name; a binding source must announce each change under it.
+        [Fact]
+        public void EvolutionSettingsAnnounceTheBoundProperties()
+        {
+            EvolutionSettings es = EvolutionSettings.DefaultEvolutionSettings();
+            List<string> changed = new List<string>();
+            ((INotifyPropertyChanged)es).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            es.HoldPitchEvolution = true;
+            es.HoldRhythmEvolution = true;
+            es.MutationRate = 0.2;
+            Assert.Equal(new[] { "HoldPitchEvolution", "HoldRhythmEvolution", "MutationRate" }, changed);
+        }
+
+        static void ReadBack(string element, Action<XmlWriter> write, Action<XmlReader> read)
+        {
+            StringWriter sw = new StringWriter();
+            using (XmlWriter w = XmlWriter.Create(sw))
+            {
+                w.WriteStartElement("Root");
+                write(w);
+                w.WriteEndElement();
+            }
+            using (XmlReader r = XmlReader.Create(new StringReader(sw.ToString())))
+            {
+                Assert.True(r.ReadToFollowing(element));
+                read(r);
+            }
+        }
+
+        // Job 7: ConductorTimelessData cannot be built here (its MasterSettingsManager field
+        // reaches the WPF evolution manager), so its two ends are checked. The bias conductor's
+        // function is parsed and evaluated the way initFunctionEngine and EvaluateFunction do.
+        [Fact]
+        public void BiasFunctionIsAConstantExpression()
+        {
+            CalcEngine.CalcEngine fe = new CalcEngine.CalcEngine();
+            fe.Variables.Add("X", 0);
+            CalcEngine.Expression bias = fe.Parse(MaestroGlobals.BiasIdentifier);
+            foreach (double x in new[] { 0.0, 2.5 })
+            {
+                fe.Variables["X"] = x;
+                Assert.Equal(1.0, (double)bias.Evaluate());
+            }
+        }
+
+        // Job 7: conductor and bias values reach the sensors unchanged, while MIDI pitch is folded
+        // into [-1, 1] relative to the tonic.
+        [Fact]
+        public void ConductorValuesPassToSensorsUnchanged()
+        {
+            PlaybackSettings ps = PlaybackSettings.DefaultPlaybackSettings();
+            Func<DataType, double, double> sensor = (dt, note) => GenotypeActivator.NoteData(5, GenotypeNetworkType.Pitch, ps, 2,
+                new Interval<NoteEvent, double>(0, 10, new NoteEvent(note, 1) { DataType = dt }));
+
+            Assert.Equal(2.7, sensor(DataType.Conductor, 2.7));
+            Assert.Equal(1.0, sensor(DataType.Bias, 1.0));
+            // MIDI note 50 (D) with tonic D is step 0 of 24, the bottom of the range.
+            Assert.Equal(-1.0, sensor(DataType.Midi, 50 / 127.0), 9);
+        }
+    }
+}
