@@ -412,9 +412,9 @@ namespace MaestroLibrary.TimelessData
             if (bks.Count == 0) return null;
 
             // When several notes cover the point, the one that started latest wins.
-            Interval<NoteEvent,double> retInterval = bks.OrderByDescending(x => x.Start).First();
-            // The returned interval is the one stored in the tree, and the key shift is added to
-            // its Note.
+            Interval<NoteEvent,double> stored = bks.OrderByDescending(x => x.Start).First();
+            // The key shift goes on a copy, so the stored note is not shifted again by each query.
+            Interval<NoteEvent,double> retInterval = new Interval<NoteEvent, double>(stored.Start, stored.End, stored.Data.Clone());
             retInterval.Data.Note = retInterval.Data.Note + ((double)shiftAmount / 127.0d);
             return retInterval;
         }
