@@ -9,6 +9,7 @@ using MaestroLibrary.FunctionEvaluation;
 using MaestroLibrary.MasterManagers;
 using MaestroLibrary.MidiImport;
 using MaestroLibrary.Settings;
+using MaestroLibrary.TimelessData;
 using MidiLibrary.Helpers;
 using MidiLibrary.MusicalInfo;
 using NEAT.Enums;
@@ -190,6 +191,33 @@ namespace NEAT.Tests
             es.HoldRhythmEvolution = true;
             es.MutationRate = 0.2;
             Assert.Equal(new[] { "HoldPitchEvolution", "HoldRhythmEvolution", "MutationRate" }, changed);
+        }
+
+        // Issue 6: SetupInitialNetwork asks an output for the nodes of a network by the
+        // network's own type; a pitch output gives the pitch net its Note node and the rhythm net
+        // its NewNote and OnOff nodes, a percussion output one PercVolume node.
+        [Fact]
+        public void OutputsGiveNodesToTheNetworkOfTheirType()
+        {
+            Func<string, GenotypeNetworkType, PitchNodePurpose[]> nodes = (type, net) =>
+            {
+                OutputTimelessData otd = new OutputTimelessData();
+                ReadBack("OutputTimelessData", w =>
+                {
+                    w.WriteStartElement("OutputTimelessData");
+                    foreach (string a in new[] { "UniqueKey", "SingleEvolutionKey", "MultiEvolutionKey" })
+                        w.WriteAttributeString(a, "7");
+                    w.WriteAttributeString("OutputType", type);
+                    w.WriteAttributeString("DataIdentifier", "x");
+                    w.WriteEndElement();
+                }, otd.ReadXml);
+                return otd.GetNodesForNetwork(net).Select(n => n.PitchNodePurpose).ToArray();
+            };
+
+            Assert.Equal(new[] { PitchNodePurpose.Note }, nodes("Pitch", GenotypeNetworkType.Pitch));
+            Assert.Equal(new[] { PitchNodePurpose.NewNote, PitchNodePurpose.OnOff }, nodes("Pitch", GenotypeNetworkType.Rhythm));
+            Assert.Equal(new[] { PitchNodePurpose.PercVolume }, nodes("Percussion", GenotypeNetworkType.Rhythm));
+            Assert.Empty(nodes("Percussion", GenotypeNetworkType.Pitch));
         }
 
         static void ReadBack(string element, Action<XmlWriter> write, Action<XmlReader> read)
