@@ -12,11 +12,8 @@ using Toub.Sound.Midi;
 using PrinoZa.Playback;
 using MidiLibrary.Helpers;
 using PrinoZa.IntervalTrees;
-using PrinoZa.Data.Pitch;
-using PrinoZa.Data.Rhythm;
 using PrinoZa.Midi;
 using MaestroLibrary.Sequencing;
-using System.Reflection;
 
 namespace MaestroLibrary.MidiImport
 {
@@ -193,8 +190,6 @@ namespace MaestroLibrary.MidiImport
     {
       if (tempoEvents.Count == 0) throw new NotImplementedException("No default tempo events error!");
         Tempo tempo = tempoEvents[0].Data;
-        // The tempo cursor k is shared across tracks and never reset. After the first track has
-        // passed a tempo change, later tracks stay on the newer tempo from their own tick 0.
         int k = 0;
         var currentTempo = absoluteTempoEvents[k];
         k++;
@@ -204,6 +199,10 @@ namespace MaestroLibrary.MidiImport
         List<Interval<MidiEvent, double>> allForOrdering = new List<Interval<MidiEvent, double>>();
         foreach (MidiTrack mTrack in ms.GetTracks())
         {
+          // Each track starts from tick 0, so its tempo cursor starts at the first tempo.
+          k = 1;
+          currentTempo = absoluteTempoEvents[0];
+          lastTempo = k == absoluteTempoEvents.Count;
           double song = 0.0;
           long midiSong = 0;
           foreach (MidiEvent me in mTrack.Events)
@@ -224,7 +223,7 @@ namespace MaestroLibrary.MidiImport
                   song += mtick * currentTempo.Data.Value;
                   k++;
                   lastTempo = k == absoluteTempoEvents.Count;
-                  if (!lastTempo) currentTempo = absoluteTempoEvents[k];
+                  currentTempo = absoluteTempoEvents[k - 1];
                 }
                 // A negative remainder would mean the boundaries consumed more ticks than the
                 // delta held.
@@ -637,8 +636,8 @@ namespace MaestroLibrary.MidiImport
                 Note = subnote.Key / 127.0,
                 BeginEventInterval = new Interval<MidiEvent, double>(evs[j].Start, evs[j].End, evs[j].Data.OriginalEvent),
                 StartTrackIndex = evs[j].Data.TrackEventIndex,
-                NoteType = NoteType.VoiceEvent,
-                DataType = DataType.Complete,
+                NoteType = NoteType.Voice,
+                DataType = DataType.Midi,
                 FinishEventInterval = new Interval<MidiEvent, double>(evs[j + 1].Start, evs[j + 1].End, evs[j + 1].Data.OriginalEvent),
                 EndTrackIndex = evs[j + 1].Data.TrackEventIndex
               };
@@ -714,7 +713,7 @@ namespace MaestroLibrary.MidiImport
       return new NoteEvent
       {
         BeginEventInterval = new Interval<MidiEvent, double>(nonVoiceEvent.Start, nonVoiceEvent.End, nonVoiceEvent.Data.OriginalEvent),
-        NoteType = NoteType.NonVoiceEvent,
+        NoteType = NoteType.NonVoice,
       };
     }
 
