@@ -21,11 +21,13 @@ namespace NEAT.Tests
 {
     public class MaestroTests
     {
-        static string SaveToTemp(MidiSequence ms)
+        // Saves the sequence to a .mid file and imports it again.
+        static MidiSequence ThroughFile(MidiSequence ms)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mid");
             ms.Save(path);
-            return path;
+            try { return MidiSequence.Import(path); }
+            finally { File.Delete(path); }
         }
 
         static MidiTrack Track(params MidiEvent[] events)
@@ -66,7 +68,7 @@ namespace NEAT.Tests
             }
             ms.AddTrack(Track(events.ToArray()));
 
-            MidiSequence imported = DecomposedMidiSequence.attemptAbsoluteConversion(MidiSequence.Import(SaveToTemp(ms)));
+            MidiSequence imported = DecomposedMidiSequence.attemptAbsoluteConversion(ThroughFile(ms));
             string key = new KeyDetection(imported).KeyDetected;
 
             Assert.Equal("D Major", key);
@@ -103,7 +105,7 @@ namespace NEAT.Tests
             ms.AddTrack(Track(new Tempo(0, 500000), new Tempo(384, 250000)));
             ms.AddTrack(Track(new NoteOn(0, 0, 60, 100), new NoteOff(384, 0, 60, 0),
                 new NoteOn(384, 0, 62, 100), new NoteOff(384, 0, 62, 0)));
-            MidiSequence imported = MidiSequence.Import(SaveToTemp(ms));
+            MidiSequence imported = ThroughFile(ms);
             Assert.Equal(1152, MidiConstants.GetSongLength(imported));
 
             MidiSequence flat = DecomposedMidiSequence.attemptAbsoluteConversion(imported);
