@@ -1,0 +1,11 @@
+using System;
+
+namespace FluidSynth
+{
+	public class FluidSynthException : Exception
+	{
+		public FluidSynthException(string message) : base(message)
+		{
+		}
+	}
+}
