@@ -25,13 +25,13 @@ namespace FluidSynth
 		[DllImport("fluidsynth")]
 		static extern double fluid_synth_get_chorus_level(IntPtr synth);
 
-		//fluid_synth_get_chorus_speed_Hz
+		//fluid_synth_get_chorus_speed
 		[DllImport("fluidsynth")]
-		static extern double fluid_synth_get_chorus_speed_Hz(IntPtr synth);
+		static extern double fluid_synth_get_chorus_speed(IntPtr synth);
 
-		//fluid_synth_get_chorus_depth_ms
+		//fluid_synth_get_chorus_depth
 		[DllImport("fluidsynth")]
-		static extern double fluid_synth_get_chorus_depth_ms(IntPtr synth);
+		static extern double fluid_synth_get_chorus_depth(IntPtr synth);
 
 		//fluid_synth_get_chorus_type
 		[DllImport("fluidsynth")]
@@ -91,7 +91,7 @@ namespace FluidSynth
 
 		public double Speed {
 			get {
-				return fluid_synth_get_chorus_speed_Hz(synth);
+				return fluid_synth_get_chorus_speed(synth);
 			}
 			set {
 				Set(VoiceCount, Level, value, Depth, Modulation);
@@ -100,7 +100,7 @@ namespace FluidSynth
 
 		public double Depth {
 			get {
-				return fluid_synth_get_chorus_depth_ms(synth);
+				return fluid_synth_get_chorus_depth(synth);
 			}
 			set {
 				Set(VoiceCount, Level, Speed, value, Modulation);

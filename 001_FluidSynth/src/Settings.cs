@@ -59,9 +59,9 @@ namespace FluidSynth
 		internal void SetStr(string name, string str)
 		{
 			CheckDisposed();
-			// In the settings calls a result of 0 means failure, unlike the -1 used in Tuning.
+			// The settings calls, like those in Tuning, return -1 on failure.
 			// Failed setters throw FluidSynthException.
-			if (fluid_settings_setstr(self, name, str) == 0) {
+			if (fluid_settings_setstr(self, name, str) == -1) {
 				throw new FluidSynthException("FluidSynth was not able to set " + name + " to " + str + ".");
 			}
 		}
@@ -74,7 +74,7 @@ namespace FluidSynth
 			var str = new StringBuilder(256);
 			// Failed getters throw ArgumentException, treating the failure as an unknown name,
 			// whereas setters throw FluidSynthException.
-			if (fluid_settings_copystr(self, name, str, str.Capacity) == 0) {
+			if (fluid_settings_copystr(self, name, str, str.Capacity) == -1) {
 				throw new ArgumentException("The value " + name + " doesn't exist.");
 			}
 			return str.ToString();
@@ -83,7 +83,7 @@ namespace FluidSynth
 		internal void SetNum(string name, double val)
 		{
 			CheckDisposed();
-			if (fluid_settings_setnum(self, name, val) == 0) {
+			if (fluid_settings_setnum(self, name, val) == -1) {
 				throw new FluidSynthException("FluidSynth was not able to set " + name + " to " + val + ".");
 			}
 		}
@@ -93,7 +93,7 @@ namespace FluidSynth
 			CheckDisposed();
 			// The value starts at 0, but a failed read throws, so that 0 is never returned.
 			double val = 0;
-			if (fluid_settings_getnum(self, name, out val) == 0) {
+			if (fluid_settings_getnum(self, name, out val) == -1) {
 				throw new ArgumentException("The value " + name + " doesn't exist.");
 			}
 			return val;
@@ -102,7 +102,7 @@ namespace FluidSynth
 		internal void SetInt(string name, int val)
 		{
 			CheckDisposed();
-			if (fluid_settings_setint(self, name, val) == 0) {
+			if (fluid_settings_setint(self, name, val) == -1) {
 				throw new FluidSynthException("FluidSynth was not able to set " + name + " to " + val + ".");
 			}
 		}
@@ -113,7 +113,7 @@ namespace FluidSynth
 			// val is passed by ref and must be initialised; it is returned only if the native read
 			// succeeds.
 			int val = 0;
-			if (fluid_settings_getint(self, name, ref val) == 0) {
+			if (fluid_settings_getint(self, name, ref val) == -1) {
 				throw new ArgumentException("The value " + name + " doesn't exist.");
 			}
 			return val;

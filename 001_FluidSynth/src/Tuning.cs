@@ -12,17 +12,9 @@ namespace FluidSynth
 	/// </summary>
 	public class Tuning
 	{
-		//fluid_synth_create_key_tuning
-		[DllImport("fluidsynth")]
-		static extern int fluid_synth_create_key_tuning(IntPtr synth, int bank, int prog, [In] string name, [In] double[] pitch);
-	
 		//fluid_synth_activate_key_tuning
 		[DllImport("fluidsynth")]
 		static extern int fluid_synth_activate_key_tuning(IntPtr synth, int bank, int prog, [In] string name, [In] double[] pitch, int apply);
-	
-		//fluid_synth_create_octave_tuning
-		[DllImport("fluidsynth")]
-		static extern int fluid_synth_create_octave_tuning(IntPtr synth, int bank, int prog, [In] string name, [In] double[] pitch);
 	
 		//fluid_synth_activate_octave_tuning
 		[DllImport("fluidsynth")]
@@ -32,17 +24,9 @@ namespace FluidSynth
 		[DllImport("fluidsynth")]
 		static extern int fluid_synth_tune_notes(IntPtr synth, int bank, int prog, int len, [In] int[] keys, [In] double[] pitch, int apply);
 	
-		//fluid_synth_select_tuning
-		[DllImport("fluidsynth")]
-		static extern int fluid_synth_select_tuning(IntPtr synth, int chan, int bank, int prog);
-	
 		//fluid_synth_activate_tuning
 		[DllImport("fluidsynth")]
 		static extern int fluid_synth_activate_tuning(IntPtr synth, int chan, int bank, int prog, int apply);
-	
-		//fluid_synth_reset_tuning
-		[DllImport("fluidsynth")]
-		static extern int fluid_synth_reset_tuning(IntPtr synth, int chan);
 	
 		//fluid_synth_deactivate_tuning
 		[DllImport("fluidsynth")]
@@ -76,7 +60,7 @@ namespace FluidSynth
 					throw new ArgumentException("pitch has to have 128 elements.");
 			}
 			// Only -1 counts as failure here; any other result is treated as success.
-			if (fluid_synth_create_key_tuning(synth.self, bank, preset, name, pitch) == -1)
+			if (fluid_synth_activate_key_tuning(synth.self, bank, preset, name, pitch, 0) == -1)
 				throw new FluidSynthException(synth.GetLastError());
 		}
 
@@ -98,7 +82,7 @@ namespace FluidSynth
 				if (pitch.Length != 12)
 					throw new ArgumentException("pitch has to have 12 elements.");
 			}
-			if (fluid_synth_create_octave_tuning(synth.self, bank, preset, name, pitch) == -1)
+			if (fluid_synth_activate_octave_tuning(synth.self, bank, preset, name, pitch, 0) == -1)
 				throw new FluidSynthException(synth.GetLastError());
 		}
 
@@ -129,7 +113,7 @@ namespace FluidSynth
 
 		public void SelectTuning(int channel, int bank, int preset)
 		{
-			if (fluid_synth_select_tuning(synth.self, channel, bank, preset) == -1)
+			if (fluid_synth_activate_tuning(synth.self, channel, bank, preset, 0) == -1)
 				throw new FluidSynthException(synth.GetLastError());
 		}
 
@@ -141,7 +125,7 @@ namespace FluidSynth
 
 		public void ResetTuning(int channel)
 		{
-			if (fluid_synth_reset_tuning(synth.self, channel) == -1)
+			if (fluid_synth_deactivate_tuning(synth.self, channel, 0) == -1)
 				throw new FluidSynthException(synth.GetLastError());
 		}
 

@@ -22,7 +22,7 @@ namespace FluidSynth
 		[DllImport("fluidsynth")]
 		extern static int fluid_settings_is_realtime (IntPtr settings, [In] string name);
 		[DllImport("fluidsynth")]
-		extern static System.Int32 fluid_settings_get_hints (IntPtr settings, [In] string name);
+		extern static System.Int32 fluid_settings_get_hints (IntPtr settings, [In] string name, out int val);
 		[DllImport("fluidsynth")]
 		extern static void fluid_settings_foreach (IntPtr settings, IntPtr data, [MarshalAs(UnmanagedType.FunctionPtr)] fluid_settings_foreach_t func);
 
@@ -105,7 +105,7 @@ namespace FluidSynth
 		/// </value>
 		public SettingHint Hints
 		{
-			get {return (SettingHint)fluid_settings_get_hints(ReferenceSettings.self, name);}
+			get {fluid_settings_get_hints(ReferenceSettings.self, name, out int val); return (SettingHint)val;}
 		}
 
 		/// <summary>
@@ -145,12 +145,12 @@ namespace FluidSynth
 		/// </summary>
 		/// <value>The default value.</value>
 		[DllImport("fluidsynth")]
-		extern static IntPtr fluid_settings_getstr_default (IntPtr settings, [In] string name);
+		extern static int fluid_settings_getstr_default (IntPtr settings, [In] string name, out IntPtr def);
 
 		public string Default
 		{
 			get { 
-				IntPtr name = fluid_settings_getstr_default(ReferenceSettings.self, this.name);
+				fluid_settings_getstr_default(ReferenceSettings.self, this.name, out IntPtr name);
 				return Marshal.PtrToStringAnsi(name);
 			}
 		}
@@ -216,12 +216,13 @@ namespace FluidSynth
 		/// </summary>
 		/// <value>The default value.</value>
 		[DllImport("fluidsynth")]
-		extern static double fluid_settings_getnum_default (IntPtr settings, [In] string name);
+		extern static int fluid_settings_getnum_default (IntPtr settings, [In] string name, out double val);
 
 		public double Default
 		{
 			get { 
-				return fluid_settings_getnum_default(ReferenceSettings.self, name);
+				fluid_settings_getnum_default(ReferenceSettings.self, name, out double val);
+				return val;
 			}
 		}
 
@@ -271,12 +272,13 @@ namespace FluidSynth
 		/// </summary>
 		/// <value>The default value.</value>
 		[DllImport("fluidsynth")]
-		extern static int fluid_settings_getint_default (IntPtr settings, [In] string name);
+		extern static int fluid_settings_getint_default (IntPtr settings, [In] string name, out int val);
 
 		public int Default
 		{
 			get { 
-				return fluid_settings_getint_default(ReferenceSettings.self, name);
+				fluid_settings_getint_default(ReferenceSettings.self, name, out int val);
+				return val;
 			}
 		}
 
@@ -327,14 +329,15 @@ namespace FluidSynth
 		/// </summary>
 		/// <value>The default value.</value>
 		[DllImport("fluidsynth")]
-		extern static int fluid_settings_getint_default (IntPtr settings, [In] string name);
+		extern static int fluid_settings_getint_default (IntPtr settings, [In] string name, out int val);
 
 		public bool Default
 		{
 			get { 
 				// Boolean settings are stored as native integers, and only the value 1 counts as
 				// true.
-				return fluid_settings_getint_default(ReferenceSettings.self, name) == 1;
+				fluid_settings_getint_default(ReferenceSettings.self, name, out int val);
+				return val == 1;
 			}
 		}
 

@@ -52,10 +52,11 @@ namespace FluidSynth.Event
 			ReverbSend,
 			ChorusSend,
 			Timer,
-			AnyControlChange,
 			ChannelPressure,
+			KeyPressure,
 			SystemReset,
 			Unregistering,
+			Scale,
 			LastEvent
 		}
 
@@ -110,7 +111,7 @@ namespace FluidSynth.Event
 
 		/// <summary>
 		/// Builds the matching wrapper for a native event pointer, based on its native type. Timer,
-		/// AnyControlChange, LastEvent and any unknown value return null. When that happens, no
+		/// KeyPressure, Scale, LastEvent and any unknown value return null. When that happens, no
 		/// wrapper owns the pointer.
 		/// </summary>
 		internal static SequencerEvent NewEvent(IntPtr evt){
