@@ -6,7 +6,7 @@ namespace FluidSynth
 {
 	/// <summary>
 	/// Owns one native sequencer, which plays the events sent to it on the synthesizer registered
-	/// as its destination. Ticks are milliseconds.
+	/// as its destination. Ticks are milliseconds of audio rendered by that synth.
 	/// </summary>
 	public class Sequencer : DisposableClass
 	{
@@ -39,9 +39,14 @@ namespace FluidSynth
 		[DllImport("fluidsynth")]
 		internal static extern int fluid_sequencer_add_midi_event_to_buffer(IntPtr data, IntPtr evt);
 
+		/// <summary>
+		/// Since libfluidsynth 2.2 nothing plays the queue of a sequencer on the system timer, so the
+		/// native sequencer always follows the sample timer of the registered synth, whose audio
+		/// driver plays the queue as it renders; useSystemTimer is not passed on.
+		/// </summary>
 		public Sequencer(bool useSystemTimer)
 		{
-			self = new_fluid_sequencer2(useSystemTimer ? 1 : 0);
+			self = new_fluid_sequencer2(0);
 		}
 
 		protected override void Dispose(bool disposeManaged)
