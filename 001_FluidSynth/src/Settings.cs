@@ -318,8 +318,8 @@ namespace FluidSynth
 
 		const string audioDriver = "audio.driver";
 		/// <summary>
-		/// Driver names are passed through unchecked; an unknown name fails in SetStr with a
-		/// FluidSynthException.
+		/// Driver names are passed through unchecked; the native side accepts an unknown name here
+		/// and only fails to create that driver when a Synthesizer is made.
 		/// </summary>
 		[StringSetting(audioDriver)]
 		public string AudioDriver {
