@@ -7,7 +7,6 @@ using System.Windows;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using PrinoZa.Base;
-using PrinoZa.Graphics;
 using IntervalTreeLib;
 
 

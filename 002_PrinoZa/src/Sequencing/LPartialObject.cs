@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrinoZa.Interfaces.ListView;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
