@@ -26,7 +26,7 @@ namespace PrinoZa.Conversion {
 			case "Toub.Sound.Midi.NoteOff":
 				result = noteOff (me, channelMap);
 				break;
-			case "Toub.Sound.Midi.AfterTouch":
+			case "Toub.Sound.Midi.Aftertouch":
 				result = afterTouch (me);
 				break;
 			case "Toub.Sound.Midi.Controller":
@@ -203,9 +203,9 @@ namespace PrinoZa.Conversion {
 
 		private static SequencerEvent pitchWheel (MidiEvent me, Dictionary<int, int> channelMap) {
 			PitchWheel pe = me as PitchWheel;
-			// UpperBits goes in as First (low bits) and LowerBits as Second (high bits), so this
-			// call's argument order decides which byte lands on top.
-			return new FluidSynth.Event.PitchBendEvent (channelMap[pe.Channel], CombineBytes ((char)pe.UpperBits, (char)pe.LowerBits));
+			// LowerBits goes in as First (low bits) and UpperBits as Second (high bits), giving
+			// fluidsynth's 14-bit bend value.
+			return new FluidSynth.Event.PitchBendEvent (channelMap[pe.Channel], CombineBytes ((char)pe.LowerBits, (char)pe.UpperBits));
 		}
 
 		private static SequencerEvent programChange (MidiEvent me, Dictionary<int, int> channelMap) {

@@ -11,16 +11,17 @@ namespace PrinoZa.Conversion
     public class MidiToXML
     {
         /// <summary>
-        /// Takes the file name after the last backslash and drops its last four characters as an
-        /// extension. For example, "C:\songs\tune.mid" gives "tune". With no backslash, LastIndexOf
-        /// returns -1, so start is 0 and the whole string is used. A name shorter than four
-        /// characters after the backslash makes Substring throw ArgumentOutOfRangeException.
+        /// Takes the file name after the last backslash or slash and drops its last four characters
+        /// as an extension. For example, "C:\songs\tune.mid" and "/songs/tune.mid" give "tune". With
+        /// no separator, LastIndexOfAny returns -1, so start is 0 and the whole string is used. A name
+        /// shorter than four characters after the separator makes Substring throw
+        /// ArgumentOutOfRangeException.
         /// </summary>
         public static string midiNameFromSource(string sourceFile)
         {
-            // Adding 1 skips the backslash itself. It also turns the "not found" result of -1 into
+            // Adding 1 skips the separator itself. It also turns the "not found" result of -1 into
             // index 0.
-            int start = sourceFile.LastIndexOf('\\') + 1;
+            int start = sourceFile.LastIndexOfAny(new[] { '\\', '/' }) + 1;
             return sourceFile.Substring(start, sourceFile.Length - start - 4);
         }
         #region "xml to format files"
@@ -70,9 +71,9 @@ namespace PrinoZa.Conversion
         }
 
         /// <summary>
-        /// The placeholder only needs to be non-null so toFromXML has a runtime type to switch on.
-        /// With createClass true, the chosen handler assigns a new event through the ref parameter
-        /// and this returns it.
+        /// The placeholder is only a non-null start value; with createClass true, toFromXML picks
+        /// the handler by the element's type attribute, and that handler assigns a new event
+        /// through the ref parameter, which this returns.
         /// </summary>
         private static MidiEvent eventFromElement(XElement cElement)
         {
@@ -611,16 +612,16 @@ namespace PrinoZa.Conversion
 
 
         /// <summary>
-        /// Picks the handler by the runtime type of me, not by any type attribute in the element.
-        /// createClass true builds a new event from the element's attributes, and false adds me's
-        /// values to the element as attributes.
+        /// Picks the handler by the element's type attribute when reading, and by the runtime type
+        /// of me when writing. createClass true builds a new event from the element's attributes,
+        /// and false adds me's values to the element as attributes.
         /// </summary>
         private static void toFromXML(XElement cElement, ref MidiEvent me, bool createClass)
         {
 
             string type = "";
             
-            type = me.GetType().ToString();
+            type = createClass ? cElement.Attribute("type").Value : me.GetType().ToString();
 
             switch (type)
             {
@@ -775,10 +776,10 @@ namespace PrinoZa.Conversion
         {
             if (createMidiEvent)
             {
-                // byte.Parse needs the attribute to hold digits from 0 to 255.
+                // Key and Tonality are written as enum names, so they are parsed back by name.
                 me = new KeySignature(long.Parse(e.Attribute("DeltaTime").Value),
-                                                byte.Parse(e.Attribute("Key").Value),
-                                                byte.Parse(e.Attribute("Tonality").Value));
+                                                (Key)Enum.Parse(typeof(Key), e.Attribute("Key").Value),
+                                                (Tonality)Enum.Parse(typeof(Tonality), e.Attribute("Tonality").Value));
             }
             else
             {
