@@ -448,7 +448,7 @@ namespace PrinoZa.Playback
         #endregion
         /// <summary>
         /// Builds one track per output port from every loaded library except the base track.
-        /// Remapped channels are packed 17 per port: channel 20 gives port 1 and channel 3 on that
+        /// Remapped channels are packed 16 per port: channel 20 gives port 1 and channel 4 on that
         /// port. Returns null when nothing is loaded or when any library fails to convert.
         /// </summary>
         public static MidiSequence SequenceFromLoadedTracks(List<MidiTrack> startingTracks, int format, int division,
@@ -475,9 +475,10 @@ namespace PrinoZa.Playback
             else
             {
                 tint = new TempoIntervalTree();
-                // With no base track, one tempo interval covers the whole range; division / 600000
-                // is integer division, so it is zero for any division below 600000.
-                tint.AddInterval(new IntervalTreeLib.Interval<double, double>(0, 1000.0 * 1000 * 1000 * 200, (double)(division / 600000)));
+                // With no base track, one tempo interval covers the whole range. Like the base-track
+                // tree it holds ms per tick, at the MIDI default tempo of 500000 us per quarter,
+                // which the exported file plays at since it carries no Tempo event.
+                tint.AddInterval(new IntervalTreeLib.Interval<double, double>(0, 1000.0 * 1000 * 1000 * 200, 500000.0 / division / 1000));
             }
 
             Dictionary<BaseLibraryObject, List<EventIntervalList>> tempLoadedEventList = new Dictionary<BaseLibraryObject, List<EventIntervalList>>();
@@ -497,9 +498,9 @@ namespace PrinoZa.Playback
                     {
                         var tchanRemapping = remappingChannels[evl.UniqueKey];
 
-                        // The library's port is chosen from its highest remapped channel, 17
+                        // The library's port is chosen from its highest remapped channel, 16
                         // channels per port.
-                        var numDevices = tchanRemapping.Values.Max(x => x) / 17;
+                        var numDevices = tchanRemapping.Values.Max(x => x) / 16;
                         if (!melDict.ContainsKey(numDevices))
                         {
                             mel = new MidiEventList();
@@ -544,7 +545,8 @@ namespace PrinoZa.Playback
 
 
                                 int chan = remapMidiEventChannel(me, tchanRemapping);
-                                var device = chan / 17;
+                                var device = chan / 16;
+                                if (!melDict.ContainsKey(device)) melDict.Add(device, new MidiEventList());
                                 mel = melDict[device];
 
                                 me.DeltaTime = deltaTime;
@@ -568,7 +570,8 @@ namespace PrinoZa.Playback
                                     me = intProcessed.Data.BeginEventInterval.Data.Clone();
 
                                     var chan = remapMidiEventChannel(me, tchanRemapping);
-                                    var device = chan / 17;
+                                    var device = chan / 16;
+                                    if (!melDict.ContainsKey(device)) melDict.Add(device, new MidiEventList());
                                     mel = melDict[device];
                                     mel.AddInterval(new IntervalTreeLib.Interval<MidiEvent, double>(intProcessed.Data.BeginEventStart,
                                         intProcessed.Data.BeginEventEnd, me));
@@ -622,7 +625,7 @@ namespace PrinoZa.Playback
             return ms;
         }
         /// <summary>
-        /// Sets the event's channel to its remapped value modulo 17 and returns the full remapped
+        /// Sets the event's channel to its remapped value modulo 16 and returns the full remapped
         /// value so the caller can work out the port. Returns -1 for events without a Channel
         /// property, which the caller then uses as a port index.
         /// </summary>
@@ -638,7 +641,7 @@ namespace PrinoZa.Playback
                 {
                     // A channel missing from the remap throws KeyNotFoundException, which is shown
                     // to the user and rethrown.
-                    pi.SetValue(clone, (Byte)(remap[testValue] % 17), null);
+                    pi.SetValue(clone, (Byte)(remap[testValue] % 16), null);
                     return remap[testValue];
                 }
                 catch (Exception ex)

@@ -65,11 +65,10 @@ namespace PrinoZa.Playback {
         delegate double DoubleRetHandler();
 
         /// <summary>
-        /// Silences MIDI channels 0-15 only; channels above 15 from the remap keep sounding until
-        /// their note-off arrives.
+        /// Silences every MIDI channel the player addresses, the remapped ones above 15 included.
         /// </summary>
         public void pauseSound() {
-            for (int i = 0; i < 16; ++i)
+            for (int i = 0; i < MasterMidiPlayer.MaxChannelCount; ++i)
                 masterSequencer.SilenceNotes(i);
             // Accumulates elapsed ticks; for example started at tick 5000 with lastPlayedTime 200
             // and paused at tick 6500 gives 1700.
@@ -177,9 +176,9 @@ namespace PrinoZa.Playback {
                     newChannel = -1;
                     evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, notes.Data.BeginEventInterval.Data, channelRemap[evl.UniqueKey], out newChannel);
                     if (evt != null) {
-                        // Non-voice events are sent even when before the play position; if the
-                        // difference is negative the uint cast wraps to a very large delay.
-                        masterSequencer.SendAt(evt, (uint)(notes.Start - lastPlayedTime), false, true);
+                        // Non-voice events are sent even when before the play position; those go out
+                        // at once.
+                        masterSequencer.SendAt(evt, (uint)Math.Max(0, notes.Start - playforward), false, true);
                     }
                     list.Add(notes);
                 }
