@@ -25,19 +25,27 @@ namespace PrinoZa.Tests
             using (XmlWriter writer = XmlWriter.Create(text))
             {
                 writer.WriteStartElement("LibraryManager");
+                new BaseLibraryObject { UniqueKey = 3 }.WriteXml(writer);
                 library.WriteXml(writer);
                 writer.WriteElementString("After", "x");
                 writer.WriteEndElement();
             }
 
+            var empty = new BaseLibraryObject();
             var back = new BaseLibraryObject();
             back.Add(new LPartialObject());
             using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
             {
+                // Read as LibraryManager does: each library leaves the reader on its own end.
+                reader.ReadToFollowing("LibraryObject");
+                empty.ReadXml(reader);
                 reader.ReadToFollowing("LibraryObject");
                 back.ReadXml(reader);
                 Assert.True(reader.ReadToFollowing("After"));
             }
+
+            Assert.Equal(3, empty.UniqueKey);
+            Assert.Empty(empty.Objects);
 
             Assert.Equal(7, back.UniqueKey);
             Assert.Equal(0.5, back.LibraryVolume);
