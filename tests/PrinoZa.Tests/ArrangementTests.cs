@@ -22,14 +22,17 @@ namespace PrinoZa.Tests
             library.LibraryVolume = 0.5;
 
             var text = new StringWriter();
-            using (XmlWriter writer = XmlWriter.Create(text))
+            TestSong.InCommaCulture(() =>
             {
-                writer.WriteStartElement("LibraryManager");
-                new BaseLibraryObject { UniqueKey = 3 }.WriteXml(writer);
-                library.WriteXml(writer);
-                writer.WriteElementString("After", "x");
-                writer.WriteEndElement();
-            }
+                using (XmlWriter writer = XmlWriter.Create(text))
+                {
+                    writer.WriteStartElement("LibraryManager");
+                    new BaseLibraryObject { UniqueKey = 3 }.WriteXml(writer);
+                    library.WriteXml(writer);
+                    writer.WriteElementString("After", "x");
+                    writer.WriteEndElement();
+                }
+            });
 
             var empty = new BaseLibraryObject();
             var back = new BaseLibraryObject();

@@ -64,6 +64,18 @@ namespace PrinoZa.Tests
         }
 
         /// <summary>
+        /// Runs the action under a culture that writes decimal commas, as on a German system.
+        /// </summary>
+        public static void InCommaCulture(Action action)
+        {
+            var thread = System.Threading.Thread.CurrentThread;
+            var old = thread.CurrentCulture;
+            thread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { action(); }
+            finally { thread.CurrentCulture = old; }
+        }
+
+        /// <summary>
         /// Type and every public property of an event, to compare events field by field.
         /// </summary>
         public static string Describe(MidiEvent e)

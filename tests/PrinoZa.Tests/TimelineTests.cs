@@ -53,7 +53,7 @@ namespace PrinoZa.Tests
         [Fact]
         public void TempoMapAnswersLookupsAndSurvivesXml()
         {
-            TempoIntervalTree tempos = Tempos(MidiSequence.Import(TestSong.Write()), 1920);
+            TempoIntervalTree tempos = Tempos(MidiSequence.Import(TestSong.Write()), 1920.5);
 
             Assert.Equal(500000, tempos.Get(100, StubMode.Est)[0]);
             Assert.Equal(250000, tempos.Get(1000, StubMode.Est)[0]);
@@ -64,12 +64,15 @@ namespace PrinoZa.Tests
             Assert.Equal(480, shortened.MidiDivision);
 
             var text = new StringWriter();
-            using (XmlWriter writer = XmlWriter.Create(text))
+            TestSong.InCommaCulture(() =>
             {
-                writer.WriteStartElement("TempoMap");
-                tempos.WriteXml(writer);
-                writer.WriteEndElement();
-            }
+                using (XmlWriter writer = XmlWriter.Create(text))
+                {
+                    writer.WriteStartElement("TempoMap");
+                    tempos.WriteXml(writer);
+                    writer.WriteEndElement();
+                }
+            });
             var back = new TempoIntervalTree();
             using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
             {
@@ -77,7 +80,7 @@ namespace PrinoZa.Tests
                 back.ReadXml(reader);
             }
             Assert.Equal(480, back.MidiDivision);
-            Assert.Equal(1920, back.SongLength);
+            Assert.Equal(1920.5, back.SongLength);
             Assert.Equal(tempos.Intervals.Select(x => new[] { x.Start, x.End, x.Data }), back.Intervals.Select(x => new[] { x.Start, x.End, x.Data }));
         }
 

@@ -26,8 +26,8 @@ namespace PrinoZa.IntervalTrees
         /// </summary>
         public override void WriteXml(XmlWriter writer)
         {
-            writer.WriteAttributeString("MidiDivision", MidiDivision.ToString());
-            writer.WriteAttributeString("SongLength", SongLength.ToString());
+            writer.WriteAttributeString("MidiDivision", XmlConvert.ToString(MidiDivision));
+            writer.WriteAttributeString("SongLength", XmlConvert.ToString(SongLength));
             base.WriteXml(writer);
         }
 

@@ -279,7 +279,7 @@ namespace PrinoZa.Sequencing
         {
             writer.WriteStartElement("LibraryObject");
             writer.WriteAttributeString("UniqueKey", UniqueKey.ToString());
-            writer.WriteAttributeString("LibraryVolume", LibraryVolume.ToString());
+            writer.WriteAttributeString("LibraryVolume", XmlConvert.ToString(LibraryVolume));
             foreach (LPartialObject plo in libraryDataList)
                 plo.WriteXml(writer);
             writer.WriteEndElement();

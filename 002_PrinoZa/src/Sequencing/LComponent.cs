@@ -257,9 +257,9 @@ namespace PrinoZa.Sequencing
         public void WriteXml(System.Xml.XmlWriter writer)
         {
             writer.WriteStartElement("LComponent");
-            writer.WriteAttributeString("ComponentOffset", ComponentOffset.ToString());
-            writer.WriteAttributeString("StartTime", StartTime.ToString());
-            writer.WriteAttributeString("EndTime", EndTime.ToString());
+            writer.WriteAttributeString("ComponentOffset", XmlConvert.ToString(ComponentOffset));
+            writer.WriteAttributeString("StartTime", XmlConvert.ToString(StartTime));
+            writer.WriteAttributeString("EndTime", XmlConvert.ToString(EndTime));
             // Keys are joined with a trailing comma, e.g. "3,5,"; ReadXml drops the empty pieces.
             string s = "";
 

@@ -205,7 +205,7 @@ namespace PrinoZa.Sequencing
         {
             writer.WriteStartElement("LPartialObject");
             {
-                writer.WriteAttributeString("PartialOffset", PartialOffset.ToString());
+                writer.WriteAttributeString("PartialOffset", XmlConvert.ToString(PartialOffset));
                 writer.WriteAttributeString("ComponentDataType", ComponentDataType.ToString());
                 writer.WriteAttributeString("DataTypeIdentifier", DataTypeIdentifier);
 
