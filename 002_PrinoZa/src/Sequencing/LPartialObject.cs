@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrinoZa.Interfaces.ListView;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -206,7 +205,7 @@ namespace PrinoZa.Sequencing
         {
             writer.WriteStartElement("LPartialObject");
             {
-                writer.WriteAttributeString("PartialOffset", PartialOffset.ToString());
+                writer.WriteAttributeString("PartialOffset", XmlConvert.ToString(PartialOffset));
                 writer.WriteAttributeString("ComponentDataType", ComponentDataType.ToString());
                 writer.WriteAttributeString("DataTypeIdentifier", DataTypeIdentifier);
 
