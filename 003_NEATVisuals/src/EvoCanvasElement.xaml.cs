@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.MasterManagers;
-using NEAT.Assistants;
 using System.Windows.Threading;
 using NEAT.MasterManagers;
 using PrinoZa.Sequencing;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Media.Animation;
 
 using MaestroLibrary;
-using MaestroLibrary.BasicMidi;
 using NEAT.MasterManagers;
 using PrinoZa;
 using PrinoZa.Base;
@@ -16,7 +15,6 @@ using PrinoZa.Sequencing;
 using MaestroLibrary.MasterManagers;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.TimelessData;
-using NEAT.TimeVersions;
 using PrinoZa.Playback;
 using PrinoZa.Interfaces;
 
@@ -121,7 +119,7 @@ namespace NEATVisuals {
 		/// </summary>
 		public LibraryDisplayPanel () {
 
-			NetworkDisplayType = GenotypeNetworkType.Note_Off;
+			NetworkDisplayType = GenotypeNetworkType.Pitch;
 
 			setColors ();
 

@@ -1,5 +1,5 @@
 using NEAT.Genetics;
-using QuickGraph;
+using QuikGraph;
 
 namespace NEATVisuals
 {

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using QuickGraph;
+using QuikGraph;
 using GraphSharp.Controls;
 using NEAT.Genetics;
-using GraphSharp.Common;
 
 namespace NEATVisuals
 {

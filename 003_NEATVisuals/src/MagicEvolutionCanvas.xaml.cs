@@ -164,7 +164,7 @@ namespace NEATVisuals
                 eve.SetBinding(Canvas.WidthProperty, b);
 
                 //make sure our notes are ready
-                l.NotesToDisplay(GenotypeNetworkType.Timeless, 0.0, l.TotalObjectTime, null);
+                l.NotesToDisplay(GenotypeNetworkType.Pitch, 0.0, l.TotalObjectTime, null);
 
                 //set library object
                 eve.LibraryObject = l;

@@ -2,15 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using NEAT.Sequencing;
 using PrinoZa.Sequencing;
 using PrinoZa.Playback;
 using PrinoZa.Base;
 using PrinoZa;
 using System.Windows.Input;
-using GraphSharp.Controls;
-using Zoom;
-using MidiLibrary.MusicalInfo.Spectral;
 using MidiLibrary;
 using MaestroLibrary.Sequencing;
 using PrinoZa.Midi;
@@ -78,7 +74,7 @@ namespace NEATVisuals
             this.endTime = endTime;
             originalComponent = libraryComponent;
             pitchRhythmHolder = displayClone;
-            libFilter = LibraryFilter.CreateKeyFilter(new IntList { pitchKey, rhythmKey }, FilterType.MatchOnlyRelevant);
+            libFilter = LibraryFilter.CreateKeyFilter(new IntList { pitchKey, rhythmKey }, FilterType.Normal);
             
             
 
@@ -123,9 +119,9 @@ namespace NEATVisuals
         private void NewTick_MouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (isPitch)
-                LibraryDisplay.NetworkDisplayType = GenotypeNetworkType.PitchVector;
+                LibraryDisplay.NetworkDisplayType = GenotypeNetworkType.Pitch;
             else
-                LibraryDisplay.NetworkDisplayType = GenotypeNetworkType.RhythmVector;
+                LibraryDisplay.NetworkDisplayType = GenotypeNetworkType.Rhythm;
             isPitch = !isPitch;
             // Changing the display type can reset the visible range, so the timeline is moved back
             // to the last known song position.

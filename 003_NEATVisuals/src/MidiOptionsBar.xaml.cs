@@ -12,18 +12,11 @@ namespace NEATVisuals
     using System.Windows.Input;
     using System.Windows.Shapes;
     using System.Windows.Threading;
-    using PrinoZa.Mathematics;
     using PrinoZa.Conversion;
     using PrinoZa.Sequencing;
-    using PrinoZa.Settings;
     using PrinoZa.Playback;
 using MaestroLibrary.MasterManagers;
 
-    
-    /// <summary>
-    /// The list passed is the bar's own muted list, not a copy.
-    /// </summary>
-    public delegate void ListStringDelegate(List<string> muted);
 
     public partial class MidiOptionsBar : UserControl
     {

@@ -5,8 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using GraphSharp.Controls;
-using QuickGraph;
 using MaestroLibrary.MasterManagers;
 using NEAT.Genetics;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.Linq;
 using NEAT;
 using PrinoZa;
 using MaestroLibrary.FunctionEvaluation;
-using MaestroLibrary.CalcParsing;
 using Toub.Sound.Midi;
 using MidiLibrary.MusicalInfo;
 using IntervalTreeLib;
@@ -46,7 +45,7 @@ namespace NEATVisuals
             // A zero tick range makes the proportions infinite or NaN, so tickEnd must exceed
             // tickStart.
             double tickRange = tickEnd - tickStart;
-            ShowNoteText = (gnt == GenotypeNetworkType.MELODY_NN); //whether or not to show the note text, based on the network type
+            ShowNoteText = (gnt == GenotypeNetworkType.Pitch); //whether or not to show the note text, based on the network type
 
             //start and end based on the proportions within the tick range
             double startProportion = noteEvent.Start - tickStart;

@@ -7,7 +7,6 @@ namespace NEATVisuals
     using System.Windows.Media;
     using System.Windows;
     using System.Collections.Generic;
-    using NEAT.Genotypes;
     using MaestroLibrary.Settings;
     using System.Windows.Media.Effects;
     using System.Windows.Media.Animation;
@@ -116,7 +115,7 @@ namespace NEATVisuals
                 GenotypeNetworkType gType = MasterDataManager.SharedDataManager.getDataFromKey(sourceIntervals.UniqueKey).NetworkType;
                 bool smallNotes = gType == GenotypeNetworkType.Rhythm;
 
-                var nonSilences = sourceIntervals.Intervals.Where(x => x.Data.NoteType == NoteType.Note);
+                var nonSilences = sourceIntervals.Intervals.Where(x => x.Data.NoteType == NoteType.Voice);
 
                 // A list with no note ending at or after tickStart still keeps its empty slot, but
                 // nothing is drawn for it.

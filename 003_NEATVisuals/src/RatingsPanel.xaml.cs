@@ -268,8 +268,6 @@ namespace NEATVisuals
             }
         }
 
-        public delegate void ViewDelegate (UIElement sender, int genotypeKey);
-
         public event ViewDelegate NetworkView;
 
 

@@ -6,17 +6,11 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 
 using IntervalTreeLib;
-using GraphSharp.Controls;
-using QuickGraph;
 
 using NEAT;
 using PrinoZa;
 using MaestroLibrary;
-using MaestroLibrary.ResultTracking;
-using PrinoZa.GUI;
 using Toub.Sound.Midi;
-using MidiLibrary.Exporting;
-using MidiLibrary.Importing;
 using MaestroLibrary.Sequencing;
 
 namespace NEATVisuals

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 
 using MaestroLibrary;
-using MaestroLibrary.BasicMidi;
 using NEAT.MasterManagers;
 using PrinoZa;
 using PrinoZa.MasterManagers;
@@ -19,7 +18,6 @@ using MaestroLibrary.MidiImport;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.Settings;
 using MaestroLibrary.TimelessData;
-using NEAT.TimeVersions;
 using PrinoZa.Playback;
 
 namespace NEATVisuals {
@@ -94,11 +92,11 @@ namespace NEATVisuals {
 
 			// Calc mins and maxes
 			//--------------------------
-			if (libraryInformation.Objects.Any (x => x.ComponentDataType == DataType.CondensedOutput)) {
+			if (libraryInformation.Objects.Any (x => x.ComponentDataType == DataType.Genetic)) {
 				// Only the first condensed output object's first key decides the instrument range.
 				// MIDI values in 0..127 are scaled to 0..1; for example 60 gives 60/127, about
 				// 0.472.
-				int outKey = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.CondensedOutput).First ().AllKeys.First ();
+				int outKey = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.Genetic).First ().AllKeys.First ();
 				OutputTimelessData dataForRanges = MasterDataManager.SharedDataManager.getDataFromKey (outKey) as OutputTimelessData;
 				string insName = MasterOutputManager.SharedOutputManager.instrumentForEvolution (dataForRanges.SingleEvolutionKey);
 
@@ -109,11 +107,11 @@ namespace NEATVisuals {
 
 			// For midi, also take it from range of midi in the library
 			if (TakeRangeFromSong) {
-				if (libraryInformation.Objects.Any (x => x.ComponentDataType == DataType.MidiData)) {
-					maxInsPitch = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.MidiData)
+				if (libraryInformation.Objects.Any (x => x.ComponentDataType == DataType.Midi)) {
+					maxInsPitch = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.Midi)
 								.Max (x => MaestroManager.SharedDataManager.getMidiTrackData (x.DataTypeIdentifier).DecomposedMidi.MaxNote);
 
-					minInsPitch = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.MidiData)
+					minInsPitch = libraryInformation.Objects.Where (x => x.ComponentDataType == DataType.Midi)
 								.Min (x => MaestroManager.SharedDataManager.getMidiTrackData(x.DataTypeIdentifier).DecomposedMidi.MinNote);
 
 				}

@@ -7,15 +7,10 @@ using System.Windows.Interop;
 using NEAT;
 using PrinoZa;
 using MaestroLibrary;
-using MaestroLibrary.ResultTracking;
-using PrinoZa.GUI;
 using MaestroLibrary.Sequencing;
 using NEATVisuals;
 using IntervalTreeLib;
-using MidiLibrary.Exporting;
-using MidiLibrary.Importing;
 using Toub.Sound.Midi;
-using QuickGraph;
 using CalcEngine;
 
 namespace NEATVisuals

@@ -9,7 +9,6 @@ using PrinoZa.Sequencing;
 using PrinoZa.Playback;
 using PrinoZa.Base;
 using MaestroLibrary.Sequencing;
-using MaestroDesigner;
 using System.Threading;
 using System.Collections.Specialized;
 
