@@ -334,6 +334,13 @@ namespace NEATVisuals {
 		}
 
 		/// <summary>
+		/// Moves the window to each start tick the AnimatedStartTick animation passes through.
+		/// </summary>
+		public void animateMoveStartTick (double startTick) {
+			moveStartingTickAbs (startTick);
+		}
+
+		/// <summary>
 		/// Gets or sets a value indicating whether this <see cref="NEATVisuals.LibraryDisplayPanel"/> show what network sees.
 		/// </summary>
 		/// <value><c>true</c> if show what network sees; otherwise, <c>false</c>.</value>
