@@ -74,7 +74,7 @@ namespace NEATVisuals
             this.endTime = endTime;
             originalComponent = libraryComponent;
             pitchRhythmHolder = displayClone;
-            libFilter = LibraryFilter.CreateKeyFilter(new IntList { pitchKey, rhythmKey }, FilterType.Normal);
+            libFilter = LibraryFilter.CreateKeyFilter(new IntList { pitchKey, rhythmKey }, FilterType.ReverseFilter);
             
             
 
