@@ -40,9 +40,9 @@ namespace NEAT.Mutators {
 			if( innovationManager.ConnectionInnovationList == null ) {
 				throw new GAException( "Innovation list is null." );
 			}
-			// holdEvolution[0] holds tactical genomes and holdEvolution[1] holds strategic ones. A
+			// holdEvolution[0] holds rhythm genomes and holdEvolution[1] holds pitch ones. A
 			// held genome passes through this empty branch untouched.
-			if( ( gn.Type == PrinoZa.GenotypeNetworkType.TACTICAL && holdEvolution[ 0 ] ) || ( gn.Type == PrinoZa.GenotypeNetworkType.STRATEGIC && holdEvolution[ 1 ] ) ) {
+			if( ( gn.Type == PrinoZa.GenotypeNetworkType.Rhythm && holdEvolution[ 0 ] ) || ( gn.Type == PrinoZa.GenotypeNetworkType.Pitch && holdEvolution[ 1 ] ) ) {
 			}
 			else {
 				// Counts picking attempts. Picking stops after 20 tries so a genome with no free
@@ -68,18 +68,21 @@ namespace NEAT.Mutators {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN2 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 					if( rN1.NodeType == NetworkNodeType.Output && rN2.NodeType == NetworkNodeType.Output ) {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN1 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 					else if( rN1.NodeType == NetworkNodeType.Sensor && rN2.NodeType == NetworkNodeType.Sensor ) {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
 							rN2 = gn.GetRandomNodeGene();
+							counter++;
 						}
 					}
 				} while( gn.ConnectionExists( rN1, rN2 ) && _count < 20 );
@@ -87,6 +90,7 @@ namespace NEAT.Mutators {
 					var counter = 0;
 					while( counter < 10 && rN1 == rN2 ) {
 						rN2 = gn.GetRandomNodeGene();
+						counter++;
 					}
 				}
 				// Nothing is added if the last pair already exists or the attempt cap was reached.
