@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Media.Animation;
 
 using MaestroLibrary;
-using MaestroLibrary.BasicMidi;
 using NEAT.MasterManagers;
 using PrinoZa;
 using PrinoZa.Base;
@@ -16,7 +15,6 @@ using PrinoZa.Sequencing;
 using MaestroLibrary.MasterManagers;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.TimelessData;
-using NEAT.TimeVersions;
 using PrinoZa.Playback;
 using PrinoZa.Interfaces;
 
@@ -121,7 +119,7 @@ namespace NEATVisuals {
 		/// </summary>
 		public LibraryDisplayPanel () {
 
-			NetworkDisplayType = GenotypeNetworkType.Note_Off;
+			NetworkDisplayType = GenotypeNetworkType.Pitch;
 
 			setColors ();
 
@@ -333,6 +331,13 @@ namespace NEATVisuals {
 			// No null check here, unlike currentPlayPropertyChangedCallback.
 			libraryDisplay.animateMoveStartTick ((double)e.NewValue);
 
+		}
+
+		/// <summary>
+		/// Moves the window to each start tick the AnimatedStartTick animation passes through.
+		/// </summary>
+		public void animateMoveStartTick (double startTick) {
+			moveStartingTickAbs (startTick);
 		}
 
 		/// <summary>
