@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -179,14 +180,24 @@ namespace NEAT.Tests
             saved.RhythmNetwork.ConnectList[0].Weight = -0.25;
             saved.Fitness = Genotype.LikeFitness;
 
+            // A decimal-comma culture, as on a German desktop.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-                saved.WriteXml(writer);
             Genotype loaded = new Genotype();
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
+            try
             {
-                reader.MoveToContent();
-                loaded.ReadXml(reader);
+                using (XmlWriter writer = XmlWriter.Create(xml))
+                    saved.WriteXml(writer);
+                using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
+                {
+                    reader.MoveToContent();
+                    loaded.ReadXml(reader);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
 
             Assert.Equal(Genotype.LikeFitness, loaded.Fitness);

@@ -2412,7 +2412,7 @@ namespace NEAT.Evolution
             writer.WriteAttributeString("PopulationSize", this.populationSize.ToString());
 
             // A negative best fitness, including the initial double.MinValue, is written as 0.
-            writer.WriteAttributeString("BestFitness", (this.bestFitness < 0 ? 0 : this.bestFitness).ToString());
+            writer.WriteAttributeString("BestFitness", XmlConvert.ToString(this.bestFitness < 0 ? 0 : this.bestFitness));
             writer.WriteAttributeString("UseSpeciation", this.useSpeciation.ToString());
 
             writer.WriteAttributeString("IdealSpeciesCount", this.idealSpeciesCount.ToString());

@@ -305,13 +305,12 @@ namespace NEAT.Genetics
         {
             writer.WriteStartElement("genotype");
             
-            // Numbers are written with the current culture's ToString, and ReadXml parses them
-            // with XML rules, so a culture with a comma decimal separator breaks the round trip
-            // for doubles.
-            writer.WriteAttributeString("Fitness", Fitness.ToString());
+            // Doubles are written with XmlConvert, as ReadXml parses them with XML rules in any
+            // culture.
+            writer.WriteAttributeString("Fitness", XmlConvert.ToString(Fitness));
             writer.WriteAttributeString("maxDepth", MaxNodeDepth.ToString());
             writer.WriteAttributeString("id", genotypeID.ToString());
-            writer.WriteAttributeString("creationTime", elapsedTimeCreating.ToString());
+            writer.WriteAttributeString("creationTime", XmlConvert.ToString(elapsedTimeCreating));
 
             writer.WriteAttributeString("SingleEvoKey", SEvolutionKey.ToString());
             writer.WriteAttributeString("MultiEvoKey", mKey.ToString());
@@ -343,7 +342,7 @@ namespace NEAT.Genetics
                     writer.WriteAttributeString("id", nodeGene.ID.ToString());
                     writer.WriteAttributeString("type", nodeGene.NodeType.ToString());
                     writer.WriteAttributeString("activationType", nodeGene.ActivationType.ToString());
-                    writer.WriteAttributeString("Row", nodeGene.Row.ToString());
+                    writer.WriteAttributeString("Row", XmlConvert.ToString(nodeGene.Row));
                     writer.WriteAttributeString("TimelessID", nodeGene.TimelessID.ToString());
                     writer.WriteAttributeString("pitchNodePurpose", nodeGene.PitchNodePurpose.ToString());
                     writer.WriteEndElement();
@@ -358,7 +357,7 @@ namespace NEAT.Genetics
                     writer.WriteAttributeString("innovationId", connectGene.InnovID.ToString());
                     writer.WriteAttributeString("inputNodeId", connectGene.InNode.ID.ToString());
                     writer.WriteAttributeString("outputNodeId", connectGene.OutNode.ID.ToString());
-                    writer.WriteAttributeString("weight", connectGene.Weight.ToString());
+                    writer.WriteAttributeString("weight", XmlConvert.ToString(connectGene.Weight));
                     writer.WriteAttributeString("enabled", connectGene.IsEnabled.ToString());
                     writer.WriteEndElement();
                 }
