@@ -80,6 +80,8 @@ namespace NEATVisuals
 
         public MagicEvolutionCanvas() {
 			InitializeComponent();
+			MidiInputs.DoneClick = doneMidiHandle;
+			MidiInputs.CancelClick = loseMidiHandle;
 		}
 
         public void setNetworkView(MaestroNetworkView networkView) {
@@ -100,7 +102,7 @@ namespace NEATVisuals
 
             //if another player was bound, deregister before doing stuff
             if (memKey != -1)
-                MasterEvolutionManager.SharedEvolutionManager[memKey][semKey].deregisterGenotypeListCallbacks(
+                MasterEvolutionManager.SharedEvolutionManager[memKey][this.semKey].deregisterGenotypeListCallbacks(
                     new System.Collections.Specialized.NotifyCollectionChangedEventHandler(evolutionChangedEventHandler));
             
             memKey = multiKey;

@@ -251,7 +251,7 @@ using MaestroLibrary.MasterManagers;
         private void Border_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // A null result means no file was picked, and nothing is added.
-            String f = MaestroManager.GetFileDialogue("MIDI Files (*.mid)|*.mid; ", @"C:\Program Files (x86)\MaestroGenesis\Sample MIDIs");
+            String f = MaestroManager.GetFileDialogue("MIDI Files (*.mid)|*.mid; ", App.SongsFolder);
             if (f != null)
             {
                 MaestroManager.SharedDataManager.addMidiTrackData(f);

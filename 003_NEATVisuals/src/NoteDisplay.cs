@@ -84,9 +84,9 @@ namespace NEATVisuals
             }
             else if (!whatNetworkSees && !ShowNoteText)
             { //network does not see note text and determines notes with a *special* or *kind of different* genetic scheme
-                // A negative index still feeds NoteString below; -1 % 12 is -1 in C#, so the
-                // lookup relies on what Notes accepts there.
-                NoteIndex = -1;
+                // The midi note on the same 0..126 scale as above, so NoteString and the index
+                // label both find an entry.
+                NoteIndex = (int)Math.Round(126.0 * noteEvent.Data.Note);
             }
             else
             {
@@ -94,7 +94,7 @@ namespace NEATVisuals
                 // = 4.
                 NoteIndex = (int)Math.Round(127.0 * noteEvent.Data.Note) % 12;
             }
-            // For the first two cases NoteIndex can exceed 11, so the modulo keeps the lookup
+            // For the first three cases NoteIndex can exceed 11, so the modulo keeps the lookup
             // within twelve names.
             NoteString = MusicalKeys.Notes[NoteIndex % 12];
 
