@@ -122,9 +122,13 @@ using MaestroLibrary.MasterManagers;
             }
             else
             {
-                // A non-empty list only adds buttons for new names. Existing entries are kept, and
-                // none are removed here.
+                // A non-empty list adds buttons for new names and drops those of removed tracks.
                 previousCount = fileList.Count;
+                foreach (String gone in optionsAndStrings.Keys.Where(k => !fileList.Any(s => MidiToXML.midiNameFromSource(s) == k)).ToList())
+                {
+                    OptionChildren.Children.Remove(optionsAndStrings[gone]);
+                    optionsAndStrings.Remove(gone);
+                }
                 foreach (String s in fileList)
                 {
                     String xmlName = MidiToXML.midiNameFromSource(s);
