@@ -208,11 +208,11 @@ namespace MaestroLibrary.TimelessData
                 switch (oType)
                 {
                     case OutputType.Pitch:
-                        return GenotypeNetworkType.PitchGenerator;
+                        return GenotypeNetworkType.Pitch;
                     case OutputType.Percussion:
-                        return GenotypeNetworkType.RhythmGenerator;
+                        return GenotypeNetworkType.Rhythm;
                     default:
-                        return GenotypeNetworkType.PitchGenerator;
+                        return GenotypeNetworkType.Pitch;
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace MaestroLibrary.TimelessData
         {
             get
             {
-                HarmonicContentInformation spawSen = MaestroManager.SharedDataManager.sensorsForEvolution(seKey);
+                MaestroLibrary.Sequencing.LibraryObject spawSen = MaestroManager.SharedDataManager.sensorsForEvolution(seKey);
                 return spawSen.TotalObjectTime;
             }
         }
@@ -230,7 +230,7 @@ namespace MaestroLibrary.TimelessData
         {
             get
             {
-                return DataType.Output;
+                return DataType.Genetic;
             }
         }
 
@@ -372,7 +372,7 @@ namespace MaestroLibrary.TimelessData
 
             // The program change is added after the loop, so it keeps time 0 and gets no note
             // shift. It selects the instrument before any note plays.
-            eventsForOutput.AddInterval(new Interval<NoteEvent, double>(0, 0, new NoteEvent() { BeginEventInterval = new Interval<MidiEvent, double>(0, 0, new ProgramChange(0, 0, GeneratorConfiguration.ProgramIndexFromInstrument(instString))), NoteType = NoteType.NoteOn, DataType = DataType.Output }));
+            eventsForOutput.AddInterval(new Interval<NoteEvent, double>(0, 0, new NoteEvent() { BeginEventInterval = new Interval<MidiEvent, double>(0, 0, new ProgramChange(0, 0, GeneratorConfiguration.ProgramIndexFromInstrument(instString))), NoteType = NoteType.NonVoice, DataType = DataType.Genetic }));
 
             List<EventIntervalList> ret = new List<EventIntervalList>() { eventsForOutput };
           
@@ -412,9 +412,9 @@ namespace MaestroLibrary.TimelessData
             if (bks.Count == 0) return null;
 
             // When several notes cover the point, the one that started latest wins.
-            Interval<NoteEvent,double> retInterval = bks.OrderByDescending(x => x.Start).First();
-            // The returned interval is the one stored in the tree, and the key shift is added to
-            // its Note.
+            Interval<NoteEvent,double> stored = bks.OrderByDescending(x => x.Start).First();
+            // The key shift goes on a copy, so the stored note is not shifted again by each query.
+            Interval<NoteEvent,double> retInterval = new Interval<NoteEvent, double>(stored.Start, stored.End, stored.Data.Clone());
             retInterval.Data.Note = retInterval.Data.Note + ((double)shiftAmount / 127.0d);
             return retInterval;
         }
@@ -632,9 +632,9 @@ namespace MaestroLibrary.TimelessData
         {
             switch (type)
             {
-                case GenotypeNetworkType.RhythmGenerator:
+                case GenotypeNetworkType.Rhythm:
                     return GetNodesForRhythmNetwork();
-                case GenotypeNetworkType.PitchGenerator:
+                case GenotypeNetworkType.Pitch:
                     return GetNodesForPitchNetwork();
                 default:
                     return new List<NodeGene>();

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using NEAT.Evolution;
 using PrinoZa;
 using MidiLibrary;
-using MaestroLibrary.ConductorFunctionNode;
 using MaestroLibrary.Sequencing;
 using MaestroLibrary.FunctionEvaluation;
 using PrinoZa.Base;
@@ -18,9 +17,7 @@ using PrinoZa.TimelessData;
 using MaestroLibrary.Settings;
 using NEAT.Networks;
 using MidiLibrary.MusicalInfo;
-using MaestroLibrary.MeasurementNode;
 using MaestroLibrary.TimelessData;
-using NEAT.DefaultActivationFunctions;
 using NEAT.Genetics;
 using System.Windows;
 using System.Windows.Controls;
@@ -220,7 +217,7 @@ namespace NEAT.MasterManagers
                             int generation = reader.ReadContentAsInt();
                             reader.MoveToAttribute("GenotypeListUniqueKey");
                             int pdKey = reader.ReadContentAsInt();
-                            currentPop = new GenotypeList(pdKey);
+                            currentPop = new GenotypeList(pdKey, null);
                             // Duplicate generation numbers in the file make Dictionary.Add throw.
                             geneticHistory.Add(generation, currentPop);
                             break;
@@ -348,12 +345,12 @@ namespace NEAT.MasterManagers
         public Dictionary<int, GenotypeList> AllGenerationHistory => geneticHistory;
 
         /// <summary>
-        /// The clone is stored before fitness is reset, so the history keeps the fitness values of
-        /// that generation.
+        /// The history holds the algorithm's own genotypes, so the ratings given through
+        /// CurrentPopulation are the fitness the next generation is bred from.
         /// </summary>
         public void addGenomesToHistory()
         {
-            geneticHistory.Add(geneticAlgorithm.GenerationNumber, geneticAlgorithm.CurrentPopulation.Clone(memKey, semKey));
+            geneticHistory.Add(geneticAlgorithm.GenerationNumber, geneticAlgorithm.CurrentPopulation.Clone(memKey, semKey, false));
 
             foreach (Genotype geno in geneticAlgorithm.CurrentPopulation)
             {
