@@ -122,9 +122,13 @@ using MaestroLibrary.MasterManagers;
             }
             else
             {
-                // A non-empty list only adds buttons for new names. Existing entries are kept, and
-                // none are removed here.
+                // A non-empty list adds buttons for new names and drops those of removed tracks.
                 previousCount = fileList.Count;
+                foreach (String gone in optionsAndStrings.Keys.Where(k => !fileList.Any(s => MidiToXML.midiNameFromSource(s) == k)).ToList())
+                {
+                    OptionChildren.Children.Remove(optionsAndStrings[gone]);
+                    optionsAndStrings.Remove(gone);
+                }
                 foreach (String s in fileList)
                 {
                     String xmlName = MidiToXML.midiNameFromSource(s);
@@ -244,7 +248,7 @@ using MaestroLibrary.MasterManagers;
         private void Border_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // A null result means no file was picked, and nothing is added.
-            String f = MaestroManager.GetFileDialogue("MIDI Files (*.mid)|*.mid; ", @"C:\Program Files (x86)\MaestroGenesis\Sample MIDIs");
+            String f = MaestroManager.GetFileDialogue("MIDI Files (*.mid)|*.mid; ", App.SongsFolder);
             if (f != null)
             {
                 MaestroManager.SharedDataManager.addMidiTrackData(f);
