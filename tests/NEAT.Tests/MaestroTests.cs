@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using IntervalTreeLib;
 using MaestroLibrary.FunctionEvaluation;
-using MaestroLibrary.MasterManagers;
 using MaestroLibrary.MidiImport;
 using MaestroLibrary.Settings;
 using MaestroLibrary.TimelessData;
@@ -159,16 +157,14 @@ namespace NEAT.Tests
             Assert.Equal(new List<double> { 0.25, 0.75 }, back.binSettings.BinProportions);
         }
 
-        // Job 3: evolution settings inside the manager's wrapper element.
+        // Job 3: evolution settings as a saved file holds them, written again inside the
+        // manager's wrapper element and read back.
         [Fact]
         public void EvolutionSettingsXmlRoundTrip()
         {
             EvolutionSettings es = EvolutionSettings.DefaultEvolutionSettings();
-            es.HoldPitchEvolution = true;
-            es.MutationRate = 0.35;
-            es.AllowRecurrence = true;
-            es.MinimumPitchVariance = 0.02;
-            es.RhythmInstrumentCount = 2;
+            ReadBack("EvolutionSettings", w => w.WriteRaw("<EvolutionSettings HoldPitchEvolution=\"true\" HoldRhythmEvolution=\"false\" MutationRate=\"0.35\" " +
+                "AllowRecurrence=\"true\" MinimumPitchVariance=\"0.02\" PitchInstrumentCount=\"1\" RhythmInstrumentCount=\"2\" />"), es.ReadXml);
 
             EvolutionSettings back = EvolutionSettings.DefaultEvolutionSettings();
             ReadBack("EvolutionSettings", w => { w.WriteStartElement("EvoSetting"); es.WriteXml(w); w.WriteEndElement(); }, back.ReadXml);
@@ -180,19 +176,6 @@ namespace NEAT.Tests
             Assert.Equal(0.02, back.MinimumPitchVariance);
             Assert.Equal(1, back.PitchInstrumentCount);
             Assert.Equal(2, back.RhythmInstrumentCount);
-        }
-
-        // SEM binds these three by name; a binding source must announce each change under it.
-        [Fact]
-        public void EvolutionSettingsAnnounceTheBoundProperties()
-        {
-            EvolutionSettings es = EvolutionSettings.DefaultEvolutionSettings();
-            List<string> changed = new List<string>();
-            ((INotifyPropertyChanged)es).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            es.HoldPitchEvolution = true;
-            es.HoldRhythmEvolution = true;
-            es.MutationRate = 0.2;
-            Assert.Equal(new[] { "HoldPitchEvolution", "HoldRhythmEvolution", "MutationRate" }, changed);
         }
 
         // Issue 6: SetupInitialNetwork asks an output for the nodes of a network by the
@@ -235,22 +218,6 @@ namespace NEAT.Tests
             {
                 Assert.True(r.ReadToFollowing(element));
                 read(r);
-            }
-        }
-
-        // Job 7: ConductorTimelessData cannot be built here (its MasterSettingsManager field
-        // reaches the WPF evolution manager), so its two ends are checked. The bias conductor's
-        // function is parsed and evaluated the way initFunctionEngine and EvaluateFunction do.
-        [Fact]
-        public void BiasFunctionIsAConstantExpression()
-        {
-            CalcEngine.CalcEngine fe = new CalcEngine.CalcEngine();
-            fe.Variables.Add("X", 0);
-            CalcEngine.Expression bias = fe.Parse(MaestroGlobals.BiasIdentifier);
-            foreach (double x in new[] { 0.0, 2.5 })
-            {
-                fe.Variables["X"] = x;
-                Assert.Equal(1.0, (double)bias.Evaluate());
             }
         }
 

@@ -130,7 +130,7 @@ namespace NEAT.Tests
             im.SetInnovationId(10000);
             Genotype g = MakeGenotype(2);
             g.Mutate(im, new AddNodeMutator(1, 1), new bool[2], true);
-            IMutator[] mutators = { new AddNodeMutator(1, 1), new NodeMutator(1), InternalMutator("AddConnectionMutator", 1.0), InternalMutator("ConnectionMutator", 1.0, 2.5, 0.5) };
+            IMutator[] mutators = { new AddNodeMutator(1, 1), InternalMutator("NodeMutator", 1.0), InternalMutator("AddConnectionMutator", 1.0), InternalMutator("ConnectionMutator", 1.0, 2.5, 0.5) };
 
             // holdEvolution[0] holds the rhythm network, holdEvolution[1] the pitch network.
             foreach (bool[] hold in new[] { new[] { true, false }, new[] { false, true } })
@@ -247,7 +247,7 @@ namespace NEAT.Tests
             GenotypeNetwork gn = MakeNet(GenotypeNetworkType.Pitch, 0, 2);
             foreach (NodeGene node in gn.NodesList)
                 node.ActivationType = NodeActivationType.Threshhold;
-            NodeMutator mutator = new NodeMutator(1);
+            IMutator mutator = InternalMutator("NodeMutator", 1.0);
 
             for (int i = 0; i < 20; i++)
                 mutator.Mutate(gn, new InnovationManager(), new bool[2]);

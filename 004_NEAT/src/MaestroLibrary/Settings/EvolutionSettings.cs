@@ -60,22 +60,18 @@ namespace MaestroLibrary.Settings
         public bool AllowRecurrence
         {
             get { return allowRecurrence; }
-            set { allowRecurrence = value; }
         }
         public double MinimumPitchVariance
         {
             get { return minimumPitchVariance; }
-            set { minimumPitchVariance = value; }
         }
         public int PitchInstrumentCount
         {
             get { return pitchInstrumentCount; }
-            set { pitchInstrumentCount = value; }
         }
         public int RhythmInstrumentCount
         {
             get { return rhythmInstrumentCount; }
-            set { rhythmInstrumentCount = value; }
         }
 
         public static EvolutionSettings DefaultEvolutionSettings()

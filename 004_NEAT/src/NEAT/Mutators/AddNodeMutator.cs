@@ -3,7 +3,6 @@ using System.Linq;
 using PrinoZa;
 using NEAT.Enums;
 using NEAT.Evolution;
-using NEAT.Exceptions;
 using NEAT.Genetics;
 
 namespace NEAT.Mutators
@@ -47,8 +46,6 @@ namespace NEAT.Mutators
 
         public void Mutate(GenotypeNetwork gn, InnovationManager innovationManager, bool[] holdEvolution)
         {
-            if (gn == null)
-                throw new GAException("Genotype is null.");
             if ((gn.Type == GenotypeNetworkType.Rhythm && holdEvolution[0]) ||
                 (gn.Type == GenotypeNetworkType.Pitch && holdEvolution[1]))
                 return;

@@ -11,7 +11,7 @@ namespace NEAT.Mutators
     /// Gives one random hidden node a new random activation function. Sensors and outputs keep
     /// theirs, as does a network without hidden nodes or one on hold.
     /// </summary>
-    public class NodeMutator : IMutator
+    class NodeMutator : IMutator
     {
         private double _mutationRate;
 
