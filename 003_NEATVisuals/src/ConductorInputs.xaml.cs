@@ -93,10 +93,17 @@ namespace NEATVisuals
             // changes which component is used.
             inputLibraryObject = MaestroManager.SharedDataManager.getLibraryCollection(uniqueLibraryKey);
             conductorComp = inputLibraryObject.getOrCreateConductorComponent();
-            // Conductors are created only once per control. Later library changes do not give them
-            // the new conductorComp.
+            // Conductors are created only once per control. Each later call hands the panels the
+            // new conductorComp: Done leaves a cloned library to edit, and Cancel refills the
+            // library with cloned components.
             if(!initialized)
                 initConductors();
+            else
+            {
+                TimeConductor.setLibraryModifier("Time", conductorComp, timePitch, timeRhythm);
+                BeatConductor.setLibraryModifier("Beat", conductorComp, beatPitch, beatRhythm);
+                MeasureConductor.setLibraryModifier("Measure", conductorComp, measurePitch, measureRhythm);
+            }
         }
 
         /// <summary>

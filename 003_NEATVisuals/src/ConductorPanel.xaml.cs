@@ -108,11 +108,12 @@ namespace NEATVisuals
         }
 
         /// <summary>
-        /// The conductor name is not used here; both keys must resolve to ConductorTimelessData or
-        /// the casts throw.
+        /// The conductor name becomes the panel's label; both keys must resolve to
+        /// ConductorTimelessData or the casts throw.
         /// </summary>
         private void setPitchRhythm(string conductorName, int p, int r)
         {
+            ConductorName = conductorName;
             pitchKey = p;
             rhythmKey = r;
             pitchMtd = (ConductorTimelessData)MasterDataManager.SharedDataManager.getDataFromKey(pitchKey);
