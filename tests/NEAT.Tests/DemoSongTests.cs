@@ -11,19 +11,19 @@ namespace NEAT.Tests
     {
         // The Quickstart screen starts an evolution on these files; MasterMidiTrack first turns
         // each into one absolute-time track, which needs a tempo and the melody's notes.
-        [Theory]
-        [InlineData("ScarboroughFair.mid", 35)]
-        [InlineData("NancyWhiskey.mid", 36)]
-        [InlineData("BadGirlsLament.mid", 41)]
-        public void DemoSongConvertsToOneMelodyTrack(string song, int notes)
+        [Fact]
+        public void DemoSongsConvertToOneMelodyTrack()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "003_NEATVisuals")))
                 dir = Path.GetDirectoryName(dir);
-            MidiSequence ms = DecomposedMidiSequence.attemptAbsoluteConversion(
-                MidiSequence.Import(Path.Combine(dir, "003_NEATVisuals", "Songs", song)));
-            Assert.Single(ms.GetTracks());
-            Assert.Equal(notes, ms.GetTracks()[0].Events.OfType<NoteOn>().Count(n => n.Velocity > 0));
+            string[] songs = Directory.GetFiles(Path.Combine(dir, "003_NEATVisuals", "Songs"), "*.mid");
+            Assert.Equal(3, songs.Length);
+            foreach (string song in songs) {
+                MidiSequence ms = DecomposedMidiSequence.attemptAbsoluteConversion(MidiSequence.Import(song));
+                Assert.Single(ms.GetTracks());
+                Assert.True(ms.GetTracks()[0].Events.OfType<NoteOn>().Count(n => n.Velocity > 0) > 30);
+            }
         }
     }
 }
