@@ -97,7 +97,7 @@ namespace PrinoZa.Conversion
             writer.WriteStartElement("MidiSequence");
 
             // Throws before any track is written if sourceFile is shorter than four characters
-            // after its last backslash.
+            // after its last backslash or slash.
             writer.WriteAttributeString("Name", (midiNameFromSource(sourceFile)));
             writer.WriteAttributeString("Format", ms.Format.ToString());
             writer.WriteAttributeString("Division", ms.Division.ToString());

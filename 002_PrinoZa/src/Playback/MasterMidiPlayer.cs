@@ -97,9 +97,8 @@ namespace PrinoZa.Playback {
                     soundFontPaths = new[] { @"..\..\..\SoundFonts\VintageDreams.sf2", @"..\..\..\SoundFonts\GeneralUser.sf2", @"..\..\..\SoundFonts\SteinPiano.sf2" };
                 else
                     soundFontPaths = new[] { "VintageDreams.sf2", "GeneralUser.sf2", "SteinPiano.sf2" };
-                // Missing files are dropped first, so fontIds and soundFontPaths keep the same
-                // indexes.
-                soundFontPaths = Array.FindAll(soundFontPaths, System.IO.File.Exists);
+                // Missing files are skipped, so fontIds can hold fewer entries than soundFontPaths
+                // and indexes stop lining up.
                 foreach (string path in soundFontPaths) {
                     if (System.IO.File.Exists(path)) {
                         var fontId = synth.LoadSoundfont(path, false);

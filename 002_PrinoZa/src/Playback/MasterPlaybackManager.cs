@@ -477,7 +477,7 @@ namespace PrinoZa.Playback
                 tint = new TempoIntervalTree();
                 // With no base track, one tempo interval covers the whole range. Like the base-track
                 // tree it holds ms per tick, at the MIDI default tempo of 500000 us per quarter,
-                // which the exported file plays at since it carries no Tempo event.
+                // which a file without Tempo events plays at.
                 tint.AddInterval(new IntervalTreeLib.Interval<double, double>(0, 1000.0 * 1000 * 1000 * 200, 500000.0 / division / 1000));
             }
 

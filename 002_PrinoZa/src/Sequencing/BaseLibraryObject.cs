@@ -134,15 +134,11 @@ namespace PrinoZa.Sequencing
         }
 
         /// <summary>
-        /// The end of the latest piece; pieces without components do not count.
+        /// The end of the latest piece, or 0 without pieces.
         /// </summary>
         public double TotalObjectTime
         {
-            get
-            {
-                var placed = libraryDataList.Where(x => x.LibraryComponentList.Count > 0);
-                return placed.Any() ? placed.Max(x => x.PartialOffset + x.TotalPartialTime) : 0.0;
-            }
+            get { return libraryDataList.Count == 0 ? 0.0 : libraryDataList.Max(x => x.PartialOffset + x.TotalPartialTime); }
         }
 
         public TempoIntervalTree MasterTempoMap
