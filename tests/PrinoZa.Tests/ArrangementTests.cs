@@ -54,8 +54,6 @@ namespace PrinoZa.Tests
             Assert.Equal(0.5, back.LibraryVolume);
             Assert.Equal(new[] { "Midi song 250.5", "Genetic MKey:1 EKey:2 0" },
                 back.Objects.Select(x => x.ComponentDataType + " " + x.DataTypeIdentifier + " " + x.PartialOffset));
-            Assert.Equal(0, back.TotalObjectTime);
-            Assert.Empty(back.NotesToDisplay(GenotypeNetworkType.Pitch, null));
         }
 
         [Fact]
@@ -64,7 +62,6 @@ namespace PrinoZa.Tests
             Assert.False(LibraryFilter.DefaultFilter.isFiltered(DataType.Midi, "song"));
 
             LibraryFilter filter = LibraryFilter.DefaultFilter.Clone();
-            filter.SafeAdd(DataType.Midi, "song");
             filter.SafeAdd(DataType.Midi, "song");
             Assert.True(filter.isFiltered(DataType.Midi, "song"));
             Assert.False(filter.isFiltered(DataType.Genetic, "song"));

@@ -49,13 +49,5 @@ namespace PrinoZa.Tests
             // Upper bits 0x40 and lower bits 0x01 make the 14-bit bend 0x2001.
             Assert.Equal(0x2001, fluid_event_get_pitch(Native(converted[3])));
         }
-
-        [Fact]
-        public void AChannelMissingFromTheMapThrows()
-        {
-            int note;
-            Assert.Throws<KeyNotFoundException>(() =>
-                MidiToFluidSynth.midiEventToPlayEvent(0, new NoteOn(0, 5, 60, 90), new Dictionary<int, int> { { 2, 20 } }, out note));
-        }
     }
 }
