@@ -76,7 +76,7 @@ namespace Toub.Sound.Midi
             Note = note;
         }
 
-        public byte Note { get; set; }
+        public byte Note { get; }
     }
 
     /// <summary>
