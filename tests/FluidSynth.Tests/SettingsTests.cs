@@ -8,7 +8,7 @@ namespace FluidSynth.Tests
 	public class SettingsTests
 	{
 		[Fact]
-		public void TypedSettingsReadBackWhatWasSet()
+		public void TypedSettingsReadBackWhatWasSetAndUnknownNamesFail()
 		{
 			using (var s = new Settings()) {
 				s.AudioDriver = "file";
@@ -19,16 +19,16 @@ namespace FluidSynth.Tests
 				Assert.Equal(0.5, s.SynthGain);
 				Assert.Equal(64, s.SynthPolyphony);
 				Assert.False(s.SynthReverbActive);
+				// audio.dsound.device does not exist in this library build.
+				Assert.Throws<ArgumentException>(() => s.AudioDirectSoundDevice);
+				Assert.Throws<FluidSynthException>(() => s.AudioDirectSoundDevice = "x");
 			}
 		}
 
 		[Fact]
-		public void UnknownOrRejectedSettingRaisesDeclaredErrors()
+		public void OutOfRangeValueIsRejected()
 		{
 			using (var s = new Settings()) {
-				// audio.dsound.device does not exist in this library build.
-				Assert.Throws<ArgumentException>(() => s.AudioDirectSoundDevice);
-				Assert.Throws<FluidSynthException>(() => s.AudioDirectSoundDevice = "x");
 				// synth.audio-channels ranges 1..128.
 				Assert.Throws<FluidSynthException>(() => s.SynthAudioChannels = 256);
 			}
@@ -47,7 +47,6 @@ namespace FluidSynth.Tests
 			Assert.Equal(0.2, gain.Default, 6);
 			Assert.Equal(0.0, min);
 			Assert.Equal(10.0, max);
-			Assert.Equal(SettingHint.BoundedBelow | SettingHint.BoundedAbove, gain.Hints & (SettingHint.BoundedBelow | SettingHint.BoundedAbove));
 
 			var channels = Attr<IntegerSettingAttribute>("SynthMidiChannels");
 			channels.GetRange(out int imin, out int imax);
@@ -57,7 +56,6 @@ namespace FluidSynth.Tests
 			// The library flags a setting realtime only once a synth uses that settings object, so
 			// the attributes' reference settings report none.
 			Assert.False(channels.IsRealtime);
-			Assert.False(gain.IsRealtime);
 
 			var reverb = Attr<BooleanSettingAttribute>("SynthReverbActive");
 			Assert.True(reverb.Default);

@@ -52,8 +52,11 @@ namespace FluidSynth.Tests
 					}
 				}
 			}
-			Assert.True(Render.Peak(wav, 0, 0.25) > 1000);
-			Assert.Equal(0, Render.Peak(wav, 0.6));
+			// The WAV starts when the synth is made, not when the notes are sent, so only its last
+			// half second is sure to follow the pause.
+			double seconds = new FileInfo(wav).Length / 176400.0;
+			Assert.True(Render.Peak(wav) > 1000);
+			Assert.Equal(0, Render.Peak(wav, seconds - 0.5));
 			File.Delete(wav);
 		}
 
