@@ -456,15 +456,23 @@ namespace NEATVisuals
                 flashIndividualDisplays();
                 autoSelectFirst(canvasIndividuals[0].LibraryObject);
                 CanvasScoller.ScrollToTop();
-                instrumentSelView.setEvolution(memKey);
-                
-                //update the output selector
-                if (BindingOperations.IsDataBound(panelInstrumentUpdate, InstrumentPanel.InstrumentIndexProperty)) BindingOperations.ClearBinding(panelInstrumentUpdate, InstrumentPanel.InstrumentIndexProperty);
-                var b = new Binding();
-                b.Source = instrumentSelView;
-                b.Path = new PropertyPath("SelectedIndex");
-                panelInstrumentUpdate.SetBinding(InstrumentPanel.InstrumentIndexProperty, b);
+                setInstrumentEvolution(memKey);
             }
+        }
+
+        /// <summary>
+        /// Points the instrument selector at the evolution and binds the instrument panel to its
+        /// selection.
+        /// </summary>
+        public void setInstrumentEvolution(int memKey) {
+            instrumentSelView.setEvolution(memKey);
+            
+            //update the output selector
+            if (BindingOperations.IsDataBound(panelInstrumentUpdate, InstrumentPanel.InstrumentIndexProperty)) BindingOperations.ClearBinding(panelInstrumentUpdate, InstrumentPanel.InstrumentIndexProperty);
+            var b = new Binding();
+            b.Source = instrumentSelView;
+            b.Path = new PropertyPath("SelectedIndex");
+            panelInstrumentUpdate.SetBinding(InstrumentPanel.InstrumentIndexProperty, b);
         }
 
         void KeyPopup_Closed(object sender, EventArgs e) {

@@ -2,10 +2,8 @@ namespace NEATVisuals
 {
     using System.IO;
     using System.Windows;
-    using System.Windows.Data;
     using MaestroLibrary.MasterManagers;
     using NEAT.MasterManagers;
-    using NEATVisuals.InstrumentSelection;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml: the start screens pick a song or a saved session,
@@ -69,11 +67,7 @@ namespace NEATVisuals
 
             EvolutionCanvas.setNetworkView(NetworkView);
             EvolutionCanvas.setInstrumentSelector(InstrumentSelector, CurrentInstrument);
-            InstrumentSelector.setEvolution(memKey);
-            var b = new Binding();
-            b.Source = InstrumentSelector;
-            b.Path = new PropertyPath("SelectedIndex");
-            CurrentInstrument.SetBinding(InstrumentPanel.InstrumentIndexProperty, b);
+            EvolutionCanvas.setInstrumentEvolution(memKey);
 
             showScreen(EvolutionScreen);
             EvolutionCanvas.setEvolutionKeys(memKey, semKey, 0,
