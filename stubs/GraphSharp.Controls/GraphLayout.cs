@@ -112,7 +112,6 @@ namespace GraphSharp.Controls
         /// <summary>
         /// Runs the named GraphShape algorithm ("EfficientSugiyama" runs GraphShape's Sugiyama) on
         /// the measured vertex sizes and moves the controls; an unknown name leaves them in place.
-        /// continueLayout starts from the current positions.
         /// </summary>
         protected virtual void Layout(bool continueLayout)
         {
@@ -131,8 +130,6 @@ namespace GraphSharp.Controls
             {
                 pair.Value.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 sizes[pair.Key] = new GraphShape.Size(pair.Value.DesiredSize.Width, pair.Value.DesiredSize.Height);
-                if (continueLayout)
-                    positions[pair.Key] = new GraphShape.Point(GetLeft(pair.Value) + pair.Value.DesiredSize.Width / 2, GetTop(pair.Value) + pair.Value.DesiredSize.Height / 2);
             }
 
             var context = new LayoutContext<TVertex, TEdge, TGraph>(graph, positions, sizes, LayoutMode.Simple);

@@ -13,7 +13,7 @@ namespace IntervalTreeLib
     /// A range from Start to End carrying one piece of data. Equality is by reference, so
     /// intervals can serve as dictionary keys.
     /// </summary>
-    public class Interval<T, D> : IXmlSerializable, IComparable where D : struct, IComparable<D>
+    public class Interval<T, D> : IXmlSerializable where D : struct, IComparable<D>
     {
         public D Start { get; set; }
         public D End { get; set; }
@@ -49,18 +49,6 @@ namespace IntervalTreeLib
         public Interval<T, D> Clone()
         {
             return (Interval<T, D>)MemberwiseClone();
-        }
-
-        /// <summary>
-        /// Orders by Start, then by End.
-        /// </summary>
-        public int CompareTo(object obj)
-        {
-            var other = obj as Interval<T, D>;
-            if (other == null)
-                return 1;
-            int c = Start.CompareTo(other.Start);
-            return c != 0 ? c : End.CompareTo(other.End);
         }
 
         #region IXmlSerializable

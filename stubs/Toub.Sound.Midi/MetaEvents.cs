@@ -225,14 +225,6 @@ namespace Toub.Sound.Midi
             Tonality = tonality;
         }
 
-        /// <summary>
-        /// The two data bytes of the file: sharps or flats as a signed byte, then 0 major or 1 minor.
-        /// </summary>
-        public KeySignature(long deltaTime, byte key, byte tonality)
-            : this(deltaTime, (Key)(sbyte)key, (Tonality)tonality)
-        {
-        }
-
         public Key Key { get; }
 
         public Tonality Tonality { get; }
@@ -256,13 +248,6 @@ namespace Toub.Sound.Midi
 
         public byte[] Data { get; private set; }
 
-        public override MidiEvent Clone()
-        {
-            Proprietary copy = (Proprietary)base.Clone();
-            copy.Data = (byte[])Data.Clone();
-            return copy;
-        }
-
         internal override NA.MidiEvent ToNAudio(long absoluteTime)
         {
             return new NA.SequencerSpecificEvent(Data, absoluteTime);
@@ -281,13 +266,6 @@ namespace Toub.Sound.Midi
         }
 
         public byte[] Data { get; private set; }
-
-        public override MidiEvent Clone()
-        {
-            UnknownMetaMidiEvent copy = (UnknownMetaMidiEvent)base.Clone();
-            copy.Data = (byte[])Data.Clone();
-            return copy;
-        }
 
         internal override NA.MidiEvent ToNAudio(long absoluteTime)
         {

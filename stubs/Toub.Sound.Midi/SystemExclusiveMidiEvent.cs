@@ -18,13 +18,6 @@ namespace Toub.Sound.Midi
 
         public byte[] Data { get; private set; }
 
-        public override MidiEvent Clone()
-        {
-            SystemExclusiveMidiEvent copy = (SystemExclusiveMidiEvent)base.Clone();
-            copy.Data = (byte[])Data.Clone();
-            return copy;
-        }
-
         internal override NA.MidiEvent ToNAudio(long absoluteTime)
         {
             // A file stores 0xF0, the length of the rest, then the rest.

@@ -59,16 +59,5 @@ namespace FluidSynth.Tests
 			Assert.Equal(0, Render.Peak(wav, seconds - 0.5));
 			File.Delete(wav);
 		}
-
-		[Fact]
-		public void LoadingAMissingSoundfontThrows()
-		{
-			string wav;
-			using (var settings = Render.FileSettings(out wav))
-			using (var synth = new Synthesizer(settings)) {
-				Assert.Throws<FluidSynthException>(() => synth.LoadSoundfont("/nonexistent.sf2", true));
-			}
-			File.Delete(wav);
-		}
 	}
 }

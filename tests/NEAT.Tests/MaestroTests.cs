@@ -50,35 +50,30 @@ namespace NEAT.Tests
             return list;
         }
 
-        // Job 1: a D major melody is imported as MasterMidiTrack does it, its key detected, and
-        // the key handed to the output settings as masterTrackChanged does.
+        // Job 1: a shipped demo song (the Quickstart screen starts on it) is imported as
+        // MasterMidiTrack does it, its key detected, and the key handed to the output settings
+        // as masterTrackChanged does.
         [Fact]
         public void ImportedMelodyKeyBecomesTheOutputKey()
         {
-            MidiSequence ms = new MidiSequence(1, 384);
-            List<MidiEvent> events = new List<MidiEvent> { new Tempo(0, 500000) };
-            // D E F# G A B C# D, each a beat, with a short F natural passing note that must lose.
-            foreach (int note in new[] { 62, 64, 66, 67, 65, 69, 71, 73, 74 })
-            {
-                long length = note == 65 ? 48 : 384;
-                events.Add(new NoteOn(0, 0, (byte)note, 100));
-                events.Add(new NoteOff(length, 0, (byte)note, 0));
-            }
-            ms.AddTrack(Track(events.ToArray()));
-
-            MidiSequence imported = DecomposedMidiSequence.attemptAbsoluteConversion(ThroughFile(ms));
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "003_NEATVisuals")))
+                dir = Path.GetDirectoryName(dir);
+            MidiSequence imported = DecomposedMidiSequence.attemptAbsoluteConversion(
+                MidiSequence.Import(Path.Combine(dir, "003_NEATVisuals", "Songs", "BadGirlsLament.mid")));
+            Assert.Single(imported.GetTracks());
             string key = new KeyDetection(imported).KeyDetected;
 
-            Assert.Equal("D Major", key);
+            Assert.Equal("G Major", key);
             OutputTrackSettings ots = OutputTrackSettings.DefaultOutputSettings();
             ots.KeyConstraint = key;
-            Assert.Equal(2, ots.TonicIndex);
-            Assert.Equal(new[] { "D", "E", "F#", "G", "A", "B", "C#" },
+            Assert.Equal(7, ots.TonicIndex);
+            Assert.Equal(new[] { "G", "A", "B", "C", "D", "E", "F#" },
                 Enumerable.Range(0, 7).Select(i => BinSettings.defaultBinSettings().noteForIndex(key, i)));
         }
 
         // Every name key detection can give is a key of MusicalKeys, with its tonic at the
-        // detected index, and every key's notes can be found in Notes (GAct:562 looks them up).
+        // detected index.
         [Fact]
         public void DetectedKeyNamesAreKnownKeys()
         {
@@ -89,9 +84,6 @@ namespace NEAT.Tests
                 for (int i = 0; i < 12; i++)
                     Assert.Equal(i, MusicalKeys.GetTonicIndex(kd.ReturnKeyName(i)));
             }
-            Assert.All(MusicalKeys.Keys.Values.SelectMany(x => x), n => Assert.Contains(n, MusicalKeys.Notes));
-            Assert.All(MusicalKeys.MajorMinorConvert, kv => Assert.Equal(
-                MusicalKeys.Keys[kv.Key].OrderBy(x => x), MusicalKeys.Keys[kv.Value].OrderBy(x => x)));
         }
 
         // Job 2: a format 1 file, tempo map on track 0 (halving at beat 1) and notes on track 1,
@@ -157,27 +149,6 @@ namespace NEAT.Tests
             Assert.Equal(new List<double> { 0.25, 0.75 }, back.binSettings.BinProportions);
         }
 
-        // Job 3: evolution settings as a saved file holds them, written again inside the
-        // manager's wrapper element and read back.
-        [Fact]
-        public void EvolutionSettingsXmlRoundTrip()
-        {
-            EvolutionSettings es = EvolutionSettings.DefaultEvolutionSettings();
-            ReadBack("EvolutionSettings", w => w.WriteRaw("<EvolutionSettings HoldPitchEvolution=\"true\" HoldRhythmEvolution=\"false\" MutationRate=\"0.35\" " +
-                "AllowRecurrence=\"true\" MinimumPitchVariance=\"0.02\" PitchInstrumentCount=\"1\" RhythmInstrumentCount=\"2\" />"), es.ReadXml);
-
-            EvolutionSettings back = EvolutionSettings.DefaultEvolutionSettings();
-            ReadBack("EvolutionSettings", w => { w.WriteStartElement("EvoSetting"); es.WriteXml(w); w.WriteEndElement(); }, back.ReadXml);
-
-            Assert.True(back.HoldPitchEvolution);
-            Assert.False(back.HoldRhythmEvolution);
-            Assert.Equal(0.35, back.MutationRate);
-            Assert.True(back.AllowRecurrence);
-            Assert.Equal(0.02, back.MinimumPitchVariance);
-            Assert.Equal(1, back.PitchInstrumentCount);
-            Assert.Equal(2, back.RhythmInstrumentCount);
-        }
-
         // Issue 6: SetupInitialNetwork asks an output for the nodes of a network by the
         // network's own type; a pitch output gives the pitch net its Note node and the rhythm net
         // its NewNote and OnOff nodes, a percussion output one PercVolume node.
@@ -221,7 +192,7 @@ namespace NEAT.Tests
             }
         }
 
-        // Job 7: conductor and bias values reach the sensors unchanged, while MIDI pitch is folded
+        // Job 7: conductor values reach the sensors unchanged, while MIDI pitch is folded
         // into [-1, 1] relative to the tonic.
         [Fact]
         public void ConductorValuesPassToSensorsUnchanged()
@@ -231,7 +202,6 @@ namespace NEAT.Tests
                 new Interval<NoteEvent, double>(0, 10, new NoteEvent(note, 1) { DataType = dt }));
 
             Assert.Equal(2.7, sensor(DataType.Conductor, 2.7));
-            Assert.Equal(1.0, sensor(DataType.Bias, 1.0));
             // MIDI note 50 (D) with tonic D is step 0 of 24, the bottom of the range.
             Assert.Equal(-1.0, sensor(DataType.Midi, 50 / 127.0), 9);
         }

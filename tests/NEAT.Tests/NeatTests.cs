@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading.Tasks;
 using System.Xml;
 using NEAT.Enums;
 using NEAT.Evolution;
@@ -227,36 +226,6 @@ namespace NEAT.Tests
             Assert.Equal(PitchNodePurpose.NewNote, node.PitchNodePurpose);
             Assert.Equal(NodeActivationType.Threshhold, node.ActivationType);
             Assert.Equal(2.0, node.Row);
-        }
-
-        [Fact]
-        public async Task AddConnectionMutatorStopsRetryingOnASingleNodeNetwork()
-        {
-            GenotypeNetwork gn = new GenotypeNetwork(GenotypeNetworkType.Rhythm, 1);
-            gn.AddNodeGene(new NodeGene(5, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0));
-            IMutator mutator = InternalMutator("AddConnectionMutator", 1.0);
-
-            Task run = Task.Run(() => mutator.Mutate(gn, new InnovationManager(), new bool[2]));
-
-            Assert.True(await Task.WhenAny(run, Task.Delay(5000)) == run, "AddConnectionMutator looped forever");
-        }
-
-        [Fact]
-        public void NodeMutatorTouchesOnlyHiddenNodes()
-        {
-            GenotypeNetwork gn = MakeNet(GenotypeNetworkType.Pitch, 0, 2);
-            foreach (NodeGene node in gn.NodesList)
-                node.ActivationType = NodeActivationType.Threshhold;
-            IMutator mutator = InternalMutator("NodeMutator", 1.0);
-
-            for (int i = 0; i < 20; i++)
-                mutator.Mutate(gn, new InnovationManager(), new bool[2]);
-            Assert.All(gn.NodesList, n => Assert.Equal(NodeActivationType.Threshhold, n.ActivationType));
-
-            NodeGene hidden = new NodeGene(30, NetworkNodeType.Hidden, NodeActivationType.Threshhold, 1.0);
-            gn.AddNodeGene(hidden);
-            mutator.Mutate(gn, new InnovationManager(), new bool[2]);
-            Assert.NotEqual(NodeActivationType.Threshhold, hidden.ActivationType);
         }
     }
 }

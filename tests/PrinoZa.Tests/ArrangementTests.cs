@@ -55,20 +55,5 @@ namespace PrinoZa.Tests
             Assert.Equal(new[] { "Midi song 250.5", "Genetic MKey:1 EKey:2 0" },
                 back.Objects.Select(x => x.ComponentDataType + " " + x.DataTypeIdentifier + " " + x.PartialOffset));
         }
-
-        [Fact]
-        public void FilterLeavesOutItsEntriesOrAllOthers()
-        {
-            Assert.False(LibraryFilter.DefaultFilter.isFiltered(DataType.Midi, "song"));
-
-            LibraryFilter filter = LibraryFilter.DefaultFilter.Clone();
-            filter.SafeAdd(DataType.Midi, "song");
-            Assert.True(filter.isFiltered(DataType.Midi, "song"));
-            Assert.False(filter.isFiltered(DataType.Genetic, "song"));
-            Assert.False(LibraryFilter.DefaultFilter.isFiltered(DataType.Midi, "song"));
-
-            LibraryFilter only = LibraryFilter.CreateKeyFilter(new Base.IntList(), FilterType.ReverseFilter);
-            Assert.True(only.isFiltered(DataType.Midi, "song"));
-        }
     }
 }

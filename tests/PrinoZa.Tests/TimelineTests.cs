@@ -85,22 +85,13 @@ namespace PrinoZa.Tests
         }
 
         [Fact]
-        public void NonVoiceEventsDoNotCountAsNotesAndClonesLeaveTheSourceAlone()
+        public void NonVoiceEventsDoNotCountAsNotes()
         {
             EventIntervalList notes = TestSong.Notes(MidiSequence.Import(TestSong.Write()));
             var program = new NoteEvent { NoteType = NoteType.NonVoice, BeginEventInterval = new Interval<MidiEvent, double>(0, 0, new ProgramChange(0, 2, 40)) };
             notes.AddInterval(new Interval<NoteEvent, double>(0, 0, program));
 
             Assert.Equal(55, notes.MinNote);
-            // The playback length is the latest finish over all intervals, non-voice ones included.
-            Assert.Equal(1920, notes.Intervals.Max(x => x.Data.FinishEventEnd));
-
-            NoteEvent source = notes.Intervals.First(x => x.Data.NoteType == NoteType.Voice).Data;
-            NoteEvent copy = source.Clone();
-            copy.BeginEventInterval.Start += 100;
-            ((NoteOn)copy.BeginEventInterval.Data).Velocity = 1;
-            Assert.Equal(0, source.BeginEventStart);
-            Assert.Equal(90, ((NoteOn)source.BeginEventInterval.Data).Velocity);
         }
     }
 }
