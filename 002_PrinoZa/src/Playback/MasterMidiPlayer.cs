@@ -101,7 +101,7 @@ namespace PrinoZa.Playback {
                 // and indexes stop lining up.
                 foreach (string path in soundFontPaths) {
                     if (System.IO.File.Exists(path)) {
-                        var fontId = synth.LoadSoundfont(path, false);
+                        var fontId = synth.LoadSoundfont(path, true);
                         fontIds.Add(fontId);
                         // Ends on the last font that actually loaded.
                         currentFontId = fontIds.Count - 1;
