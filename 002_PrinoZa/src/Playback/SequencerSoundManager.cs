@@ -143,7 +143,7 @@ namespace PrinoZa.Playback {
         public void playAbsoluteMidiEvents(List<EventIntervalList> evlList, Dictionary<int, Dictionary<int, int>> channelRemap) {
             loadMidiEvents(evlList, channelRemap);
 
-            playLoadedEvents();
+            IsPlaying = true;
         }
 
 
