@@ -589,10 +589,8 @@ namespace MaestroLibrary.MidiImport
       allNonVoiceEvents = nonVoiceEvents.Where((x) => !(x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn)).ToList();
       nonVoiceEventList = CreateNonVoiceEventList(allNonVoiceEvents);
 
-      // Two note starts closer than 30 ms fall into one chord. This fraction only holds if
-      // positions are scaled 0 to 1, but they are absolute milliseconds. minPosition of 0 gives
-      // infinity.
-      var so30dur = 30.0 / minPosition;
+      // Two note starts no more than 30 ms apart fall into one chord.
+      var so30dur = 30.0;
       foreach (var group in nvEventsOnly.GroupBy((x) => new { ChannelIndex = x.Data.ChannelIndex, TrackIndex = x.Data.TrackIndex }))
       {
         Console.WriteLine("Voice Group Track: " + group.Key.TrackIndex + " Group Channel: " + group.Key.ChannelIndex);
