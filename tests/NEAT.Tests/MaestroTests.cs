@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -144,8 +145,18 @@ namespace NEAT.Tests
             ps.outTrackSettings.VolumeThreshold = 0.5;
             ps.binSettings = new BinSettings(new List<double> { 0.25, 0.75 });
 
+            // A decimal-comma culture, as on a German desktop.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             PlaybackSettings back = PlaybackSettings.DefaultPlaybackSettings();
-            ReadBack("PlaybackSettings", ps.WriteXml, back.ReadXml);
+            try
+            {
+                ReadBack("PlaybackSettings", ps.WriteXml, back.ReadXml);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(8u, back.midiSettings.NumberOfMeasures);
             Assert.Equal(120u, back.midiSettings.BeatsPerMinute);

@@ -145,9 +145,9 @@ namespace MaestroLibrary.Settings
                 // The last proportion gets no trailing separator, so "0.5, 0.5" splits back into
                 // exactly two parts.
                 if (i == BinProportions.Count - 1)
-                    propsString += BinProportions[i];
+                    propsString += XmlConvert.ToString(BinProportions[i]);
                 else
-                    propsString = propsString + BinProportions[i] + ", ";
+                    propsString = propsString + XmlConvert.ToString(BinProportions[i]) + ", ";
             }
             writer.WriteAttributeString("BinProportions", propsString);
             writer.WriteEndElement();
@@ -179,7 +179,7 @@ namespace MaestroLibrary.Settings
 
             string[] propsData = new string[binCount];
             List<double> binProportions = new List<double>(binCount);
-            // Splitting on the comma leaves a leading space on later parts, which double.Parse
+            // Splitting on the comma leaves a leading space on later parts, which XmlConvert.ToDouble
             // accepts.
             propsData = propsString.Split(',');
             // Only the first BinCount parts are read, so BinCount must not exceed the number of
@@ -187,7 +187,7 @@ namespace MaestroLibrary.Settings
             for (int i = 0; i < binCount; i++)
             {
                 binProportions.Add(0.0);
-                binProportions[i] = double.Parse(propsData[i].ToString());
+                binProportions[i] = XmlConvert.ToDouble(propsData[i].ToString());
             }
             this.binProportions = binProportions;
             // Summations are never read from XML; they are always derived from the loaded

@@ -131,12 +131,11 @@ namespace MaestroLibrary.Settings {
         public void WriteXml(XmlWriter writer) {
 
             writer.WriteStartElement("OutputTrackSettings");
-            // Numbers are written with the current culture's ToString, while ReadXml parses them
-            // as XML doubles, so a culture that uses a comma as the decimal separator will not
-            // read back.
-            writer.WriteAttributeString("NewNoteThreshold", NewNoteThreshold.ToString());
-            writer.WriteAttributeString("VolumeThreshold", VolumeThreshold.ToString());
-            writer.WriteAttributeString("GlobalNetworkVolume", GlobalNetworkVolume.ToString());
+            // Doubles are written with XmlConvert, as ReadXml parses them with XML rules in any
+            // culture.
+            writer.WriteAttributeString("NewNoteThreshold", XmlConvert.ToString(NewNoteThreshold));
+            writer.WriteAttributeString("VolumeThreshold", XmlConvert.ToString(VolumeThreshold));
+            writer.WriteAttributeString("GlobalNetworkVolume", XmlConvert.ToString(GlobalNetworkVolume));
             writer.WriteAttributeString("KeyConstraint", KeyConstraint.ToString());
             writer.WriteAttributeString("TonicRelativeInput", TonicRelativeInput.ToString());
             writer.WriteEndElement();
