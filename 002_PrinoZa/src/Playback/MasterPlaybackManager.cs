@@ -508,63 +508,30 @@ namespace PrinoZa.Playback
                         }
                         mel = melDict[numDevices];
                         MidiEvent me = null;
-                        double midiEventStart;
-                        double midiEventEnd;
-                        int deltaTime = 0;
-                        int totalDeltaTime = 0;
-                        double finalTime = 0;
                         foreach (var intProcessed in evl.Intervals.OrderBy(x => x.Start))
                         {
                             if (intProcessed.Data.BeginEventInterval != null && intProcessed.Data.FinishEventInterval != null)
                             {
                                 // Midi Event Remapping code
                                 me = intProcessed.Data.BeginEventInterval.Data.Clone();
-                                midiEventStart = intProcessed.Data.BeginEventStart;
-                                midiEventEnd = intProcessed.Data.BeginEventEnd;
-                                deltaTime = 0;
-                                // The delta only counts the gap since the previous note's end,
-                                // converted to ticks by the tempo length found at that earlier
-                                // time.
-                                if (midiEventStart - finalTime > 0)
-                                {
-                                    double temlength = tint.Get(finalTime, StubMode.Est)[0];
-                                    deltaTime += (int)(Math.Round((midiEventStart - finalTime) / temlength));
-                                }
-                                totalDeltaTime += deltaTime;
-                                var intervals = tint.GetIntervals(midiEventStart, midiEventEnd);
-                                int subDeltaTime = 0;
-                                double currentTotalLengthMs = midiEventStart;
-
-                                double length = tint.Get(midiEventStart, StubMode.Est)[0];
-                                // The note-off delta is the note's length divided by the tempo
-                                // length at its start, so tempo changes inside a note are not
-                                // considered.
-                                subDeltaTime += (int)(Math.Round((midiEventEnd - midiEventStart) / length));
-
-                                totalDeltaTime += subDeltaTime;
-
 
                                 int chan = remapMidiEventChannel(me, tchanRemapping);
                                 var device = chan / 16;
                                 if (!melDict.ContainsKey(device)) melDict.Add(device, new MidiEventList());
                                 mel = melDict[device];
 
-                                me.DeltaTime = deltaTime;
                                 mel.AddInterval(new IntervalTreeLib.Interval<MidiEvent, double>(intProcessed.Data.BeginEventStart,
                                 intProcessed.Data.BeginEventEnd, me));
 
                                 // And now the finalizing cap!
                                 me = intProcessed.Data.FinishEventInterval.Data.Clone();
                                 remapMidiEventChannel(me, tchanRemapping);
-                                me.DeltaTime = subDeltaTime;
                                 mel.AddInterval(new IntervalTreeLib.Interval<MidiEvent, double>(intProcessed.Data.FinishEventStart,
                                     intProcessed.Data.FinishEventEnd, me));
-                                finalTime = midiEventEnd;
                             }
                             else
                             {
-                                // An interval with no finish event still emits its begin event,
-                                // but without a delta time or any advance of finalTime.
+                                // An interval with no finish event still emits its begin event.
                                 if (intProcessed.Data.BeginEventInterval != null) // It needs to have at least the beginning
                                 {
                                     me = intProcessed.Data.BeginEventInterval.Data.Clone();
@@ -595,16 +562,18 @@ namespace PrinoZa.Playback
                         mel = melDict[chan];
                         var finalizeTrack = track.Events;
 
-                        // Events are grouped into note and non-note events, and the smaller group
-                        // is written first, so controllers and program changes usually come before
-                        // the notes.
-                        foreach (var group in mel.Intervals.GroupBy(x =>
+                        // The port's events are written in time order, non-note events before notes
+                        // at the same time. Each event's tick is the previous event's tick plus the
+                        // gap in ms over the tempo length (ms per tick) in force at the previous
+                        // event; its delta is the difference of the two ticks, rounded.
+                        double lastTime = 0, ticks = 0;
+                        foreach (var interval in mel.Intervals.OrderBy(x => x.Start).ThenBy(x => x.Data is NoteOn || x.Data is NoteOff))
                         {
-                            return x.Data is NoteOn || x.Data is NoteOff;
-                        }).OrderBy(x => x.Count()))
-                        {
-                            foreach (var interval in group)
-                                track.Events.Add(interval.Data);
+                            double next = ticks + (interval.Start - lastTime) / tint.Get(lastTime, StubMode.Est)[0];
+                            interval.Data.DeltaTime = (int)(Math.Round(next) - Math.Round(ticks));
+                            ticks = next;
+                            lastTime = interval.Start;
+                            track.Events.Add(interval.Data);
                         }
                         track.Events.Add(new EndOfTrack(0));
                         tracks.Add(track);
