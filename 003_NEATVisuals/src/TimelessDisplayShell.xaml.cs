@@ -222,8 +222,8 @@ namespace NEATVisuals {
 
 			// Setting Width and Height feeds the click and drag math that divides by
 			// MainImage.Width.
-			MainImage.Width = border.Width;
-			MainImage.Height = border.Height;
+			MainImage.Width = border.ActualWidth - border.BorderThickness.Left - border.BorderThickness.Right;
+			MainImage.Height = ActualImageHeight;
 
 
 
