@@ -16,6 +16,7 @@ namespace NEATVisuals
     public partial class MidiInputs : UserControl
     {
         LibraryObject inputLibraryObject;
+        double standardElementHeight = 100;
 
         /// <summary>
         /// The channels whose pitch or rhythm is on, filled by the rows' InputPanels.
@@ -45,6 +46,7 @@ namespace NEATVisuals
                 foreach (MidiInfo mInfo in track.DecomposedMidi.AllMidiInfo)
                 {
                     MidiInput row = new MidiInput();
+                    row.Height = standardElementHeight;
                     InputStack.Children.Add(row);
                     row.setMidiInformation(displayClone, midiComp, 0, track.SongLength,
                         track.midiDataKey(GenotypeNetworkType.Pitch, mInfo), track.midiDataKey(GenotypeNetworkType.Rhythm, mInfo), selectedInfo);
