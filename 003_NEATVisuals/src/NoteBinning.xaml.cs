@@ -269,7 +269,7 @@ namespace NEATVisuals
             // released.
             BinCanvas.CaptureMouse();
             isDragging = true;
-            selectedRectangle.Fill = (Brush)Resources["K4Brush"];
+            autoSetSelectedRectangle();
         }
 
         private void autoSetSelectedRectangle()
@@ -289,7 +289,7 @@ namespace NEATVisuals
             if (BinCanvas.IsMouseCaptured)
                 BinCanvas.ReleaseMouseCapture();
             isDragging = false;
-            selectedRectangle.Fill = (Brush)Resources["K2Brush"];
+            autoSetSelectedRectangle();
         }
     }
 }
