@@ -17,7 +17,7 @@ namespace NEATVisuals
         {
             RemoveAllGraphElement();
             Children.Clear();
-            Graph = null;
+            SetCurrentValue(GraphProperty, null);
         }
         /// <summary>
         /// Empty overrides make controls appear and disappear without animation.
