@@ -1,9 +1,12 @@
 namespace NEATVisuals
 {
     using System.IO;
+    using System.Linq;
     using System.Windows;
     using MaestroLibrary.MasterManagers;
     using NEAT.MasterManagers;
+    using PrinoZa.Conversion;
+    using PrinoZa.Playback;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml: the start screens pick a song or a saved session,
@@ -31,6 +34,15 @@ namespace NEATVisuals
             Playback.setSettingsView(Settings);
             CurrentInstrument.SelectedClick += (s, e) => InstrumentPopup.IsOpen = true;
             InstrumentSelector.DoneClick = (s, e) => InstrumentPopup.IsOpen = false;
+            // The bar passes the sources of all muted tracks and names its master track ChosenFile.
+            MidiOptions.MutedStringChange += muted =>
+            {
+                if (muted.Any(s => MidiToXML.midiNameFromSource(s) == MidiOptions.ChosenFile))
+                    MasterPlaybackManager.SharedPlaybackManager.muteBaseTrack();
+                else
+                    MasterPlaybackManager.SharedPlaybackManager.unmuteBaseTrack();
+                MasterPlaybackManager.SharedPlaybackManager.ReloadLibrary = true;
+            };
         }
 
         void showScreen(UIElement screen)
