@@ -143,6 +143,7 @@ namespace MaestroLibrary.MasterManagers
             outputDataDictionary.Clear();
 
             temporarySensors.Clear(); currentEvolutionSensors.Clear(); libraryManager.Clear(); auxiliaryMidiTracks.Clear();
+            BaseTrackCount = auxiliaryMidiTracks.Count;
             masterMidiTrack = null; masterMidiTrackSource = null;
 
             EvolutionSensorDictionary evoSensorDictionary = null;
