@@ -117,7 +117,9 @@ namespace NEATVisuals
             OutputSettings = MasterSettingsManager.SharedSettingsManager.playSettingsForEvolution(semKey).outTrackSettings;
             
             //forces the evocanvaselements to exist and setslibrary objects (so they can be played).
-            updateDisplay(autoselectFirst: true);
+            // A failed start has no population until MIDI Inputs -> Done restarts it.
+            if (mem[memKey][semKey].AllGenerationHistory.Count > 0)
+                updateDisplay(autoselectFirst: true);
         }
 
         void setVolumeBinding() {
@@ -545,8 +547,9 @@ namespace NEATVisuals
 
         void doneMidiHandle(object sender, EventArgs e) {
             closeMidiInputs();
-            //physically restart generation
-            MasterEvolutionManager.SharedEvolutionManager.restartMultiGeneration(memKey);
+            //physically restart generation; a failed restart keeps what is shown
+            if (!MasterEvolutionManager.SharedEvolutionManager.restartMultiGeneration(memKey))
+                return;
             
             flashIndividualDisplays();
             autoSelectFirst(canvasIndividuals[0].LibraryObject);

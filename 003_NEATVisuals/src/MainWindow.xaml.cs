@@ -64,9 +64,9 @@ namespace NEATVisuals
             MaestroManager.SharedDataManager.addMidiTracksToLibraryCollection(midiFile, midiFile, track.DecomposedMidi.AllMidiInfo);
 
             int memKey = MasterEvolutionManager.SharedEvolutionManager.createMultiEvolution(midiFile);
-            // A failed start has already told the user why, so the start screen stays.
-            if (MasterEvolutionManager.SharedEvolutionManager.initStartMultiGeneration(memKey))
-                startEvolution(memKey);
+            // A failed start has already told the user why; MIDI Inputs -> Done starts it again.
+            MasterEvolutionManager.SharedEvolutionManager.initStartMultiGeneration(memKey);
+            startEvolution(memKey);
         }
 
         /// <summary>
