@@ -1,9 +1,12 @@
 namespace NEATVisuals
 {
     using System.IO;
+    using System.Linq;
     using System.Windows;
     using MaestroLibrary.MasterManagers;
     using NEAT.MasterManagers;
+    using PrinoZa.Conversion;
+    using PrinoZa.Playback;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml: the start screens pick a song or a saved session,
@@ -31,6 +34,15 @@ namespace NEATVisuals
             Playback.setSettingsView(Settings);
             CurrentInstrument.SelectedClick += (s, e) => InstrumentPopup.IsOpen = true;
             InstrumentSelector.DoneClick = (s, e) => InstrumentPopup.IsOpen = false;
+            // The bar passes the sources of all muted tracks and names its master track ChosenFile.
+            MidiOptions.MutedStringChange += muted =>
+            {
+                if (muted.Any(s => MidiToXML.midiNameFromSource(s) == MidiOptions.ChosenFile))
+                    MasterPlaybackManager.SharedPlaybackManager.muteBaseTrack();
+                else
+                    MasterPlaybackManager.SharedPlaybackManager.unmuteBaseTrack();
+                MasterPlaybackManager.SharedPlaybackManager.ReloadLibrary = true;
+            };
         }
 
         void showScreen(UIElement screen)
@@ -52,9 +64,9 @@ namespace NEATVisuals
             MaestroManager.SharedDataManager.addMidiTracksToLibraryCollection(midiFile, midiFile, track.DecomposedMidi.AllMidiInfo);
 
             int memKey = MasterEvolutionManager.SharedEvolutionManager.createMultiEvolution(midiFile);
-            // A failed start has already told the user why, so the start screen stays.
-            if (MasterEvolutionManager.SharedEvolutionManager.initStartMultiGeneration(memKey))
-                startEvolution(memKey);
+            // A failed start has already told the user why; MIDI Inputs -> Done starts it again.
+            MasterEvolutionManager.SharedEvolutionManager.initStartMultiGeneration(memKey);
+            startEvolution(memKey);
         }
 
         /// <summary>
