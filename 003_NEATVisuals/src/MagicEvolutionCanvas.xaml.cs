@@ -410,6 +410,9 @@ namespace NEATVisuals
         /// Ensures that an individual is indeed selected first (this is important because we ask the individual their fitness).
         /// </summary>
         void EvoBorder_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
+            // A failed start has no population to evolve until MIDI Inputs -> Done restarts it.
+            if (mem[memKey][mem.getSingleEvolutionKeys(memKey)[0]].AllGenerationHistory.Count == 0)
+                return;
             // This must run before nextMultiGeneration, because breeding reads each individual's
             // fitness.
             ensureIndividualSelected();

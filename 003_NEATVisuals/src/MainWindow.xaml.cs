@@ -1,11 +1,9 @@
 namespace NEATVisuals
 {
     using System.IO;
-    using System.Linq;
     using System.Windows;
     using MaestroLibrary.MasterManagers;
     using NEAT.MasterManagers;
-    using PrinoZa.Conversion;
     using PrinoZa.Playback;
 
     /// <summary>
@@ -34,10 +32,10 @@ namespace NEATVisuals
             Playback.setSettingsView(Settings);
             CurrentInstrument.SelectedClick += (s, e) => InstrumentPopup.IsOpen = true;
             InstrumentSelector.DoneClick = (s, e) => InstrumentPopup.IsOpen = false;
-            // The bar passes the sources of all muted tracks and names its master track ChosenFile.
+            // The bar passes the sources of all muted tracks; muting the master track mutes the base track.
             MidiOptions.MutedStringChange += muted =>
             {
-                if (muted.Any(s => MidiToXML.midiNameFromSource(s) == MidiOptions.ChosenFile))
+                if (muted.Contains(MaestroManager.SharedDataManager.MasterMidiTrack?.MidiSource))
                     MasterPlaybackManager.SharedPlaybackManager.muteBaseTrack();
                 else
                     MasterPlaybackManager.SharedPlaybackManager.unmuteBaseTrack();
