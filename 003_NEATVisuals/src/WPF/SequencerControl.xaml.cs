@@ -19,6 +19,9 @@ namespace NEATVisuals.WPF
     /// </summary>
     public partial class SequencerControl : UserControl, iLibraryDataInserter, iSelectableObject
     {
+        // Static initializers run in textual order, so this stands above the registration that reads it.
+        public static double defaultItemHeight = 110;
+
         public double ItemDisplayHeight
         {
             get { return (double)GetValue(ItemDisplayHeightProperty); }
@@ -56,8 +59,6 @@ namespace NEATVisuals.WPF
         ObservableCollection<LibraryObject> libraryDataList = new ObservableCollection<LibraryObject>();
 
         List<LibraryDisplayHolder> displayPanelList = new List<LibraryDisplayHolder>();
-
-        public static double defaultItemHeight = 110;
 
         LibraryDisplayHolder combinedOutputDisplay;
 
