@@ -17,7 +17,8 @@ namespace SequencerExample
     {
         /// <summary>
         /// Takes the .mid files on the command line, or else the demo songs. Each row holds the
-        /// song's whole-track library object, which the program also plays as its base track.
+        /// song's whole-track library object, which the program also plays as its base track (its
+        /// input library, getLibraryCollection, also holds bias sensors that need an evolution).
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
