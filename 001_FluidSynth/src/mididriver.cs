@@ -142,8 +142,9 @@ namespace FluidSynth {
         /// </summary>
         static int HandleMidiEvent (IntPtr data, IntPtr evt) {
             MidiDriver r = (((GCHandle)data).Target as MidiDriver);
-            if (r.i != null)
-                r.i(new MidiEvent(evt));
+            MidiEventHandler h = r.i;
+            if (h != null)
+                h(new MidiEvent(evt));
             return 0;
         }
 
