@@ -32,16 +32,18 @@ namespace PrinoZa.Base {
         public static Dictionary<Type, int> uniqueKeys = new Dictionary<Type, int>(3);
         public virtual int Add(T dataAdd) {
             var type = this.GetType();
-            // The returned key is the counter value before the increment, so the first Add in a
-            // fresh type returns 0.
-            var toRet = uniqueKeys[type];
-            int uniq = uniqueKeys[type];
-            lock (this) {
-                base.Add(uniq, dataAdd);
+            lock (uniqueKeys) {
+                // The returned key is the counter value before the increment, so the first Add in a
+                // fresh type returns 0.
+                var toRet = uniqueKeys[type];
+                int uniq = uniqueKeys[type];
+                lock (this) {
+                    base.Add(uniq, dataAdd);
+                }
+                Interlocked.Increment(ref uniq);
+                uniqueKeys[type] = uniq;
+                return toRet;
             }
-            Interlocked.Increment(ref uniq);
-            uniqueKeys[type] = uniq;
-            return toRet;
         }
         public int SetLastKey(int key) {
             var type = this.GetType();
@@ -50,14 +52,13 @@ namespace PrinoZa.Base {
             return uniqueKeys[type];
         }
         /// <summary>
-        /// The counter becomes at least key, not key + 1, so a later Add gets the same value and
-        /// base.Add throws on the duplicate key.
+        /// The counter becomes at least key + 1, so a later Add does not reuse the same value.
         /// </summary>
         public virtual void KeySafeAdd(int key, T dataAdd) {
             var type = this.GetType();
             var toRet = uniqueKeys[type];
 
-            uniqueKeys[type] = Math.Max(key, uniqueKeys[type]);
+            uniqueKeys[type] = Math.Max(key + 1, uniqueKeys[type]);
             base.Add(key, dataAdd);
         }
         public int UniqueKey { get { return uniqueKeys[this.GetType()]; } }
