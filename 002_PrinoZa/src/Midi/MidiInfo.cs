@@ -88,6 +88,8 @@ namespace PrinoZa.Midi
             VirtualChannel = reader.ReadContentAsInt();
             reader.MoveToAttribute("MidiSource");
             MidiSource = reader.ReadContentAsString();
+            reader.MoveToElement();
+            reader.Skip();
             
         }
 
