@@ -12,13 +12,13 @@ using iT = IntervalTreeLib;
 
 namespace PrinoZa.Playback {
     /// <summary>
-    /// Singleton created in the static constructor; all control calls forward to one
+    /// Singleton created on first access of SharedMidiPlayer; all control calls forward to one
     /// SequencerSoundManager.
     /// </summary>
     public sealed class MasterMidiPlayer : DependencyObject {
         public static int MaxChannelCount = 256;
         /// <summary>
-        /// Read inside the private constructor, so it must be set before the type is first touched
+        /// Read inside the private constructor, so it must be set before SharedMidiPlayer is first read
         /// to take effect.
         /// </summary>
         public static bool isDemo = false;
@@ -50,7 +50,7 @@ namespace PrinoZa.Playback {
         }
 
 
-        static readonly MasterMidiPlayer instance;
+        static MasterMidiPlayer instance;
         SequencerSoundManager ssm;
         private List<Soundfont> fontIds = new List<Soundfont>();
         private int currentFontId = 0;
@@ -58,7 +58,6 @@ namespace PrinoZa.Playback {
         private double currentTime = 0;
         private string[] soundFontPaths;
         static MasterMidiPlayer() {
-            instance = new MasterMidiPlayer();
         }
 
         private MasterMidiPlayer() {
@@ -115,7 +114,13 @@ namespace PrinoZa.Playback {
                 Console.WriteLine(e);
             }
         }
-        public static MasterMidiPlayer SharedMidiPlayer { get { return instance; } }
+        public static MasterMidiPlayer SharedMidiPlayer {
+            get {
+                if (instance == null)
+                    instance = new MasterMidiPlayer();
+                return instance;
+            }
+        }
         /// <summary>
         /// Passing true resets presets after loading. The counter always increments, even when no
         /// font is loaded.
