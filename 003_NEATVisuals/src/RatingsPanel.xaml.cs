@@ -137,6 +137,11 @@ namespace NEATVisuals
                         seq2.Save(filePath + ".mid");
 
                         var seqIso = MaestroManager.SharedDataManager.SaveIsolatedMidiToSequence(seq.Format, seq.Division);
+                        if ( seqIso == null )
+                        {
+                            MessageBox.Show("Error saving isolated midi!");
+                            return;
+                        }
                         seqIso.Save(filePath + "Isolated.mid");
                     }
                 }
