@@ -143,10 +143,10 @@ namespace MaestroLibrary.FunctionEvaluation
             {
                 JObject tickTrack = new JObject();
                 double querypoint = queryPoints[i];
-                // Advances the window by one point once the query passes its end. When the index
+                // Advances the window by one point once the query reaches its end. When the index
                 // reaches the list end, the window closes at endTime. The window length (nextOut -
                 // nextIn) becomes the note length passed to interpretPitchOutputs.
-                if (querypoint > nextOut)
+                if (querypoint >= nextOut)
                 {
                     nextIn = queryPoints[queryPointsArrayIx++];
                     nextOut = queryPointsArrayIx == queryPoints.Count ? endTime : queryPoints[queryPointsArrayIx];
@@ -168,6 +168,8 @@ namespace MaestroLibrary.FunctionEvaluation
                 JObject rhythmTickArray = new JObject();
                 string pitchStep = "";
                 string rhythmStep = "";
+                string pitchKey = "";
+                string rhythmKey = "";
                 
                 // The sensor array is the union of both networks' sensors, so the lookup by
                 // TimelessID decides which network each value belongs to.
@@ -180,9 +182,8 @@ namespace MaestroLibrary.FunctionEvaluation
                     {
                         // A sensor with data at this point gets a value shaped by NoteData. In
                         // caching mode the value, rounded to 5 decimals, is also appended to the
-                        // pitch or rhythm key string. The key is the plain concatenation of values
-                        // in sensor order, so it only identifies an input set while the sensor
-                        // order stays fixed.
+                        // pitch or rhythm step string, which is the plain concatenation of values
+                        // in sensor order. The cache key also records each value with its node id.
                         sensors[j].OutputLevel = NoteData(querypoint, evalFromIx.NetworkType, ps, tonicIx, tbd[kv]);
                         if (debugTracking)
                         {
@@ -194,12 +195,14 @@ namespace MaestroLibrary.FunctionEvaluation
                             if (evalFromIx.NetworkType == GenotypeNetworkType.Pitch)
                             {
                                 pitchStep += Math.Round((double)sensors[j].OutputLevel, 5);
+                                pitchKey += sensors[j].NodeID + ":" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
                                 pitchSensorCount++;
                             }
                             else
                             {
                                 rhythmSensorCount++;
                                 rhythmStep += Math.Round((double)sensors[j].OutputLevel, 5);
+                                rhythmKey += sensors[j].NodeID + ":" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
 
                             }
                         }
@@ -207,9 +210,16 @@ namespace MaestroLibrary.FunctionEvaluation
                     else
                     {
                         // A sensor with no note here takes the MIDI default for this point, or 0
-                        // for other data types. It adds nothing to the cache key, so a silent
-                        // sensor and a missing one produce the same key.
+                        // for other data types. It adds nothing to the step string, but its node
+                        // id and value still go into the cache key.
                         sensors[j].OutputLevel = evalFromIx is MidiTimelessData ? ((MidiTimelessData)evalFromIx).defaultArrayValue(semKey, ps, querypoint) : 0;
+                        if (caching)
+                        {
+                            if (evalFromIx.NetworkType == GenotypeNetworkType.Pitch)
+                                pitchKey += sensors[j].NodeID + "s:" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                            else
+                                rhythmKey += sensors[j].NodeID + "s:" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                        }
                         if (debugTracking)
                         {
                             sensorTracking.Add("note", JToken.FromObject("silence"));
@@ -239,18 +249,18 @@ namespace MaestroLibrary.FunctionEvaluation
                 // overwritten by the next activation. The cache lives only for one Activate call.
                 if (caching)
                 {
-                    if (!pitchCacheList.ContainsKey(pitchStep))
+                    if (!pitchCacheList.ContainsKey(pitchKey))
                     {
                         pCalls++;
                         pitchNetwork.ActivateOperations();
-                        pitchCacheList.Add(pitchStep, cacheClone(outDict, GenotypeNetworkType.Pitch));
+                        pitchCacheList.Add(pitchKey, cacheClone(outDict, GenotypeNetworkType.Pitch));
                     }
 
-                    if (!rhythmCacheList.ContainsKey(rhythmStep))
+                    if (!rhythmCacheList.ContainsKey(rhythmKey))
                     {
                         rCalls++;
                         rhythmNetwork.ActivateOperations();
-                        rhythmCacheList.Add(rhythmStep, cacheClone(outDict, GenotypeNetworkType.Rhythm));
+                        rhythmCacheList.Add(rhythmKey, cacheClone(outDict, GenotypeNetworkType.Rhythm));
                     }
                 }
                 else
@@ -268,7 +278,7 @@ namespace MaestroLibrary.FunctionEvaluation
 
                 // Caching mode rebuilds the output dictionary from the two cached halves, pitch
                 // and rhythm. Without caching, the live output nodes are read directly.
-                Dictionary<PitchNodePurpose, NetworkNode> testDict = caching ? mergeCaches(pitchCacheList[pitchStep], rhythmCacheList[rhythmStep]) : outDict;
+                Dictionary<PitchNodePurpose, NetworkNode> testDict = caching ? mergeCaches(pitchCacheList[pitchKey], rhythmCacheList[rhythmKey]) : outDict;
 
                 bool modifed = false;
                 Interval<NoteEvent, double> theInterval = interpretPitchOutputs(semKey, ref lastInterval, ps, testDict, querypoint, nextOut-nextIn, out modifed);
