@@ -470,7 +470,7 @@ namespace MaestroLibrary.MidiImport
 			addValidInstrument("Percussion: Cymbal (Ride, 2)", "B4", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
 			addValidInstrument("Percussion: Cymbal (Splash)", "G4", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
 			addValidInstrument("Percussion: Guiro (Long)", "D6", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
-			addValidInstrument("Percussion: Guiro (Short)", "D#6", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
+			addValidInstrument("Percussion: Guiro (Short)", "C#6", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
 			addValidInstrument("Percussion: Hand Clap", "D#3", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
 			addValidInstrument("Percussion: Hi-Hat (Closed)", "F#3", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
 			addValidInstrument("Percussion: Hi-Hat (Open)", "A#3", OutputType.Percussion, GNType.Rhythm, NodeFunction.Rhythm);
