@@ -358,7 +358,7 @@ namespace MaestroLibrary.MidiImport
                 noteScoreForEditing[j, 0] = noteScore[j, 0];
             }
             // For i = 6 down to 1, a key counts when i of the sounding pitch classes fall in its
-            // scale, which KeysMatch also requires to leave exactly seven nonzero classes.
+            // scale, which KeysMatch also requires to leave at most seven nonzero classes.
             for (int i = 6; i > 0; i--)
             {
                 // reset the notes
@@ -367,7 +367,7 @@ namespace MaestroLibrary.MidiImport
                     noteScoreForEditing[j, 0] = noteScore[j, 0];
                 }
 
-                while (ZeroCount(noteScoreForEditing) <= i)
+                while (ZeroCount(noteScoreForEditing) <= 12 - i)
                 {
                     foreach (List<int> key in keys)
                     {
@@ -379,9 +379,9 @@ namespace MaestroLibrary.MidiImport
                     }
                     if (possibleKeys.Count > 0)
                         return possibleKeys;
-                    else if (ZeroCount(noteScoreForEditing) == i)
+                    else if (ZeroCount(noteScoreForEditing) == 12 - i)
                         break;
-                    if (!(ZeroCount(noteScoreForEditing) == i))
+                    if (!(ZeroCount(noteScoreForEditing) == 12 - i))
                         noteScoreForEditing = RemoveLowestRatedNote(noteScoreForEditing);
                 }
             }
@@ -433,8 +433,8 @@ namespace MaestroLibrary.MidiImport
         }
 
         /// <summary>
-        /// True only when exactly seven pitch classes still have time, since ZeroCount must be 5,
-        /// and matchValue of them lie in the key.
+        /// True only when at most seven pitch classes still have time, since ZeroCount must be at
+        /// least 5, and matchValue of them lie in the key.
         /// </summary>
         private bool KeysMatch(long[,] noteScore, List<int> key, int matchValue)
         {
@@ -444,7 +444,7 @@ namespace MaestroLibrary.MidiImport
                 if (noteScore[i, 0] != 0 && key.Contains(i))
                     matchCount++;
             }
-            if ((matchCount == matchValue) && ZeroCount(noteScore) == 5)
+            if ((matchCount == matchValue) && ZeroCount(noteScore) >= 5)
                 return true;
             else
                 return false;
