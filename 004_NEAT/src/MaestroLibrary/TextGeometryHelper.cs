@@ -33,9 +33,9 @@ namespace MaestroLibrary
                 }
 
                 // MIDI Index
-                for (int i = 0; i < 127; i++)
+                for (int i = 0; i <= 127; i++)
                 {
-                    // The labels cover indices 0 to 126. "#.00" drops the leading zero, so 0 gives
+                    // The labels cover indices 0 to 127. "#.00" drops the leading zero, so 0 gives
                     // ".00" and 64 gives ".50". The separator follows the current culture.
                     string s = string.Format("{0:#.00}", i / 127.0);
                     FormattedText ftext = new FormattedText(s, System.Globalization.CultureInfo.CurrentCulture,
