@@ -157,7 +157,8 @@ namespace MaestroLibrary.TimelessData {
             this.dataIdentify = reader.ReadContentAsString();
             reader.MoveToAttribute("DataType");
             this.conType = (DataType)Enum.Parse(typeof(DataType), reader.ReadContentAsString());
-            // Rebuilds the engine from the loaded text; isBias is not restored from XML.
+            this.isBias = functionString == MaestroGlobals.BiasIdentifier;
+            // Rebuilds the engine from the loaded text.
             initFunctionEngine(functionString);
             initFileForWrite();
             // Redraws any displays that are already paired.
@@ -238,9 +239,8 @@ namespace MaestroLibrary.TimelessData {
             double totalConductorTicks = totalTickCount * tpbRatio;
             // Step per sample; rval has exactly resolution entries, and resolution 0 gives an
             // empty array.
-            double totalsampleSize = (end - start) * tpbRatio / resolution;
-            // Starts as a fraction of the song but advances by tick-scaled steps, so the two units
-            // mix within the loop.
+            double totalsampleSize = (end - start) / totalTickCount / resolution;
+            // Starts and advances as a fraction of the song.
             double currentPoint = start / totalTickCount;
             double[] rval = new double[resolution];
             for (int i = 0; i < resolution; i++) {
@@ -271,7 +271,7 @@ namespace MaestroLibrary.TimelessData {
                     new Interval<NoteEvent, double>
                         (
                             currentTick * totalConductorTicks,
-                           currentTick + 1.0 / tpbRatio,
+                           (currentTick + conductorSampleSize) * totalConductorTicks,
                             new NoteEvent(determineSongInput((decimal)(currentTick * totalConductorTicks), (int)ms.TicksPerBeat, (int)(ms.BeatsPerMeasure * ms.TicksPerBeat), (double)totalConductorTicks), 0)
                         )
                 );
@@ -429,8 +429,8 @@ namespace MaestroLibrary.TimelessData {
             switch (conductorType) {
                 case InputDefinitionType.Time:
                     fVal = (double)tick / songLen;
-                    // Each mode yields a 0 to 1 fraction scaled by MaxConnectionWeight, which
-                    // EvaluateFunction scales again.
+                    // Each mode yields a 0 to 1 fraction scaled by MaxConnectionWeight, which is
+                    // divided out before EvaluateFunction scales it.
                     fVal *= NetworkConstants.MaxConnectionWeight;
 
                     break;
@@ -446,7 +446,7 @@ namespace MaestroLibrary.TimelessData {
 
                     break;
             }
-            return EvaluateFunction(fVal);
+            return EvaluateFunction(fVal / NetworkConstants.MaxConnectionWeight);
         }
 
 
