@@ -221,12 +221,11 @@ namespace MaestroLibrary.TimelessData
             writer.WriteStartElement("MidiTimelessData");
             writer.WriteAttributeString("GNType", this.gnType.ToString());
             writer.WriteAttributeString("UniqueKey", this.UniqueKey.ToString());
-            // The number is written with the current culture's ToString, while ReadXml parses it
-            // as an XML double. A culture that uses a comma decimal will not read back.
-            writer.WriteAttributeString("SongLength", this.songLength.ToString());
+            // The numbers are written in the XML double format, which ReadXml parses back.
+            writer.WriteAttributeString("SongLength", XmlConvert.ToString(this.songLength));
             writer.WriteAttributeString("SourceFile", this.sourceFile);
-            writer.WriteAttributeString("MaxNoteValue", this.MaxNoteValue.ToString());
-            writer.WriteAttributeString("MinNoteValue", this.MinNoteValue.ToString());
+            writer.WriteAttributeString("MaxNoteValue", XmlConvert.ToString(this.MaxNoteValue));
+            writer.WriteAttributeString("MinNoteValue", XmlConvert.ToString(this.MinNoteValue));
             writer.WriteAttributeString("DataType", this.DataType.ToString());
             writer.WriteAttributeString("DataIdentifier", this.dataIdentify);
 
@@ -447,7 +446,7 @@ namespace MaestroLibrary.TimelessData
                         rollingMin = foundNote.Start - ie.Start;
                     }
                 }
-                return rollingMin;
+                return nearestNote;
             }
             return defaultArray; //relative, we are zeroed out every time we move to a new element so just render as zero's
         }
