@@ -468,7 +468,7 @@ namespace MaestroLibrary.TimelessData
 
         public bool constantWithinTimeframe(byte channel, int virtualChannel, float start, float stop)
         {
-            float firstAppearance = eventsInMidi.First().Key;
+            float firstAppearance = eventsInMidi[channel].Keys.FirstOrDefault();
             if (stop < firstAppearance)
             {
                 return true;
@@ -614,7 +614,7 @@ namespace MaestroLibrary.TimelessData
 
             SortedDictionary<float, EventInfo> associatedEvents = eventsInMidi[channel];
 
-            float firstNoteMightBeFromAChannelOtherThanOne = eventsInMidi.First().Key;
+            float firstNoteMightBeFromAChannelOtherThanOne = associatedEvents.Keys.FirstOrDefault();
 
             PitchSilenceTreatment pst = PitchSilenceTreatment.asZero;
             string key = "";
@@ -637,8 +637,8 @@ namespace MaestroLibrary.TimelessData
             float noteStart = 0;
             float noteEnd = 0;
 
-            // Throws InvalidOperationException if no event key is at or after pos.
-            KeyValuePair<float, EventInfo> res = associatedEvents.Last(x => x.Key >= pos);
+            // Throws InvalidOperationException if no event key is at or before pos.
+            KeyValuePair<float, EventInfo> res = associatedEvents.Last(x => x.Key <= pos);
 
             noteStart = res.Key;
             EventInfo ei = res.Value;
@@ -652,8 +652,8 @@ namespace MaestroLibrary.TimelessData
                 if (pst == PitchSilenceTreatment.asLastNote)
                 {
                     //determine the last pitch
-                    byte lastKey = new byte();
-                    foreach (byte key2 in eventsInMidi.Keys)
+                    float lastKey = 0;
+                    foreach (float key2 in associatedEvents.Keys)
                     {
                         lastKey = key2;
                         if (lastKey == noteStart) //hacky: should probably use ReferenceEquals but it doesn't seem correct
@@ -819,13 +819,13 @@ namespace MaestroLibrary.TimelessData
                 rst = (RhythmSilenceTreatment)extraParameters[0];
             }
 
-            float firstNoteMightBeFromAChannelOtherThanOne = eventsInMidi.First().Key;
+            float firstNoteMightBeFromAChannelOtherThanOne = associatedEvents.Keys.FirstOrDefault();
 
             if (pos < firstNoteMightBeFromAChannelOtherThanOne)
             {
                 return MidiConstants.RhythmSilenceValue;
             }
-            KeyValuePair<float, EventInfo> res = associatedEvents.Last(x => x.Key >= pos);
+            KeyValuePair<float, EventInfo> res = associatedEvents.Last(x => x.Key <= pos);
             float noteStart = res.Key;
             EventInfo ei = res.Value;
             byte note = ei.Chord[virtualTrack];
