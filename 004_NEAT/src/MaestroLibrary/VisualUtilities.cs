@@ -29,8 +29,8 @@ namespace MaestroLibrary {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
                 // If the child is not of the request child type child
                 T childType = child as T;
-                // Only a child that is not of type T is descended into; a T whose name does not
-                // match is skipped along with its subtree.
+                // A child that is not of type T, or a T whose name does not match, is descended
+                // into.
                 if (childType == null) {
                     // recursively drill down the tree
                     foundChild = FindChild<T>(child, childName);
@@ -47,6 +47,9 @@ namespace MaestroLibrary {
                         foundChild = (T)child;
                         break;
                     } 
+                    // recursively drill down the tree
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 } else {
                     // child element found.
                     foundChild = (T)child;
