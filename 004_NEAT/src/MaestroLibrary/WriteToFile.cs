@@ -37,9 +37,9 @@ namespace MaestroLibrary
         static public string combineArray<T>(IList<T> s)
         {
             string retVal = "";
-            // The comma goes only after the last element. For {1, 2, 3} the result is "123,".
+            // The comma goes after every element except the last. For {1, 2, 3} the result is "1,2,3".
             for (int i = 0; i < s.Count; i++)
-                retVal += s[i].ToString() + (i == s.Count - 1 ? "," : "");
+                retVal += s[i].ToString() + (i != s.Count - 1 ? "," : "");
 
             return retVal;
         }
