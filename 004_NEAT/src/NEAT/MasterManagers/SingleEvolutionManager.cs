@@ -378,7 +378,7 @@ namespace NEAT.MasterManagers
             {
                 if (tdata is MidiTimelessData)
                 {
-                    timelessJson.Add(tdata.UniqueKey.ToString(), Newtonsoft.Json.Linq.JObject.FromObject((tdata as MidiTimelessData).allMidiEventList));
+                    timelessJson.Add(tdata.UniqueKey.ToString(), Newtonsoft.Json.Linq.JToken.FromObject((tdata as MidiTimelessData).allMidiEventList));
                 }
                 else if (tdata is ConductorTimelessData)
                     timelessJson.Add(tdata.UniqueKey.ToString(), Newtonsoft.Json.Linq.JToken.FromObject((tdata as ConductorTimelessData).ConductorFunction));
