@@ -51,8 +51,8 @@ namespace NEAT.Networks
 
             int operationSize = 4;
 
-            // Needs at least one connection; an empty connectionList throws here.
-            NetworkNode targetNode = connectionList[0].Target;
+            // With no connections there is no first target, so it starts as null.
+            NetworkNode targetNode = connectionList.Count > 0 ? connectionList[0].Target : null;
 
             Dictionary<NetworkNode, int> nodesMappingToStoredValue = new Dictionary<NetworkNode, int>();
 
@@ -298,7 +298,7 @@ namespace NEAT.Networks
                         tmpV = 0;
                         tmpV2 = 0;
                     }
-                    else if (storedValues[i, 0] < 0 && storedNegs.ContainsKey((int)storedValues[i, 1]))
+                    else if (storedValues[i, 0] <= 0 && storedNegs.ContainsKey((int)storedValues[i, 1]))
                     {
                         storedNegs.TryGetValue((int)storedValues[i, 1], out tmpV2);
                         tmpV2 += storedValues[i, 0];
@@ -574,9 +574,8 @@ namespace NEAT.Networks
                     {
 
                         tempd = getDepth(nc.SourceNode, d + 1);
-                        // rd keeps the value from the last deeper branch visited, not necessarily
-                        // the largest.
-                        if (tempd > d)
+                        // rd keeps the largest depth found over all branches visited.
+                        if (tempd > rd)
                             rd = tempd;
                     }
                 }
@@ -626,8 +625,9 @@ namespace NEAT.Networks
 
                 if (destNode == null)
                 {
-                    // A dead end pops a second node, backing up one more step before trying again.
-                    stack.Pop();
+                    // A dead end pops a second node, if one remains, backing up one more step before trying again.
+                    if (stack.Count > 0)
+                        stack.Pop();
                 }
                 else
                 {
@@ -1640,8 +1640,8 @@ namespace NEAT.Networks
 
 
         /// <summary>
-        /// Resolves one pending connection of the node per call. The node's key is only removed on
-        /// a later call that finds its list empty.
+        /// Resolves one pending connection of the node per call, then calls itself for the rest.
+        /// The node's key is removed by the call that finds its list empty.
         /// </summary>
         private void examineNode(NetworkNode netNode, Dictionary<NetworkNode, List<NetworkConnection>> nodesAndConnections, List<NetworkConnection> sortedConnections, List<NetworkNode> visitedNodes)
         {
@@ -1660,6 +1660,7 @@ namespace NEAT.Networks
                 examineNode(netCon.Source, nodesAndConnections, sortedConnections, visitedNodes);
                 sortedConnections.Add(netCon);
                 nodeConnections.Remove(netCon);
+                examineNode(netNode, nodesAndConnections, sortedConnections, visitedNodes);
             }
             else
             {
