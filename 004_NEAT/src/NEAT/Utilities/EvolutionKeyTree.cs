@@ -87,8 +87,10 @@ namespace NEAT.Utilities
                         // new range.
                         if (startInsert > removeInterval.Start)
                             SingleChangeInterval(removeInterval, removeInterval.Start, startInsert);
-                        else
+                        else if (endInsert < removeInterval.End)
                             SingleChangeInterval(removeInterval, endInsert, removeInterval.End);
+                        else //wholly covered by the new range
+                            RemoveInterval(removeInterval);
                     }
                 }
                 else //two interval overlapping
