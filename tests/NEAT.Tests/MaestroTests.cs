@@ -66,6 +66,11 @@ namespace NEAT.Tests
             string key = new KeyDetection(imported).KeyDetected;
 
             Assert.Equal("G Major", key);
+            // A melody of six pitch classes, D E F# G A C#, fits D major alone.
+            MidiSequence simple = new MidiSequence(1, 96);
+            simple.AddTrack(Track(new byte[] { 62, 64, 66, 67, 69, 73 }
+                .SelectMany(n => new MidiEvent[] { new NoteOn(0, 0, n, 100), new NoteOff(96, 0, n, 0) }).ToArray()));
+            Assert.Equal("D Major", new KeyDetection(simple).KeyDetected);
             OutputTrackSettings ots = OutputTrackSettings.DefaultOutputSettings();
             ots.KeyConstraint = key;
             Assert.Equal(7, ots.TonicIndex);
