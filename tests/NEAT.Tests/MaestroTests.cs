@@ -51,7 +51,7 @@ namespace NEAT.Tests
             return list;
         }
 
-        // Job 1: a shipped demo song (the Quickstart screen starts on it) is imported as
+        // A shipped demo song (the Quickstart screen starts on it) is imported as
         // MasterMidiTrack does it, its key detected, and the key handed to the output settings
         // as masterTrackChanged does.
         [Fact]
@@ -92,7 +92,7 @@ namespace NEAT.Tests
             }
         }
 
-        // Job 2: a format 1 file, tempo map on track 0 (halving at beat 1) and notes on track 1,
+        // A format 1 file, tempo map on track 0 (halving at beat 1) and notes on track 1,
         // flattened into one track at the first tempo. Wall-clock times must survive.
         [Fact]
         public void AbsoluteConversionKeepsTimesAcrossTempoChangeAndTracks()
@@ -114,8 +114,8 @@ namespace NEAT.Tests
             Assert.Equal(768, MidiConstants.GetSongLength(flat));
         }
 
-        // Job 3: the instrument an output picks by index must have a program (OTD:375) and a
-        // range (GAct:633, OTD:326) under the very same name.
+        // The instrument an output picks by index must have a program (OutputTimelessData) and
+        // a range (GenotypeActivator, OutputTimelessData) under the very same name.
         [Fact]
         public void EveryOfferedInstrumentHasProgramAndRange()
         {
@@ -129,7 +129,7 @@ namespace NEAT.Tests
             Assert.Equal(32, GeneratorConfiguration.ProgramIndexFromInstrument("Bass: Acoustic Bass "));
         }
 
-        // Job 3: playback settings are saved and read back as MasterSettingsManager does it.
+        // Playback settings are saved and read back as MasterSettingsManager does it.
         [Fact]
         public void PlaybackSettingsXmlRoundTrip()
         {
@@ -165,7 +165,7 @@ namespace NEAT.Tests
             Assert.Equal(new List<double> { 0.25, 0.75 }, back.binSettings.BinProportions);
         }
 
-        // Issue 6: SetupInitialNetwork asks an output for the nodes of a network by the
+        // SetupInitialNetwork asks an output for the nodes of a network by the
         // network's own type; a pitch output gives the pitch net its Note node and the rhythm net
         // its NewNote and OnOff nodes, a percussion output one PercVolume node.
         [Fact]
@@ -208,7 +208,7 @@ namespace NEAT.Tests
             }
         }
 
-        // Job 7: conductor values reach the sensors unchanged, while MIDI pitch is folded
+        // Conductor values reach the sensors unchanged, while MIDI pitch is folded
         // into [-1, 1] relative to the tonic.
         [Fact]
         public void ConductorValuesPassToSensorsUnchanged()
