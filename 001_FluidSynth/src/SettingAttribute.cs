@@ -150,8 +150,8 @@ namespace FluidSynth
 		public string Default
 		{
 			get { 
-				fluid_settings_getstr_default(ReferenceSettings.self, this.name, out IntPtr name);
-				return Marshal.PtrToStringAnsi(name);
+				fluid_settings_getstr_default(ReferenceSettings.self, this.name, out IntPtr def);
+				return Marshal.PtrToStringAnsi(def);
 			}
 		}
 

@@ -95,28 +95,28 @@ namespace FluidSynth {
 			this.settings = settings;
 		}
 
-		MidiEventHandler i;
+		MidiEventHandler receivedMidiEvent;
 
 		/// <summary>
 		/// Raised when any kind of midi event arrives at the driver.
 		/// </summary>
 		public event MidiEventHandler ReceivedMidiEvent {
 			add {
-				MidiEventHandler handler = i;
+				MidiEventHandler handler = receivedMidiEvent;
 				MidiEventHandler assumedHandler;
 				do {
 					assumedHandler = handler;
 					MidiEventHandler newHandler = (MidiEventHandler)Delegate.Combine (assumedHandler, value);
-					handler = Interlocked.CompareExchange (ref i, newHandler, assumedHandler);
+					handler = Interlocked.CompareExchange (ref receivedMidiEvent, newHandler, assumedHandler);
 				} while (handler != assumedHandler);
 			}
 			remove {
-				MidiEventHandler handler = i;
+				MidiEventHandler handler = receivedMidiEvent;
 				MidiEventHandler assumedHandler;
 				do {
 					assumedHandler = handler;
 					MidiEventHandler newHandler = (MidiEventHandler)Delegate.Remove (assumedHandler, value);
-					handler = Interlocked.CompareExchange (ref i, newHandler, assumedHandler);
+					handler = Interlocked.CompareExchange (ref receivedMidiEvent, newHandler, assumedHandler);
 				} while (handler != assumedHandler);
 			}
 		}
@@ -142,7 +142,7 @@ namespace FluidSynth {
         /// </summary>
         static int HandleMidiEvent (IntPtr data, IntPtr evt) {
             MidiDriver r = (((GCHandle)data).Target as MidiDriver);
-            MidiEventHandler h = r.i;
+            MidiEventHandler h = r.receivedMidiEvent;
             if (h != null)
                 h(new MidiEvent(evt));
             return 0;

@@ -45,29 +45,29 @@ namespace FluidSynth
         GCHandle callbackHandle;
         bool hasCallback = false;
 
-		MidiEventHandler h;
+		MidiEventHandler acceptedMidiEvent;
 		/// <summary>
-		/// add and remove retry a compare-exchange until no other thread has changed h in between.
+		/// add and remove retry a compare-exchange until no other thread has changed acceptedMidiEvent in between.
 		/// This keeps the handler list consistent without taking a lock.
 		/// </summary>
 		public event MidiEventHandler AcceptedMidiEvent {
 			add {
-				MidiEventHandler handler = h;
+				MidiEventHandler handler = acceptedMidiEvent;
 				MidiEventHandler assumedHandler;
 				do {
 					assumedHandler = handler;
 					MidiEventHandler newHandler = (MidiEventHandler)Delegate.Combine (assumedHandler, value);
-					handler = Interlocked.CompareExchange (ref h, newHandler, assumedHandler);
+					handler = Interlocked.CompareExchange (ref acceptedMidiEvent, newHandler, assumedHandler);
 				}
 				while (handler != assumedHandler);
 			}
 			remove {
-				MidiEventHandler handler = h;
+				MidiEventHandler handler = acceptedMidiEvent;
 				MidiEventHandler assumedHandler;
 				do {
 					assumedHandler = handler;
 					MidiEventHandler newHandler = (MidiEventHandler)Delegate.Remove (assumedHandler, value);
-					handler = Interlocked.CompareExchange (ref h, newHandler, assumedHandler);
+					handler = Interlocked.CompareExchange (ref acceptedMidiEvent, newHandler, assumedHandler);
 				}
 				while (handler != assumedHandler);
 			}
@@ -89,8 +89,8 @@ namespace FluidSynth
         /// </summary>
         static int HandleMidiEvent (IntPtr data, IntPtr evt) {
             MidiRouter r = (((GCHandle)data).Target as MidiRouter);
-            if (r.h != null)
-                r.h(new MidiEvent(evt));
+            if (r.acceptedMidiEvent != null)
+                r.acceptedMidiEvent(new MidiEvent(evt));
             return 0;
         }
 
