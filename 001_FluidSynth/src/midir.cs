@@ -89,8 +89,9 @@ namespace FluidSynth
         /// </summary>
         static int HandleMidiEvent (IntPtr data, IntPtr evt) {
             MidiRouter r = (((GCHandle)data).Target as MidiRouter);
-            if (r.acceptedMidiEvent != null)
-                r.acceptedMidiEvent(new MidiEvent(evt));
+            MidiEventHandler h = r.acceptedMidiEvent;
+            if (h != null)
+                h(new MidiEvent(evt));
             return 0;
         }
 
