@@ -59,22 +59,22 @@ namespace PrinoZa
         }
 
         /// <summary>
-        /// Splits [starTime, endTime] evenly, one interval per value. Four events over 0..8 give
+        /// Splits [startTime, endTime] evenly, one interval per value. Four events over 0..8 give
         /// 0-2, 2-4, 4-6 and 6-8. The intervals go straight into Intervals, not through
         /// AddInterval.
         /// </summary>
-        public EventIntervalList(double[] events, double starTime, double endTime)
+        public EventIntervalList(double[] events, double startTime, double endTime)
         {
             double count = events.Length;
 
-            double range = endTime - starTime;
+            double range = endTime - startTime;
             List<Interval<NoteEvent, double>> myIL = new List<Interval<NoteEvent, double>>();
             for (int i = 0; i < events.Length; i++)
             {
                 Intervals.Add(
                     new Interval<NoteEvent, double>
-                    (starTime + ((double)i) / count * range,
-                     starTime + ((double)(i + 1)) / count * range,
+                    (startTime + ((double)i) / count * range,
+                     startTime + ((double)(i + 1)) / count * range,
                       new NoteEvent(events[i], 1)));
             }
         }
@@ -168,11 +168,11 @@ namespace PrinoZa
 
 
         #region iKeyObject
-        int IKey = 0;
+        int uniqueKey = 0;
         public int UniqueKey
         {
-            get { return IKey; }
-            set { IKey = value; }
+            get { return uniqueKey; }
+            set { uniqueKey = value; }
         }
         #endregion
 

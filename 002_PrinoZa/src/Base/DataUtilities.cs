@@ -7,14 +7,14 @@ namespace PrinoZa.Base {
         /// Throws NullReferenceException when objectToCheck is null, since GetType is called on it.
         /// Matching is by public instance property name, case-sensitive.
         /// </summary>
-        public static bool HasProperty(this object objectToCheck, string methodName) {
+        public static bool HasProperty(this object objectToCheck, string propertyName) {
             var type = objectToCheck.GetType();
-            return type.GetProperty(methodName) != null;
+            return type.GetProperty(propertyName) != null;
         }
 
-        public static PropertyInfo GetProperty(this object objectToCheck, string methodName) {
+        public static PropertyInfo GetProperty(this object objectToCheck, string propertyName) {
             var type = objectToCheck.GetType();
-            return type.GetProperty(methodName);
+            return type.GetProperty(propertyName);
         }
     }
 }

@@ -159,8 +159,8 @@ namespace PrinoZa.Playback {
             }
         }
         public double TotalSongTime { get { return ssm.TotalSongTime; } }
-        public void playAbsoluteMidiEvents(List<EventIntervalList> list, Dictionary<int, Dictionary<int, int>> channelReamp) {
-            ssm.playAbsoluteMidiEvents(list, channelReamp);
+        public void playAbsoluteMidiEvents(List<EventIntervalList> list, Dictionary<int, Dictionary<int, int>> channelRemap) {
+            ssm.playAbsoluteMidiEvents(list, channelRemap);
         }
         public void loadIntoSequencer(List<EventIntervalList> evlList, Dictionary<int, Dictionary<int, int>> remappingChannels) {
             ssm.loadMidiEvents(evlList, remappingChannels);

@@ -157,7 +157,7 @@ namespace PrinoZa.Playback
         /// Only channel voice events are treated as playable; meta and system events such as tempo
         /// or end-of-track return false.
         /// </summary>
-        public static bool isEventPlaybable(MidiEvent midiEvent)
+        public static bool isEventPlayable(MidiEvent midiEvent)
         {
             switch (midiEvent.GetType().Name)
             {
@@ -308,13 +308,13 @@ namespace PrinoZa.Playback
         private void addBaseTrack(string baseTrackSource, BaseLibraryObject baseLibraryObject)
         {
             baseTrack = baseLibraryObject;
-            var myEVI = new Binding();
-            myEVI.Source = baseTrack;
-            myEVI.Path = new PropertyPath("LibraryVolume");
-            myEVI.Mode = BindingMode.TwoWay;
+            var volumeBinding = new Binding();
+            volumeBinding.Source = baseTrack;
+            volumeBinding.Path = new PropertyPath("LibraryVolume");
+            volumeBinding.Mode = BindingMode.TwoWay;
             if (BindingOperations.IsDataBound(MasterPlaybackManager.SharedPlaybackManager, BaseTrackVolumeProperty))
                 BindingOperations.ClearBinding(MasterPlaybackManager.SharedPlaybackManager, BaseTrackVolumeProperty);
-            BindingOperations.SetBinding(MasterPlaybackManager.SharedPlaybackManager, BaseTrackVolumeProperty, myEVI);
+            BindingOperations.SetBinding(MasterPlaybackManager.SharedPlaybackManager, BaseTrackVolumeProperty, volumeBinding);
 
 
             loadTheBaseTrack();
@@ -368,11 +368,11 @@ namespace PrinoZa.Playback
 
             playEvlList(libraryObject, libraryObject.NotesToDisplay(GenotypeNetworkType.Pitch, startTime, endTime, lFilter), libraryObject.UniqueKeyChannelMapping(null));
         }
-        public void playEvlList(BaseLibraryObject lo, List<EventIntervalList> evlList, Dictionary<int, Dictionary<int, int>> channelReamp)
+        public void playEvlList(BaseLibraryObject lo, List<EventIntervalList> evlList, Dictionary<int, Dictionary<int, int>> channelRemap)
         {
             this.playingObject = lo;
             mmp.Stop(); // Reset
-            mmp.playAbsoluteMidiEvents(evlList, channelReamp);
+            mmp.playAbsoluteMidiEvents(evlList, channelRemap);
         }
         /// <summary>
         /// The base track and the library object share one channel map, built base first, so their
@@ -500,13 +500,13 @@ namespace PrinoZa.Playback
 
                         // The library's port is chosen from its highest remapped channel, 16
                         // channels per port.
-                        var numDevices = tchanRemapping.Values.Max(x => x) / 16;
-                        if (!melDict.ContainsKey(numDevices))
+                        var libraryPort = tchanRemapping.Values.Max(x => x) / 16;
+                        if (!melDict.ContainsKey(libraryPort))
                         {
                             mel = new MidiEventList();
-                            melDict.Add(numDevices, mel);
+                            melDict.Add(libraryPort, mel);
                         }
-                        mel = melDict[numDevices];
+                        mel = melDict[libraryPort];
                         MidiEvent me = null;
                         foreach (var intProcessed in evl.Intervals.OrderBy(x => x.Start))
                         {
@@ -552,14 +552,14 @@ namespace PrinoZa.Playback
                     if (biggestDevice > 16)
                         throw new InvalidOperationException("Can't create that many ports! Max 256 channels, and 16 ports. Sorry!");
 
-                    foreach (var chan in melDict.Keys)
+                    foreach (var port in melDict.Keys)
                     {
                         var track = new MidiTrack();
                         // Port 0 needs no port event; every other track starts with a MidiPort
                         // event naming its port.
-                        if (chan > 0)
-                            track.Events.Add(new MidiPort(0, (byte)chan));
-                        mel = melDict[chan];
+                        if (port > 0)
+                            track.Events.Add(new MidiPort(0, (byte)port));
+                        mel = melDict[port];
                         var finalizeTrack = track.Events;
 
                         // The port's events are written in time order, non-note events before notes
@@ -605,13 +605,13 @@ namespace PrinoZa.Playback
             if (pi != null) // This should never be null
             {
 
-                var testValue = (Byte)pi.GetValue(clone, null);
+                var sourceChannel = (Byte)pi.GetValue(clone, null);
                 try
                 {
                     // A channel missing from the remap throws KeyNotFoundException, which is shown
                     // to the user and rethrown.
-                    pi.SetValue(clone, (Byte)(remap[testValue] % 16), null);
-                    return remap[testValue];
+                    pi.SetValue(clone, (Byte)(remap[sourceChannel] % 16), null);
+                    return remap[sourceChannel];
                 }
                 catch (Exception ex)
                 {

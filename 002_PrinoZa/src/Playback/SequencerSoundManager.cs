@@ -164,7 +164,7 @@ namespace PrinoZa.Playback {
             // Remembers non-voice intervals already sent, so one shared by several lists is
             // scheduled only once.
             List<iT.Interval<NoteEvent, double>> list = new List<iT.Interval<NoteEvent, double>>();
-            int newChannel;
+            int notePlayed;
             foreach (var currentEventList in evlList) {
                 EventIntervalList evl = currentEventList;
                 foreach (var notes in from x in evl.Intervals
@@ -173,8 +173,8 @@ namespace PrinoZa.Playback {
                                       select x) {
                     if (list.Contains(notes))
                         continue;
-                    newChannel = -1;
-                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, notes.Data.BeginEventInterval.Data, channelRemap[evl.UniqueKey], out newChannel);
+                    notePlayed = -1;
+                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, notes.Data.BeginEventInterval.Data, channelRemap[evl.UniqueKey], out notePlayed);
                     if (evt != null) {
                         // Non-voice events are sent even when before the play position; those go out
                         // at once.
@@ -196,15 +196,15 @@ namespace PrinoZa.Playback {
                     // than cut in part-way.
                     if (note.Start < playforward)
                         continue;
-                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, note.Data.BeginEventInterval.Data, channelRemap[evl.UniqueKey], out newChannel);
+                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, note.Data.BeginEventInterval.Data, channelRemap[evl.UniqueKey], out notePlayed);
                     if (evt != null) {
 
                         // Delay is relative to the play position, so a note at 1500 with
                         // playforward 1000 goes out 500 ticks from now.
                         masterSequencer.SendAt(evt, (uint)(note.Data.BeginEventStart - playforward), false, true);
                     }
-                    newChannel = -1;
-                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, note.Data.FinishEventInterval.Data, channelRemap[evl.UniqueKey], out newChannel);
+                    notePlayed = -1;
+                    evt = MidiToFluidSynth.midiEventToPlayEvent(mSynthID, note.Data.FinishEventInterval.Data, channelRemap[evl.UniqueKey], out notePlayed);
                     if (evt != null) {
                         masterSequencer.SendAt(evt, (uint)(note.Data.FinishEventStart - playforward), false, true);
                     }

@@ -239,11 +239,11 @@ namespace PrinoZa.Sequencing
 
         #region iKeyObject
 
-        int co = 0;
+        int uniqueKey = 0;
         public int UniqueKey
         {
-            get { return co; }
-            set { co = value; }
+            get { return uniqueKey; }
+            set { uniqueKey = value; }
         }
         #endregion
 
@@ -263,9 +263,9 @@ namespace PrinoZa.Sequencing
             // Keys are joined with a trailing comma, e.g. "3,5,"; ReadXml drops the empty pieces.
             string s = "";
 
-            foreach (int str in KeyList)
+            foreach (int key in KeyList)
             {
-                s += str + ",";
+                s += key + ",";
 
             }
             writer.WriteAttributeString("KeyList", s);

@@ -55,14 +55,14 @@ namespace PrinoZa.Sequencing
             }
             else
             {
-                var laj = new LComponent()
+                var component = new LComponent()
                 {
                     ComponentOffset = 0, 
                     StartTime = start,
                     EndTime = end,
                     KeyList = new IntList() {key}
                 };
-                this.libComponentList.Add(laj);
+                this.libComponentList.Add(component);
             }
         }
 
@@ -78,14 +78,14 @@ namespace PrinoZa.Sequencing
             }
             else
             {
-                var laj = new LComponent()
+                var component = new LComponent()
                 {
                     ComponentOffset = 0, 
                     StartTime = start,
                     EndTime = end,
                     KeyList = keylist.Clone()
                 };
-                this.libComponentList.Add(laj);
+                this.libComponentList.Add(component);
             }
         }
 
@@ -132,7 +132,7 @@ namespace PrinoZa.Sequencing
 
         public void NotesAtPoint(PointSensorData queryPsd, double queryPoint, LibraryFilter fLookup, JArray track)
         {
-            var jso = MasterDebugManager.SharedDebug.IsAvailable;
+            var isDebug = MasterDebugManager.SharedDebug.IsAvailable;
             var hasTrack = track != null;
             var jObject = new JObject();
             // The notes array is only built when a track is given, and it is only attached when
@@ -154,7 +154,7 @@ namespace PrinoZa.Sequencing
                 c.NotesAtPoint(queryPsd, PartialOffset, queryPoint, fLookup, jArray);
             }
 
-            if (!jso || !hasTrack) return;
+            if (!isDebug || !hasTrack) return;
             jObject.Add("notes", jArray);
             track.Add(jObject);
         }
@@ -260,9 +260,9 @@ namespace PrinoZa.Sequencing
                             break;
                         case "LComponent":
                         {
-                            var laj = new LComponent();
-                            laj.ReadXml(reader);
-                            this.libComponentList.Add(uniqueKey, laj);
+                            var component = new LComponent();
+                            component.ReadXml(reader);
+                            this.libComponentList.Add(uniqueKey, component);
                             break;
                         }
                     }
@@ -322,7 +322,7 @@ namespace PrinoZa.Sequencing
         /// This function is for the PLAYBACK MANAGER
         /// Maps the channels used by each data key to playback channels, skipping channel 9.
         /// </summary>
-        public void AddUniqueChannels(Dictionary<int, Dictionary<int, int>> dInt, ref int currentAvailableChannel)
+        public void AddUniqueChannels(Dictionary<int, Dictionary<int, int>> uniqueKeyChannels, ref int currentAvailableChannel)
         {
             var componentData = MasterDataManager.SharedDataManager.getDataFromKeys(this.AllKeys);
             var libraryLocalAccumulation = new Dictionary<int, int>();
@@ -340,13 +340,13 @@ namespace PrinoZa.Sequencing
                     {
                         foreach (var td in d)
                         {
-                            if (dInt.ContainsKey(td.UniqueKey))
+                            if (uniqueKeyChannels.ContainsKey(td.UniqueKey))
                             {
                                 Console.WriteLine("Doubling up on channel info, wrong instrument being played");
                             }
                             else
                             {
-                                dInt.Add(td.UniqueKey, new Dictionary<int, int>());
+                                uniqueKeyChannels.Add(td.UniqueKey, new Dictionary<int, int>());
                             }
 
                             foreach (var c in td.UsedChannels)
@@ -362,7 +362,7 @@ namespace PrinoZa.Sequencing
                                 }
 
                                 //this code needs to be run, no matter what
-                                if (dInt.ContainsKey(td.UniqueKey)&&!dInt[td.UniqueKey].ContainsKey(c)) dInt[td.UniqueKey].Add(c, libraryLocalAccumulation[c]);   
+                                if (uniqueKeyChannels.ContainsKey(td.UniqueKey)&&!uniqueKeyChannels[td.UniqueKey].ContainsKey(c)) uniqueKeyChannels[td.UniqueKey].Add(c, libraryLocalAccumulation[c]);   
                             }
                         }
                     }
@@ -370,13 +370,13 @@ namespace PrinoZa.Sequencing
                 case DataType.Genetic:
                     foreach (var t in componentData)
                     {
-                        if (dInt.ContainsKey(t.UniqueKey))
+                        if (uniqueKeyChannels.ContainsKey(t.UniqueKey))
                         {
                             Console.WriteLine("Doubling up on channel info, wrong instrument being played");
                         }
                         else
                         {
-                            dInt.Add(t.UniqueKey, new Dictionary<int, int>());
+                            uniqueKeyChannels.Add(t.UniqueKey, new Dictionary<int, int>());
                         }
 
                         foreach (var c in t.UsedChannels)
@@ -387,7 +387,7 @@ namespace PrinoZa.Sequencing
                                 libraryLocalAccumulation.Add(c, currentAvailableChannel++);
                             }
                             //this code needs to be run, no matter what
-                            if (dInt.ContainsKey(t.UniqueKey) && !dInt[t.UniqueKey].ContainsKey(c)) dInt[t.UniqueKey].Add(c, libraryLocalAccumulation[c]);
+                            if (uniqueKeyChannels.ContainsKey(t.UniqueKey) && !uniqueKeyChannels[t.UniqueKey].ContainsKey(c)) uniqueKeyChannels[t.UniqueKey].Add(c, libraryLocalAccumulation[c]);
                         }
                     }
                     break;

@@ -584,7 +584,7 @@ namespace MaestroLibrary.MidiImport
       allMidiInfoEvents = new Dictionary<MidiInfo,EventIntervalList>();
 
       var nonVoiceEvents =
-        absoluteMidiEvents.Intervals.Where((x) => MasterPlaybackManager.isEventPlaybable(x.Data.OriginalEvent)).ToList();
+        absoluteMidiEvents.Intervals.Where((x) => MasterPlaybackManager.isEventPlayable(x.Data.OriginalEvent)).ToList();
       var nvEventsOnly = nonVoiceEvents.Where((x) => x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn).ToList();
       allNonVoiceEvents = nonVoiceEvents.Where((x) => !(x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn)).ToList();
       nonVoiceEventList = CreateNonVoiceEventList(allNonVoiceEvents);
