@@ -103,12 +103,9 @@ namespace PrinoZa.Conversion
             writer.WriteAttributeString("Division", ms.Division.ToString());
             writer.WriteAttributeString("NumberOfTracks", ms.NumberOfTracks.ToString());
 
-            MidiTrack t;
-
             foreach (MidiTrack mt in ms.GetTracks())
             {
-                t = mt;
-                midiTrackToXML(writer, t);
+                midiTrackToXML(writer, mt);
             }
 
             writer.WriteEndElement();
@@ -179,12 +176,9 @@ namespace PrinoZa.Conversion
             XElement tracks = new XElement("Tracks");
             topLevel.Add(tracks);
 
-            MidiTrack current;
             foreach (MidiTrack mt in ms.GetTracks())
             {
-                current = mt;
-
-                tracks.Add(midiTrackToXML(current));
+                tracks.Add(midiTrackToXML(mt));
             }
 
             return topLevel;
@@ -203,12 +197,9 @@ namespace PrinoZa.Conversion
             writer.WriteAttributeString("HasEndOfTrack", mt.HasEndOfTrack.ToString());
             writer.WriteAttributeString("RequireEndOfTrack", mt.RequireEndOfTrack.ToString());
 
-            MidiEvent current;
-
             foreach (MidiEvent me in mt.Events)
             {
-                current = me;
-                eventToElement(writer, current);
+                eventToElement(writer, me);
             }
 
             writer.WriteEndElement();
@@ -265,13 +256,9 @@ namespace PrinoZa.Conversion
             nextLevel.Add(new XAttribute("HasEndOfTrack", mt.HasEndOfTrack));
             nextLevel.Add(new XAttribute("RequireEndOfTrack", mt.RequireEndOfTrack));
 
-            MidiEvent current;
-            XElement el;
             foreach (MidiEvent me in mt.Events)
             {
-                current = me;
-                el = eventToElement(current);
-                nextLevel.Add(el);
+                nextLevel.Add(eventToElement(me));
             }
             return nextLevel;
         }

@@ -31,7 +31,7 @@ namespace PrinoZa.Playback {
            DependencyProperty.Register("IsPlaying", typeof(bool), typeof(MasterMidiPlayer), new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty CurrentPlaceInSongProperty =
-           DependencyProperty.Register("CurrentPlaceInSong", typeof(double), typeof(MasterMidiPlayer), new UIPropertyMetadata((double)0.0));
+           DependencyProperty.Register("CurrentPlaceInSong", typeof(double), typeof(MasterMidiPlayer), new UIPropertyMetadata(0.0));
 
 
         string genUser;

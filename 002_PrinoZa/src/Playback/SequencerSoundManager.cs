@@ -20,7 +20,7 @@ namespace PrinoZa.Playback {
             DependencyProperty.Register("IsPlaying", typeof(bool), typeof(SequencerSoundManager), new UIPropertyMetadata(false, playPropertyChangedCallback));
 
         public static readonly DependencyProperty CurrentPlaceInSongProperty =
-            DependencyProperty.Register("CurrentPlaceInSong", typeof(double), typeof(SequencerSoundManager), new UIPropertyMetadata((double)0.0));
+            DependencyProperty.Register("CurrentPlaceInSong", typeof(double), typeof(SequencerSoundManager), new UIPropertyMetadata(0.0));
 
         private Synthesizer synth;
         Sequencer masterSequencer = new Sequencer(true);
@@ -165,8 +165,7 @@ namespace PrinoZa.Playback {
             // scheduled only once.
             List<iT.Interval<NoteEvent, double>> list = new List<iT.Interval<NoteEvent, double>>();
             int notePlayed;
-            foreach (var currentEventList in evlList) {
-                EventIntervalList evl = currentEventList;
+            foreach (EventIntervalList evl in evlList) {
                 foreach (var notes in from x in evl.Intervals
                                       where x.Data.NoteType == NoteType.NonVoice
                                       orderby x.Start ascending
@@ -186,8 +185,7 @@ namespace PrinoZa.Playback {
 
             var fontWaveLinks = PrinoZa.MasterManagers.MasterDataManager.SharedDataManager.UUIDtoInformation;
 
-            foreach (var currentEventList in evlList) {
-                EventIntervalList evl = currentEventList;
+            foreach (EventIntervalList evl in evlList) {
                 foreach (var note in from x in evl.Intervals
                                      where x.Data.NoteType == NoteType.Voice
                                      orderby x.Start ascending
