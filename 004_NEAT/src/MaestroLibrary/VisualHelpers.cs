@@ -16,10 +16,10 @@ namespace MaestroLibrary
             // Capturing the mouse routes all mouse input to this element, so other elements see
             // none of it until the release runs.
             ui.CaptureMouse();
-            NullMethodHandler IgnoreMouseForTime = () => { ui.ReleaseMouseCapture(); };
+            NullMethodHandler releaseCapture = () => { ui.ReleaseMouseCapture(); };
             // The release is queued at ApplicationIdle, so input is held only until the dispatcher
             // has cleared its pending higher-priority work.
-            ui.Dispatcher.BeginInvoke(IgnoreMouseForTime, DispatcherPriority.ApplicationIdle, null);
+            ui.Dispatcher.BeginInvoke(releaseCapture, DispatcherPriority.ApplicationIdle, null);
             
         }
     }

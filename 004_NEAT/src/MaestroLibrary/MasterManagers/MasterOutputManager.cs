@@ -150,10 +150,10 @@ namespace MaestroLibrary.MasterManagers
             reader.MoveToAttribute(_MasterOutputManagerDefaultInstrument);
             defaultInstrument = reader.ReadContentAsString();
 
-            UniqueGenotypeDictionary tmpEvoDicOfDic = null;
+            UniqueGenotypeDictionary tmpUniqueGenoDict = null;
             GenotypeDictionary tmpGenetypeDict = null;
-            Int32 tmpEvoKey1 = 0;
-            Int32 tmpEvoKey2 = 0;
+            Int32 tmpEvoKey = 0;
+            Int32 tmpUniqueGenoDictKey = 0;
 
             while (reader.Read())
             {
@@ -177,31 +177,31 @@ namespace MaestroLibrary.MasterManagers
                             evolutionAllGenotypes = new Dictionary<int, UniqueGenotypeDictionary>();
                             break;
                         case _UniqueGenotypeDictionary:
-                            tmpEvoDicOfDic = new UniqueGenotypeDictionary();
+                            tmpUniqueGenoDict = new UniqueGenotypeDictionary();
                             reader.MoveToAttribute(_LastKey);
-                            tmpEvoDicOfDic.SetLastKey(reader.ReadContentAsInt());
+                            tmpUniqueGenoDict.SetLastKey(reader.ReadContentAsInt());
                             reader.MoveToAttribute(_AllEvoGenoKey);
-                            tmpEvoKey1 = reader.ReadContentAsInt();
-                            evolutionAllGenotypes.Add(tmpEvoKey1, tmpEvoDicOfDic);
+                            tmpEvoKey = reader.ReadContentAsInt();
+                            evolutionAllGenotypes.Add(tmpEvoKey, tmpUniqueGenoDict);
                             break;
                         case _GenotypeKey:
                             reader.MoveToAttribute(_UniqueGenoDictKey);
-                            tmpEvoKey2 = reader.ReadContentAsInt();
+                            tmpUniqueGenoDictKey = reader.ReadContentAsInt();
                             reader.MoveToAttribute(_UniqueGenoKey);
                             int tmpGtKey = reader.ReadContentAsInt();
                             // Relies on the preceding UniqueGenotypeDictionary element; the
                             // allGenotypes indexer throws if the referenced genotype was not
                             // loaded earlier.
-                            tmpEvoDicOfDic.KeySafeAdd(tmpEvoKey2, allGenotypes[tmpGtKey]);
+                            tmpUniqueGenoDict.KeySafeAdd(tmpUniqueGenoDictKey, allGenotypes[tmpGtKey]);
                             break;
                         case _ActiveEvoGenos:
                             evolutionActiveGenotypes = new Dictionary<int, GenotypeDictionary>();
                             break;
                         case _GenotypeDictionary:
                             reader.MoveToAttribute(_ActiveEvoKey);
-                            Int32 tmpGenotypeKey = reader.ReadContentAsInt();
+                            Int32 tmpActiveEvoKey = reader.ReadContentAsInt();
                             tmpGenetypeDict = new GenotypeDictionary();
-                            evolutionActiveGenotypes.Add(tmpGenotypeKey, tmpGenetypeDict);
+                            evolutionActiveGenotypes.Add(tmpActiveEvoKey, tmpGenetypeDict);
                             break;
                         case _ActiveGenoKeys:
                             reader.MoveToAttribute(_UniqueGenoDictKey);

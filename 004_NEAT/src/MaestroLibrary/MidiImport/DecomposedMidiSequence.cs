@@ -293,7 +293,7 @@ namespace MaestroLibrary.MidiImport
       MidiEventCollection mtc = new MidiEventCollection();
       double lastPos = 0;
       double lastPos2 = 0;
-      long me = tempoEvents[0].Data.Value;
+      long firstTempo = tempoEvents[0].Data.Value;
       // now we have a bunch of events sorted to the positions
       foreach (Interval<MidiEvent, double> inter in absMidiEvents)
       {
@@ -302,7 +302,7 @@ namespace MaestroLibrary.MidiImport
         MidiEvent mex = inter.Data.Clone();
         // Positions are sorted, so each difference is 0 or more. Rounding each delta on its own
         // can drift by a fraction of a tick for each event.
-        mex.DeltaTime = (long)Math.Round((lastPos - lastPos2) / me);
+        mex.DeltaTime = (long)Math.Round((lastPos - lastPos2) / firstTempo);
         mtc.Add(mex);
         lastPos2 = lastPos;
       }
@@ -474,14 +474,14 @@ namespace MaestroLibrary.MidiImport
         time = 0.0;
         
         MidiEventCollection mec = new MidiEventCollection();
-        foreach (KeyValuePair<long, MidiEvent> mem in sorting)
+        foreach (KeyValuePair<long, MidiEvent> keyedEvent in sorting)
         {
-          long lol = (long)mem.Key - (long)Math.Round(time);
-          MidiEvent me2 = mem.Value;
+          long deltaTime = keyedEvent.Key - (long)Math.Round(time);
+          MidiEvent me2 = keyedEvent.Value;
           // This changes the clones made above, not the events in the input sequence.
-          me2.DeltaTime = lol;
+          me2.DeltaTime = deltaTime;
           mec.Add(me2);
-          time = (double)mem.Key;
+          time = keyedEvent.Key;
         }
         MidiTrack newtrack = new MidiTrack();
         newtrack.RequireEndOfTrack = mTrack.RequireEndOfTrack;
@@ -531,17 +531,17 @@ namespace MaestroLibrary.MidiImport
           var ev = midiEvent.GetType().GetProperty("Channel");
           if (ev != null)
           {
-            int zzz = (byte)ev.GetValue(midiEvent, null);
+            int channel = (byte)ev.GetValue(midiEvent, null);
             // The first channel seen takes the current ChannelCount. Each new channel after that
             // takes the next value, and 9 is skipped.
-            if (ChannelMapper.Count != 0 && !ChannelMapper.ContainsKey(zzz))
+            if (ChannelMapper.Count != 0 && !ChannelMapper.ContainsKey(channel))
             {
               ChannelCount++;
               if (ChannelCount == 9) ChannelCount++;
             }
-            if (!ChannelMapper.ContainsKey(zzz))
+            if (!ChannelMapper.ContainsKey(channel))
             {
-              ChannelMapper.Add(zzz, ChannelCount);
+              ChannelMapper.Add(channel, ChannelCount);
             }
           }
        
@@ -583,14 +583,14 @@ namespace MaestroLibrary.MidiImport
 
       allMidiInfoEvents = new Dictionary<MidiInfo,EventIntervalList>();
 
-      var nonVoiceEvents =
+      var playableEvents =
         absoluteMidiEvents.Intervals.Where((x) => MasterPlaybackManager.isEventPlayable(x.Data.OriginalEvent)).ToList();
-      var nvEventsOnly = nonVoiceEvents.Where((x) => x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn).ToList();
-      allNonVoiceEvents = nonVoiceEvents.Where((x) => !(x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn)).ToList();
+      var nvEventsOnly = playableEvents.Where((x) => x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn).ToList();
+      allNonVoiceEvents = playableEvents.Where((x) => !(x.Data.OriginalEvent is NoteOff || x.Data.OriginalEvent is NoteOn)).ToList();
       nonVoiceEventList = CreateNonVoiceEventList(allNonVoiceEvents);
 
       // Two note starts no more than 30 ms apart fall into one chord.
-      var so30dur = 30.0;
+      var chordWindowMs = 30.0;
       foreach (var group in nvEventsOnly.GroupBy((x) => new { ChannelIndex = x.Data.ChannelIndex, TrackIndex = x.Data.TrackIndex }))
       {
         Console.WriteLine("Voice Group Track: " + group.Key.TrackIndex + " Group Channel: " + group.Key.ChannelIndex);
@@ -661,7 +661,7 @@ namespace MaestroLibrary.MidiImport
           {
             // Distance is measured from the earliest start in the open chord. That keeps the chord
             // from growing onward without limit.
-            if (noteGroup2.Key - lastChord.Min((x) => x.Start) > so30dur)
+            if (noteGroup2.Key - lastChord.Min((x) => x.Start) > chordWindowMs)
             {
               chord = new List<Interval<NoteEvent, double>>();
             }
@@ -747,9 +747,9 @@ namespace MaestroLibrary.MidiImport
     private IntervalTree<MidiEvent, double> ConvertAbsoluteToMidiEvents(IntervalTree<AbsoluteMidiEvent, double> noteTree)
     {
       IntervalTree<MidiEvent, double> eil = new IntervalTree<MidiEvent, double>();
-      foreach (var ried in noteTree.Intervals.Select((x) => new Interval<MidiEvent, double>(x.Start, x.End, x.Data.OriginalEvent)))
+      foreach (var midiInterval in noteTree.Intervals.Select((x) => new Interval<MidiEvent, double>(x.Start, x.End, x.Data.OriginalEvent)))
       {
-        eil.AddInterval(ried);
+        eil.AddInterval(midiInterval);
       }
       return eil;
     }
@@ -757,9 +757,9 @@ namespace MaestroLibrary.MidiImport
     private IntervalTree<MidiEvent, double> ConvertAbsoluteToMidiEvents(List<Interval<AbsoluteMidiEvent, double>> noteTree)
     {
       IntervalTree<MidiEvent, double> eil = new IntervalTree<MidiEvent, double>();
-      foreach (var ried in noteTree.Select((x) => new Interval<MidiEvent, double>(x.Start, x.End, x.Data.OriginalEvent)))
+      foreach (var midiInterval in noteTree.Select((x) => new Interval<MidiEvent, double>(x.Start, x.End, x.Data.OriginalEvent)))
       {
-        eil.AddInterval(ried);
+        eil.AddInterval(midiInterval);
       }
       return eil;
     }
@@ -1349,12 +1349,11 @@ namespace MaestroLibrary.MidiImport
 
         foreach (EventInfo master in eventsInChannel)
         {
-          var mdf = master;
-          var onTime = mdf.Start / (float)songLength;
+          var onTime = master.Start / (float)songLength;
           if (!channelSorts.ContainsKey(onTime))
-            channelSorts.Add(onTime, mdf);
+            channelSorts.Add(onTime, master);
           else
-            channelSorts.Add(mdf.Start + 1.0f / (float)songLength, mdf);
+            channelSorts.Add(master.Start + 1.0f / (float)songLength, master);
         }
       }
       return actualResult;

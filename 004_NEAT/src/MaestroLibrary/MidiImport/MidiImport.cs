@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Toub.Sound.Midi;
-using A = MidiLibrary.Helpers;
-using C = PrinoZa;
+using MidiLibrary.Helpers;
 using IntervalTreeLib;
 using MaestroLibrary;
 using MaestroLibrary.TimelessData;
@@ -57,10 +56,10 @@ namespace MaestroLibrary.MidiImport
         /// </summary>
         public void addNote(int note, AbsoluteMidiEvent ame, double duration, int virtualChannel = -1)
         {
-            int foo = notes.Count;
+            int virtChan = notes.Count;
             if (virtualChannel != -1)
-                foo = virtualChannel;
-            notesAndDurations.Add(foo, new KeyValuePair<int, double>(note, duration));
+                virtChan = virtualChannel;
+            notesAndDurations.Add(virtChan, new KeyValuePair<int, double>(note, duration));
             notes.Add(note);
         }
 
@@ -89,7 +88,7 @@ namespace MaestroLibrary.MidiImport
             {
                 // A voice with no note yields the invalid-byte marker instead of throwing.
                 if (!notesAndDurations.ContainsKey(c))
-                    return A.MidiConstants.InvalidByte;
+                    return MidiConstants.InvalidByte;
                 return notesAndDurations[c].Key;
             }
         }
@@ -151,7 +150,7 @@ namespace MaestroLibrary.MidiImport
             }
         }
 
-        public T this[C.Midi.MidiInfo minfo]
+        public T this[MIDI.MidiInfo minfo]
         {
             get
             {
@@ -168,7 +167,7 @@ namespace MaestroLibrary.MidiImport
             else return 0;
         }
 
-        public void Add(C.Midi.MidiInfo mInfo, T data)
+        public void Add(MIDI.MidiInfo mInfo, T data)
         {
             Add(mInfo.MidiTrack, mInfo.MidiChannel, mInfo.VirtualChannel, data);
             // Only the last added MidiInfo's source is kept, and AllMidiInfo stamps that one
@@ -196,7 +195,7 @@ namespace MaestroLibrary.MidiImport
         {
             get
             {
-                List<T> foo = new List<T>();
+                List<T> allData = new List<T>();
                 // Order follows dictionary enumeration, not sorted keys.
                 foreach (var t in Keys)
                 {
@@ -204,11 +203,11 @@ namespace MaestroLibrary.MidiImport
                     {
                         foreach (var vc in this[t][c].Keys)
                         {
-                            foo.Add(this[t][c][vc]);
+                            allData.Add(this[t][c][vc]);
                         }
                     }
                 }
-                return foo;
+                return allData;
             }
         }
 

@@ -280,17 +280,17 @@ namespace MaestroLibrary.TimelessData
 
         public void redrawData()
         {
-            foreach (PrinoZa.Interfaces.iPairingDisplay temple in pairedDisplays.Values)
+            foreach (PrinoZa.Interfaces.iPairingDisplay ipd in pairedDisplays.Values)
             {
-                temple.redrawRequested(this, 0);
+                ipd.redrawRequested(this, 0);
             }
         }
 
         public void tickClock(double playbackPosition, double totalTicks)
         {
-            foreach (PrinoZa.Interfaces.iPairingDisplay temple in pairedDisplays.Values)
+            foreach (PrinoZa.Interfaces.iPairingDisplay ipd in pairedDisplays.Values)
             {
-                temple.tickClock(this, playbackPosition, totalTicks);
+                ipd.tickClock(this, playbackPosition, totalTicks);
             }
         }
 
@@ -323,11 +323,11 @@ namespace MaestroLibrary.TimelessData
 
             String instString = MasterOutputManager.SharedOutputManager.instrumentForEvolution(this.seKey);
             OutputTrackSettings otes = pbs.outTrackSettings;
-            double tTonic = GeneratorConfiguration.NoteRanges[instString][0];
+            double instMinRange = GeneratorConfiguration.NoteRanges[instString][0];
             // Shift is the instrument range's lowest note rounded to the nearest octave, plus the
             // track's tonic index. Example: a range starting at 40 gives Round(40/12)=3, so 36,
             // and a tonic index of 2 makes 38.
-            int shiftAmount = ((int)Math.Round(tTonic / 12.0)) * 12 + otes.TonicIndex;
+            int shiftAmount = ((int)Math.Round(instMinRange / 12.0)) * 12 + otes.TonicIndex;
             foreach (Interval<NoteEvent, double> interval in eventsForOutput.Intervals)
             {
 
@@ -405,8 +405,8 @@ namespace MaestroLibrary.TimelessData
 
             String instString = MasterOutputManager.SharedOutputManager.instrumentForEvolution(this.seKey);
             OutputTrackSettings otes = MasterSettingsManager.SharedSettingsManager.playSettingsForEvolution(seKey).outTrackSettings;
-            double tTonic = GeneratorConfiguration.NoteRanges[instString][0];
-            int shiftAmount = ((int)Math.Round(tTonic / 12.0)) * 12 + otes.TonicIndex;
+            double instMinRange = GeneratorConfiguration.NoteRanges[instString][0];
+            int shiftAmount = ((int)Math.Round(instMinRange / 12.0)) * 12 + otes.TonicIndex;
 
             // Returns null when nothing sounds at the point.
             if (bks.Count == 0) return null;
