@@ -30,7 +30,7 @@ namespace MaestroLibrary
         {
             if (brushes.ContainsKey(i) == false)
                 brushes.Add(i, GetNextBrush());
-            return (SolidColorBrush)brushes[i];
+            return brushes[i];
         }
 
         public SolidColorBrush GetNextBrush()

@@ -194,15 +194,15 @@ namespace MaestroLibrary.FunctionEvaluation
                         {
                             if (evalFromIx.NetworkType == GenotypeNetworkType.Pitch)
                             {
-                                pitchStep += Math.Round((double)sensors[j].OutputLevel, 5);
-                                pitchKey += sensors[j].NodeID + ":" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                                pitchStep += Math.Round(sensors[j].OutputLevel, 5);
+                                pitchKey += sensors[j].NodeID + ":" + Math.Round(sensors[j].OutputLevel, 5) + ";";
                                 pitchSensorCount++;
                             }
                             else
                             {
                                 rhythmSensorCount++;
-                                rhythmStep += Math.Round((double)sensors[j].OutputLevel, 5);
-                                rhythmKey += sensors[j].NodeID + ":" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                                rhythmStep += Math.Round(sensors[j].OutputLevel, 5);
+                                rhythmKey += sensors[j].NodeID + ":" + Math.Round(sensors[j].OutputLevel, 5) + ";";
 
                             }
                         }
@@ -216,9 +216,9 @@ namespace MaestroLibrary.FunctionEvaluation
                         if (caching)
                         {
                             if (evalFromIx.NetworkType == GenotypeNetworkType.Pitch)
-                                pitchKey += sensors[j].NodeID + "s:" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                                pitchKey += sensors[j].NodeID + "s:" + Math.Round(sensors[j].OutputLevel, 5) + ";";
                             else
-                                rhythmKey += sensors[j].NodeID + "s:" + Math.Round((double)sensors[j].OutputLevel, 5) + ";";
+                                rhythmKey += sensors[j].NodeID + "s:" + Math.Round(sensors[j].OutputLevel, 5) + ";";
                         }
                         if (debugTracking)
                         {
@@ -372,13 +372,11 @@ namespace MaestroLibrary.FunctionEvaluation
             Dictionary<PitchNodePurpose, NetworkNode> dict = new Dictionary<PitchNodePurpose, NetworkNode>();
             foreach (var pair in pitchCache)
             {
-                var kv = pair;
-                dict.Add(kv.Key, kv.Value);
+                dict.Add(pair.Key, pair.Value);
             }
             foreach (var pair in rhythmCache)
             {
-                var kv = pair;
-                dict.Add(kv.Key, kv.Value);
+                dict.Add(pair.Key, pair.Value);
             }
             return dict;
 
@@ -435,7 +433,7 @@ namespace MaestroLibrary.FunctionEvaluation
         public static List<double> GetNotesFromTotalSong(TempoIntervalTree tempoIntervalTree, double networkTicksBerBeat = 1)
         {
             double networkDivisor = 1.0 / networkTicksBerBeat;
-            double remainderTicks = (double)0.0;
+            double remainderTicks = 0.0;
             double lastPoint = 0;
             double firstPoint = 0;
             List<double> intervalPoints = new List<double>();
@@ -449,7 +447,7 @@ namespace MaestroLibrary.FunctionEvaluation
                 // The first point of a segment sits one step in, minus the carry from the previous
                 // segment. With a carry of 0.5 and a step of 100, it falls 50 past the segment
                 // start.
-                lastPoint = ((double)1.0 - remainderTicks) * exactDivisionSize;
+                lastPoint = (1.0 - remainderTicks) * exactDivisionSize;
                 double queryPoint = Math.Round(interval.Start + lastPoint, 5);
                 firstPoint = queryPoint;
                 for (int i = 0; i < Math.Floor(divisions); i++)

@@ -589,14 +589,13 @@ namespace MaestroLibrary.MasterManagers
             // Settings are told about the new master before the sensors are retimed to its tempo
             // intervals.
             msm.masterTrackChanged(masterMidiTrack, mem.AllMultiEvolutionKeys);
-            LibraryObject x;
             foreach (LibraryObject lo in currentEvolutionSensors.Values)
             {
-                x = lo; x.switchMasterTrack(sourceFile, masterMidiTrack.DecomposedMidi.AbsMidiTempoIntervals);
+                lo.switchMasterTrack(sourceFile, masterMidiTrack.DecomposedMidi.AbsMidiTempoIntervals);
             }
             foreach (LibraryObject lo in temporarySensors.Values)
             {
-                x = lo; x.switchMasterTrack(sourceFile, masterMidiTrack.DecomposedMidi.AbsMidiTempoIntervals);
+                lo.switchMasterTrack(sourceFile, masterMidiTrack.DecomposedMidi.AbsMidiTempoIntervals);
             }
 
             //reset time since the last loaded playback stuff

@@ -109,7 +109,6 @@ namespace MaestroLibrary.MidiImport
                 KeyDetected = "C Major";
             else if (possibleKeys.Count == 1)
             {
-                var i = GetKeyName(possibleKeys[0]);
                 KeyDetected = GetKeyName(possibleKeys[0]);
             }
             else
@@ -336,10 +335,9 @@ namespace MaestroLibrary.MidiImport
             {
                 foreach (List<int> key in keys)
                 {
-                    List<int> possibleKey = key;
-                    if (KeysMatch(noteScoreForEditing, possibleKey, 7))
+                    if (KeysMatch(noteScoreForEditing, key, 7))
                     {
-                        possibleKeys.Add(possibleKey);
+                        possibleKeys.Add(key);
                     }
                 }
                 if (possibleKeys.Count > 0)
@@ -371,10 +369,9 @@ namespace MaestroLibrary.MidiImport
                 {
                     foreach (List<int> key in keys)
                     {
-                        List<int> possibleKey = key;
-                        if (KeysMatch(noteScoreForEditing, possibleKey, i))
+                        if (KeysMatch(noteScoreForEditing, key, i))
                         {
-                            possibleKeys.Add(possibleKey);
+                            possibleKeys.Add(key);
                         }
                     }
                     if (possibleKeys.Count > 0)

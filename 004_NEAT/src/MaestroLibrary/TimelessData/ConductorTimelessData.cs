@@ -246,7 +246,7 @@ namespace MaestroLibrary.TimelessData {
             for (int i = 0; i < resolution; i++) {
                 // Tick values are cast to decimal so the modulo in determineSongInput works on
                 // them.
-                rval[i] = determineSongInput((decimal)(currentPoint * totalConductorTicks), (int)ms.TicksPerBeat, (int)(ms.BeatsPerMeasure * ms.TicksPerBeat), (double)totalConductorTicks);
+                rval[i] = determineSongInput((decimal)(currentPoint * totalConductorTicks), (int)ms.TicksPerBeat, (int)(ms.BeatsPerMeasure * ms.TicksPerBeat), totalConductorTicks);
                 currentPoint += totalsampleSize;
             }
             return rval;
@@ -258,7 +258,7 @@ namespace MaestroLibrary.TimelessData {
             // This is the length of the conductor in SEQUENCER terms, as it should be done.
             double totalConductorTicks = totalTickCount * tpbRatio;
             // how much the conductor moves with each progression in time.
-            double conductorSampleSize = 1 / (double)totalConductorTicks;
+            double conductorSampleSize = 1 / totalConductorTicks;
             // the beginning of the current sample
             double currentSampleStart = Math.Floor(start) / totalTickCount;
             double currentTick = currentSampleStart;
@@ -272,7 +272,7 @@ namespace MaestroLibrary.TimelessData {
                         (
                             currentTick * totalConductorTicks,
                            (currentTick + conductorSampleSize) * totalConductorTicks,
-                            new NoteEvent(determineSongInput((decimal)(currentTick * totalConductorTicks), (int)ms.TicksPerBeat, (int)(ms.BeatsPerMeasure * ms.TicksPerBeat), (double)totalConductorTicks), 0)
+                            new NoteEvent(determineSongInput((decimal)(currentTick * totalConductorTicks), (int)ms.TicksPerBeat, (int)(ms.BeatsPerMeasure * ms.TicksPerBeat), totalConductorTicks), 0)
                         )
                 );
                 currentTick += conductorSampleSize;

@@ -485,8 +485,7 @@ namespace MaestroLibrary.TimelessData
             // of 10 to 20 and an offset of 100, an event from 5 to 25 becomes 100 to 110.
             foreach (var p in allNonVoiceEventList.Intervals.Where(x => x.Start <= endAbsSongTime))
             {
-                var i = p;
-                var z = i.Clone();
+                var z = p.Clone();
                 // Events that start before the window are pinned to the window start, not dropped.
                 z.Start = Math.Max(0,z.Start - startAbsSongTime) + offsetAmount;
                 z.End = Math.Max(0,Math.Min(endAbsSongTime - startAbsSongTime, z.End - startAbsSongTime)) + offsetAmount;

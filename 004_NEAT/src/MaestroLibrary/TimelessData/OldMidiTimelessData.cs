@@ -298,17 +298,15 @@ namespace MaestroLibrary.TimelessData
                 tmpNotesList = finishedNoteCollection;
                 foreach (EventInfo ne in tmpNotesList)
                 {
-                    EventInfo eveInfo = ne;
-
                     // Example: Start 2400 with songLength 9600 gives position 0.25.
-                    float pos = (float)eveInfo.Start / (float)songLength;
+                    float pos = (float)ne.Start / (float)songLength;
 
                     // On a collision the key is nudged by one tick's worth (1 / songLength). A
                     // second collision at that nudged key would throw from Add.
                     if (!eventCollection.ContainsKey(pos))
-                        eventCollection.Add(pos, eveInfo);
+                        eventCollection.Add(pos, ne);
                     else
-                        eventCollection.Add(pos + (1f / (float)songLength), eveInfo);
+                        eventCollection.Add(pos + (1f / (float)songLength), ne);
                 }
             }
         }
@@ -832,7 +830,7 @@ namespace MaestroLibrary.TimelessData
             float noteEnd = (ei.Start + ei.Chord.duration(virtualTrack)) / (float)songLength;
             // The decay fraction here divides by the event's Duration, not by this virtual track's
             // chord duration.
-            float distPast = (float)(pos - ((float)ei.Start / (float)songLength)) / (float)(ei.Duration / (float)songLength);
+            float distPast = (pos - ((float)ei.Start / (float)songLength)) / (ei.Duration / (float)songLength);
             double maxIdea = NetworkConstants.MaxConnectionWeight / 127.0;
             if (pos < noteEnd && note == MidiConstants.SilenceNoteValue)//then we are in a rest/silent moment (we were last at a note)
             {
