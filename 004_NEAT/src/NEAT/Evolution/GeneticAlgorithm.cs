@@ -640,19 +640,19 @@ namespace NEAT.Evolution
         }
 
         public GeneticAlgorithm(int mKey, int eKey, NotifyCollectionChangedEventHandler genotypeChange,
-            MutationConstants mteCte)
+            MutationConstants mutationConstants)
             : this(mKey, eKey)
         {
             if (rnd == null)
                 rnd = new Random(DateTime.Now.Millisecond);
 
-            this.AddNodeMutation = mteCte.AddNodeMutation;
-            this.AddConnectionMutation = mteCte.AddConnectionMutation;
-            this.ColdLinkMutationProbability = mteCte.ColdLinkMutationProb;
-            this.ConnectionWeightMutator = mteCte.ConnectionWeightMutator;
-            this.NodeActivationFunctionMutator = mteCte.NodeActivationFunctionMutator;
-            this.WeightMutationPower = mteCte.WeightMutationPower;
-            this.WeightMutationProbability = mteCte.WeightMutationProb;
+            this.AddNodeMutation = mutationConstants.AddNodeMutation;
+            this.AddConnectionMutation = mutationConstants.AddConnectionMutation;
+            this.ColdLinkMutationProbability = mutationConstants.ColdLinkMutationProb;
+            this.ConnectionWeightMutator = mutationConstants.ConnectionWeightMutator;
+            this.NodeActivationFunctionMutator = mutationConstants.NodeActivationFunctionMutator;
+            this.WeightMutationPower = mutationConstants.WeightMutationPower;
+            this.WeightMutationProbability = mutationConstants.WeightMutationProb;
 
             mutatorList = new List<IMutator>();
 
@@ -667,15 +667,15 @@ namespace NEAT.Evolution
             speciesRepList = new List<SpeciesRep>();
         }
 
-        public void setNewMutationConstants(MutationConstants mteCte)
+        public void setNewMutationConstants(MutationConstants mutationConstants)
         {
-            this.AddNodeMutation = mteCte.AddNodeMutation;
-            this.AddConnectionMutation = mteCte.AddConnectionMutation;
-            this.ColdLinkMutationProbability = mteCte.ColdLinkMutationProb;
-            this.ConnectionWeightMutator = mteCte.ConnectionWeightMutator;
-            this.NodeActivationFunctionMutator = mteCte.NodeActivationFunctionMutator;
-            this.WeightMutationPower = mteCte.WeightMutationPower;
-            this.WeightMutationProbability = mteCte.WeightMutationProb;
+            this.AddNodeMutation = mutationConstants.AddNodeMutation;
+            this.AddConnectionMutation = mutationConstants.AddConnectionMutation;
+            this.ColdLinkMutationProbability = mutationConstants.ColdLinkMutationProb;
+            this.ConnectionWeightMutator = mutationConstants.ConnectionWeightMutator;
+            this.NodeActivationFunctionMutator = mutationConstants.NodeActivationFunctionMutator;
+            this.WeightMutationPower = mutationConstants.WeightMutationPower;
+            this.WeightMutationProbability = mutationConstants.WeightMutationProb;
 
             ResetMutatorProbabilities();
         }
@@ -717,7 +717,7 @@ namespace NEAT.Evolution
 
         public GeneticAlgorithm(int mKey, int eKey, NotifyCollectionChangedEventHandler genotypeChange,
             uint pitchNumOfInputs, uint pitchNumOfOutputs, uint rhythmNumOfInputs, uint rhythmNumOfOutputs,
-            uint sizeOfPopulation, uint idealNumberOfSpecies, MutationConstants mteCte)
+            uint sizeOfPopulation, uint idealNumberOfSpecies, MutationConstants mutationConstants)
             : this(mKey, eKey)
         {
             this.PitchInputCount = pitchNumOfInputs;
@@ -730,13 +730,13 @@ namespace NEAT.Evolution
             if (rnd == null)
                 rnd = new Random(DateTime.Now.Millisecond);
 
-            this.AddNodeMutation = mteCte.AddNodeMutation;
-            this.AddConnectionMutation = mteCte.AddConnectionMutation;
-            this.ColdLinkMutationProbability = mteCte.ColdLinkMutationProb;
-            this.ConnectionWeightMutator = mteCte.ConnectionWeightMutator;
-            this.NodeActivationFunctionMutator = mteCte.NodeActivationFunctionMutator;
-            this.WeightMutationPower = mteCte.WeightMutationPower;
-            this.WeightMutationProbability = mteCte.WeightMutationProb;
+            this.AddNodeMutation = mutationConstants.AddNodeMutation;
+            this.AddConnectionMutation = mutationConstants.AddConnectionMutation;
+            this.ColdLinkMutationProbability = mutationConstants.ColdLinkMutationProb;
+            this.ConnectionWeightMutator = mutationConstants.ConnectionWeightMutator;
+            this.NodeActivationFunctionMutator = mutationConstants.NodeActivationFunctionMutator;
+            this.WeightMutationPower = mutationConstants.WeightMutationPower;
+            this.WeightMutationProbability = mutationConstants.WeightMutationProb;
             
             mutatorList = new List<IMutator>();
 
@@ -755,7 +755,7 @@ namespace NEAT.Evolution
 
         public GeneticAlgorithm(int mKey, int eKey, NotifyCollectionChangedEventHandler genotypeChange,
             uint pitchNumOfInputs, uint pitchNumOfOutputs, uint rhythmNumOfInputs, uint rhythmNumOfOutputs,
-            uint sizeOfPopulation, uint idealNumberOfSpecies, GeneticAlgorithm oldObject, MutationConstants mteCte)
+            uint sizeOfPopulation, uint idealNumberOfSpecies, GeneticAlgorithm oldObject, MutationConstants mutationConstants)
             : this(mKey, eKey)
         {
             
@@ -769,13 +769,13 @@ namespace NEAT.Evolution
             if (rnd == null)
                 rnd = new Random(DateTime.Now.Millisecond);
 
-            this.AddNodeMutation = mteCte.AddNodeMutation;
-            this.AddConnectionMutation = mteCte.AddConnectionMutation;
-            this.ColdLinkMutationProbability = mteCte.ColdLinkMutationProb;
-            this.ConnectionWeightMutator = mteCte.ConnectionWeightMutator;
-            this.NodeActivationFunctionMutator = mteCte.NodeActivationFunctionMutator;
-            this.WeightMutationPower = mteCte.WeightMutationPower;
-            this.WeightMutationProbability = mteCte.WeightMutationProb;
+            this.AddNodeMutation = mutationConstants.AddNodeMutation;
+            this.AddConnectionMutation = mutationConstants.AddConnectionMutation;
+            this.ColdLinkMutationProbability = mutationConstants.ColdLinkMutationProb;
+            this.ConnectionWeightMutator = mutationConstants.ConnectionWeightMutator;
+            this.NodeActivationFunctionMutator = mutationConstants.NodeActivationFunctionMutator;
+            this.WeightMutationPower = mutationConstants.WeightMutationPower;
+            this.WeightMutationProbability = mutationConstants.WeightMutationProb;
 
             // old constants
             this.aSexualReproductionProb = oldObject.aSexualReproductionProb;
@@ -1901,7 +1901,7 @@ namespace NEAT.Evolution
 
             Genotype newGenotype = null;
 
-            Genotype lastSpecies = null;
+            Genotype speciesChamp = null;
 
             bool generationCreationSucceeded = false;
 
@@ -1936,7 +1936,7 @@ namespace NEAT.Evolution
                     Debug.WriteLine("asexual reproduction: Creating child from  " + speciesRep.Genotype.GenotypeID);
                     parentGenotypeB = speciesRep.GetRandomTopGenotype(this.TruncationSelectionFactor);
 
-                    lastSpecies = speciesRep.GetSpeciesChamp();
+                    speciesChamp = speciesRep.GetSpeciesChamp();
                     if (parentGenotypeB == null)
                         throw new System.ApplicationException("During ASexual reproduction, the child is null.");
 
@@ -1944,13 +1944,13 @@ namespace NEAT.Evolution
                     // comes from the drawn parent. With neither flag set, the drawn parent is
                     // copied whole.
                     if (holdPitchOrRhythm[0] && !holdPitchOrRhythm[1])
-                        parentGenotypeB = lastSpecies.CreateCopy(lastSpecies.GenotypeNetworks[0], parentGenotypeB.GenotypeNetworks[1]);
+                        parentGenotypeB = speciesChamp.CreateCopy(speciesChamp.GenotypeNetworks[0], parentGenotypeB.GenotypeNetworks[1]);
 
                     else if (holdPitchOrRhythm[0] && holdPitchOrRhythm[1])
-                        parentGenotypeB = lastSpecies.CreateCopy(lastSpecies.GenotypeNetworks[0], lastSpecies.GenotypeNetworks[1]);
+                        parentGenotypeB = speciesChamp.CreateCopy(speciesChamp.GenotypeNetworks[0], speciesChamp.GenotypeNetworks[1]);
 
                     else if (!holdPitchOrRhythm[0] && holdPitchOrRhythm[1])
-                        parentGenotypeB = lastSpecies.CreateCopy(parentGenotypeB.GenotypeNetworks[0], lastSpecies.GenotypeNetworks[1]);
+                        parentGenotypeB = speciesChamp.CreateCopy(parentGenotypeB.GenotypeNetworks[0], speciesChamp.GenotypeNetworks[1]);
 
                     else parentGenotypeB = parentGenotypeB.CreateCopy(-1, -1);
                     
@@ -1962,7 +1962,7 @@ namespace NEAT.Evolution
                     parentGenotypeA = speciesRep.GetRandomTopGenotype(this.TruncationSelectionFactor);
                     parentGenotypeB = speciesRep.GetRandomTopGenotype(this.TruncationSelectionFactor);
 
-                    lastSpecies = speciesRep.GetSpeciesChamp();
+                    speciesChamp = speciesRep.GetSpeciesChamp();
                     // Mating happens only when the two draws are different individuals. Drawing
                     // the same individual twice falls through to copying a fresh draw instead.
                     if (parentGenotypeA.GenotypeID != parentGenotypeB.GenotypeID)
@@ -1971,10 +1971,10 @@ namespace NEAT.Evolution
                         // When any network is held, the species champion replaces parent A as the
                         // mate. This keeps the held network tied to the champion.
                         if (holdPitchOrRhythm[0] || holdPitchOrRhythm[1])
-                            parentGenotypeB = lastSpecies.Mate(
+                            parentGenotypeB = speciesChamp.Mate(
                                                         MateMethod.MultiPoint,
                                                         parentGenotypeB,
-                                                        lastSpecies.Fitness, parentGenotypeB.Fitness, holdPitchOrRhythm);
+                                                        speciesChamp.Fitness, parentGenotypeB.Fitness, holdPitchOrRhythm);
 
                         else
                             parentGenotypeB = parentGenotypeA.Mate(MateMethod.MultiPoint,
@@ -1988,16 +1988,16 @@ namespace NEAT.Evolution
 
                         parentGenotypeB = speciesRep.GetRandomTopGenotype(this.TruncationSelectionFactor);
 
-                        lastSpecies = speciesRep.GetSpeciesChamp();
+                        speciesChamp = speciesRep.GetSpeciesChamp();
 
                         if (holdPitchOrRhythm[0] && !holdPitchOrRhythm[1])
-                            parentGenotypeB = lastSpecies.CreateCopy(lastSpecies.GenotypeNetworks[0], parentGenotypeB.GenotypeNetworks[1]);
+                            parentGenotypeB = speciesChamp.CreateCopy(speciesChamp.GenotypeNetworks[0], parentGenotypeB.GenotypeNetworks[1]);
 
                         else if (holdPitchOrRhythm[0] && holdPitchOrRhythm[1])
-                            parentGenotypeB = lastSpecies.CreateCopy(lastSpecies.GenotypeNetworks[0], lastSpecies.GenotypeNetworks[1]);
+                            parentGenotypeB = speciesChamp.CreateCopy(speciesChamp.GenotypeNetworks[0], speciesChamp.GenotypeNetworks[1]);
 
                         else if (!holdPitchOrRhythm[0] && holdPitchOrRhythm[1])
-                            parentGenotypeB = lastSpecies.CreateCopy(parentGenotypeB.GenotypeNetworks[0], lastSpecies.GenotypeNetworks[1]);
+                            parentGenotypeB = speciesChamp.CreateCopy(parentGenotypeB.GenotypeNetworks[0], speciesChamp.GenotypeNetworks[1]);
 
                         else parentGenotypeB = parentGenotypeB.CreateCopy(-1, -1);
                     }

@@ -552,19 +552,19 @@ namespace NEAT.Genetics
 
             // The constructor registers the child and takes a fresh ID, which every child network
             // is stamped with.
-            Genotype parent = new Genotype(mKey, eKey);
+            Genotype child = new Genotype(mKey, eKey);
             for (int i = 0; i < _genotypeNetworks.Count; i++)
             {
                 if (_genotypeNetworks[i].Type == GenotypeNetworkType.Pitch && holdEvolution[1])
-                    newNetworks.Add(_genotypeNetworks[i].CreateCopy(parent.GenotypeID));
+                    newNetworks.Add(_genotypeNetworks[i].CreateCopy(child.GenotypeID));
                 else if (_genotypeNetworks[i].Type == GenotypeNetworkType.Rhythm && holdEvolution[0])
-                    newNetworks.Add(_genotypeNetworks[i].CreateCopy(parent.GenotypeID));
+                    newNetworks.Add(_genotypeNetworks[i].CreateCopy(child.GenotypeID));
                 else
-                    newNetworks.Add(_genotypeNetworks[i].Mate(method, g2._genotypeNetworks[i], fitness1, fitness2, parent.GenotypeID, holdEvolution));
+                    newNetworks.Add(_genotypeNetworks[i].Mate(method, g2._genotypeNetworks[i], fitness1, fitness2, child.GenotypeID, holdEvolution));
             }
-            parent._genotypeNetworks = newNetworks;
+            child._genotypeNetworks = newNetworks;
 
-            return parent;
+            return child;
         }
 
         private string specialName;

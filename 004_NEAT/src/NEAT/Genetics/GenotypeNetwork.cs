@@ -71,13 +71,13 @@ namespace NEAT.Genetics
         /// </summary>
         public static Random rnd = null;
 
-        public GenotypeNetwork(GenotypeNetworkType name, int genotypeID)
+        public GenotypeNetwork(GenotypeNetworkType type, int genotypeID)
         {
             if (rnd == null)
                 rnd = new Random(DateTime.Now.Millisecond);
             NodesList = new List<NodeGene>();
             ConnectList = new List<ConnectGene>();
-            Type = name;
+            Type = type;
             GenotypeID = genotypeID;
         }
 

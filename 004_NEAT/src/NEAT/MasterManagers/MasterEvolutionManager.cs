@@ -328,10 +328,9 @@ namespace NEAT.MasterManagers {
             // before each pair's cached data is flashed.
             foreach (var item in multiSemUpdate) {
                 mpm.stopAllSounds();
-                // Holds genotype keys even though the variable is named semKeys.
-                IList<int> semKeys = multiEvolutions[item.Key][item.Value].CurrentGenotypeKeys;
-                foreach (var semKey in semKeys) {
-                    ((iPairingData)mom.OutputFromGenotypeKey(semKey)).flashCachedData();
+                IList<int> genotypeKeys = multiEvolutions[item.Key][item.Value].CurrentGenotypeKeys;
+                foreach (var genotypeKey in genotypeKeys) {
+                    mom.OutputFromGenotypeKey(genotypeKey).flashCachedData();
                 }
             }
 

@@ -35,7 +35,7 @@ namespace NEAT.MasterManagers {
 
         // parameter for the interval evolution thing.
         private EvolutionKeyTree splitEvolutionTree = new EvolutionKeyTree();// a datastructure
-        private SingleEvolutionDictionary evolutionKeys = new SingleEvolutionDictionary();// keep the whole shebang.
+        private SingleEvolutionDictionary singleEvolutions = new SingleEvolutionDictionary();// keep the whole shebang.
         private EvolutionSplitHandler evoSplit;
         
         #region Constructors
@@ -71,7 +71,7 @@ namespace NEAT.MasterManagers {
 
             // Only the first evolution can come through here; later intervals must use
             // createEvolutionSplit.
-            if (evolutionKeys.Count > 0)
+            if (singleEvolutions.Count > 0)
                 throw new Exception("Initializing when single evolution already exists");
 
             // create a single evolution manager here with a unique key
@@ -97,8 +97,8 @@ namespace NEAT.MasterManagers {
             writer.WriteStartElement("SingleEvolutionManagers");
             // Stores NextKey under the name LastKey, so keys issued after a load carry on from
             // where the save left off.
-            writer.WriteAttributeString("LastKey", this.evolutionKeys.NextKey.ToString());
-            foreach (SingleEvolutionManager sem in evolutionKeys.Values) {
+            writer.WriteAttributeString("LastKey", this.singleEvolutions.NextKey.ToString());
+            foreach (SingleEvolutionManager sem in singleEvolutions.Values) {
                 sem.WriteXml(writer);
             }
             writer.WriteEndElement();
@@ -128,9 +128,9 @@ namespace NEAT.MasterManagers {
                         case "SingleEvolutionManagers":
                             // Replaces the dictionary before any SingleEvolutionManager children
                             // are read, which is why the LastKey attribute must precede them.
-                            evolutionKeys = new SingleEvolutionDictionary();
+                            singleEvolutions = new SingleEvolutionDictionary();
                             reader.MoveToAttribute("LastKey");
-                            evolutionKeys.SetLastKey(reader.ReadContentAsInt());
+                            singleEvolutions.SetLastKey(reader.ReadContentAsInt());
                             break;
 
                         case "SingleEvolutionManager":
@@ -138,7 +138,7 @@ namespace NEAT.MasterManagers {
                             sem.ReadXml(reader);
                             // Adds under the key stored in the XML instead of allocating a new
                             // one, so the keys in the tree stay valid.
-                            evolutionKeys.KeySafeAdd(sem.UniqueKey, sem);
+                            singleEvolutions.KeySafeAdd(sem.UniqueKey, sem);
                             break;
 
                         default:
@@ -165,7 +165,7 @@ namespace NEAT.MasterManagers {
             this.mpm.stopAllSounds();
 
 
-            foreach (SingleEvolutionManager sem in evolutionKeys.Values) {
+            foreach (SingleEvolutionManager sem in singleEvolutions.Values) {
                 if (!sem.doStartEvolution(null, null)) return false;
             }
 
@@ -174,7 +174,7 @@ namespace NEAT.MasterManagers {
         }
 
         public void nextGeneration() {
-            foreach (SingleEvolutionManager sem in this.evolutionKeys.Values) {
+            foreach (SingleEvolutionManager sem in this.singleEvolutions.Values) {
                 sem.nextGeneration();
             }
         }
@@ -187,16 +187,16 @@ namespace NEAT.MasterManagers {
         /// </summary>
         public bool startEvolution(int semKey, int otherEvolutionKey = -1) {
             if (otherEvolutionKey == -1)
-                return evolutionKeys[semKey].doStartEvolution(null, null);
+                return singleEvolutions[semKey].doStartEvolution(null, null);
             
             else {
-                var otherPopulation = this.evolutionKeys[otherEvolutionKey].CurrentPopulation;
-                InnovationManager otherInnovation = this.evolutionKeys[otherEvolutionKey].EvolutionInnovationManager;       
-                return evolutionKeys[semKey].doStartEvolution(otherPopulation, otherInnovation);
+                var otherPopulation = this.singleEvolutions[otherEvolutionKey].CurrentPopulation;
+                InnovationManager otherInnovation = this.singleEvolutions[otherEvolutionKey].EvolutionInnovationManager;       
+                return singleEvolutions[semKey].doStartEvolution(otherPopulation, otherInnovation);
             }
         }
         public void nextGeneration(int semKey) {
-            evolutionKeys[semKey].nextGeneration();
+            singleEvolutions[semKey].nextGeneration();
         }
 
         public List<int> allKeys() {
@@ -223,7 +223,7 @@ namespace NEAT.MasterManagers {
         public void registerGenotypeListCallbacks(
             NotifyCollectionChangedEventHandler colChange) {
 
-            foreach (SingleEvolutionManager sem in evolutionKeys.Values) {
+            foreach (SingleEvolutionManager sem in singleEvolutions.Values) {
                 sem.registerGenotypeListCallbacks(colChange);
             }
 
@@ -236,7 +236,7 @@ namespace NEAT.MasterManagers {
         /// <param name="semKey"></param>
         /// <param name="erh"></param>
         public void registerEvolutionRestartCallback(int semKey, EvolutionRestartHandler erh) {
-            evolutionKeys[semKey].registerEvolutionRestartCallback(erh);
+            singleEvolutions[semKey].registerEvolutionRestartCallback(erh);
         }
 
         public void registerEvolutionSplitCallback(EvolutionSplitHandler evoSplit) {
@@ -264,12 +264,12 @@ namespace NEAT.MasterManagers {
         /// </summary>
         public int createEvolutionSplit(double start, double end, string libraryName = null) {
 
-            int newSEMKey = this.evolutionKeys.NextKey;        
+            int newSEMKey = this.singleEvolutions.NextKey;        
 
             SingleEvolutionManager sem = new SingleEvolutionManager(this.memKey, newSEMKey);
             // The new manager is added before the tree lookup, but it is not yet in the tree, so
             // intervals holds only earlier evolutions.
-            this.evolutionKeys.Add(sem);
+            this.singleEvolutions.Add(sem);
 
 
             PlaybackSettings nodeSettings = sharedSettingsManager.playSettingsForEvolution(newSEMKey);
@@ -297,7 +297,7 @@ namespace NEAT.MasterManagers {
 
             // The very first evolution is not started here; restartAllEvolution or startEvolution
             // has to start it.
-            if (evolutionKeys.Count > 1)
+            if (singleEvolutions.Count > 1)
                 this.startEvolution(newSEMKey, otherEvolutionKey);
 
             if (evoSplit != null)
@@ -312,7 +312,7 @@ namespace NEAT.MasterManagers {
         #region GenotypeList and Genotype Methods
 
         public void setGenotypeFitness(int semKey, int ix, double fitness) {
-            this.evolutionKeys[semKey].setGenotypeFitness(ix, fitness);
+            this.singleEvolutions[semKey].setGenotypeFitness(ix, fitness);
         }
 
         public void setRandomGenotypeFitness(double fitness) {
@@ -320,7 +320,7 @@ namespace NEAT.MasterManagers {
             // Each manager gets the fitness on one randomly chosen genotype. An empty population
             // makes r.Next(0) return 0, which is then used as the index.
             Random r = new Random();
-            foreach (SingleEvolutionManager sem in evolutionKeys.Values) {
+            foreach (SingleEvolutionManager sem in singleEvolutions.Values) {
                 sem.setGenotypeFitness(r.Next(sem.CurrentPopulation.Count),
                     fitness);
 
@@ -333,7 +333,7 @@ namespace NEAT.MasterManagers {
         #endregion
 
         public void bindEvolutionSettings() {
-            foreach (SingleEvolutionManager sem in evolutionKeys.Values) {
+            foreach (SingleEvolutionManager sem in singleEvolutions.Values) {
                 sem.bindToEvolutionSettings();   
             }
         }
@@ -350,7 +350,7 @@ namespace NEAT.MasterManagers {
 
         public SingleEvolutionManager this[int eKey] {
             get {
-                return evolutionKeys[eKey];
+                return singleEvolutions[eKey];
             }
         }
 

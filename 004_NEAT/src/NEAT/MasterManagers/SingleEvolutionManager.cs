@@ -223,10 +223,10 @@ namespace NEAT.MasterManagers
                             break;
                         case "GenotypeKey":
                             reader.MoveToAttribute("UniqueKey");
-                            int gen = reader.ReadContentAsInt();
+                            int genotypeKey = reader.ReadContentAsInt();
                             // A GenotypeKey before any GenotypeListInfo leaves currentPop null and
                             // throws.
-                            currentPop.Add(output.GenotypeFromKey(gen));
+                            currentPop.Add(output.GenotypeFromKey(genotypeKey));
                             break;
                     }
                 }
