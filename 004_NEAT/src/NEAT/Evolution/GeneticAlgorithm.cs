@@ -1195,15 +1195,9 @@ namespace NEAT.Evolution
                             if (networkBGenerator.IsRecurrent)
                                 continue; //loops not allowed in initial creation
 
-                            NodeGene gene;
-
-                          
-
                             foreach (var node in networkA.NodesList)
                             {
-                                gene = (NodeGene)node;
-
-                                if (gene.NodeType == NetworkNodeType.Hidden)
+                                if (node.NodeType == NetworkNodeType.Hidden)
                                 {
                                     hasHiddenNodeInNetworkA = true;
                                 }
@@ -1211,9 +1205,7 @@ namespace NEAT.Evolution
 
                             foreach (var node in networkB.NodesList)
                             {
-                                gene = (NodeGene)node;
-
-                                if (gene.NodeType == NetworkNodeType.Hidden)
+                                if (node.NodeType == NetworkNodeType.Hidden)
                                 {
                                     hasHiddenNodeInNetworkB = true;
                                 }
@@ -2385,9 +2377,7 @@ namespace NEAT.Evolution
                 (population.SelectMany(gn => gn.GenotypeNetworks).SelectMany
                 (gnn => gnn.NodesList).Select(node => node.ID)).Max()+1);
 
-            bool returnStatus = true;
-
-            return returnStatus;
+            return true;
         }
 
         /// <summary>

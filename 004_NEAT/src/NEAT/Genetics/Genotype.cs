@@ -293,7 +293,7 @@ namespace NEAT.Genetics
                 networksXmlElement.Add(netXmlElement);
             }
             genotypeXmlElement.Add(networksXmlElement);
-            return (XElement)genotypeXmlElement;
+            return genotypeXmlElement;
         }
 
         public XmlSchema GetSchema() { return null; }
@@ -457,7 +457,7 @@ namespace NEAT.Genetics
 
                             // First() throws when an endpoint ID is not among the nodes already
                             // read for this network.
-                            ConnectGene connectGene = new ConnectGene(gn.NodesList.Where(n => n.ID == inID).First(), gn.NodesList.Where(n => (uint)n.ID == outID).First(), weight, isEnabled, innovId);
+                            ConnectGene connectGene = new ConnectGene(gn.NodesList.Where(n => n.ID == inID).First(), gn.NodesList.Where(n => n.ID == outID).First(), weight, isEnabled, innovId);
                             gn.ConnectList.Add(connectGene);
 
 
@@ -533,10 +533,9 @@ namespace NEAT.Genetics
                 return compats;
             }
 
-            Genotype gc = (Genotype)this;
-            for (int i = 0; i < gc.GenotypeNetworks.Count; i++)
+            for (int i = 0; i < GenotypeNetworks.Count; i++)
             {
-                compats[i] = gc.GenotypeNetworks[i].GetCompatibility(g2.GenotypeNetworks[i]);
+                compats[i] = GenotypeNetworks[i].GetCompatibility(g2.GenotypeNetworks[i]);
             }
             return compats;
         }

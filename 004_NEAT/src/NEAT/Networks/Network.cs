@@ -1265,10 +1265,8 @@ namespace NEAT.Networks
             //if n is an input node then set it to a fired status.
 
             List<NetworkNode> outputNodeList = new List<NetworkNode>();
-            NetworkNode node;
-            foreach (NetworkNode n in nodeList)
+            foreach (NetworkNode node in nodeList)
             {
-                node = (NetworkNode)n;
                 db("Node " + node.NodeID + " " + node.Type.ToString());
                 // Incoming lists are rebuilt from connectionList on each call, so they match the
                 // current connections.
@@ -1295,9 +1293,8 @@ namespace NEAT.Networks
             {
                 firstPass = true;
                 db("The current time step is " + timeStep);
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     db("Node " + node.NodeID + " " + node.Type.ToString() + " Is Fired? " + node.IsFired + " activateCount : " + node.ActivationCount);
                 }
                 r++;
@@ -1307,9 +1304,8 @@ namespace NEAT.Networks
                 }
                 //For each node in nodeList 
                 //check if a previous node is fired (inputs active)
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     if (node.Type != NetworkNodeType.Sensor)
                     {
                         node.InputSum = 0.0;
@@ -1330,14 +1326,12 @@ namespace NEAT.Networks
                         db("Node " + node.NodeID + " has an input sum of " + node.InputSum);
                     }
                 }
-                foreach (NetworkNode nn in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)nn;
                     db("Node " + node.NodeID + " " + node.Type.ToString() + " Is Fired? " + node.IsFired + " activateCount : " + node.ActivationCount);
                 }
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
 
                     if (node.Type != NetworkNodeType.Sensor)
                     {
@@ -1352,9 +1346,8 @@ namespace NEAT.Networks
                         }
                     }
                 }
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     db("Node " + node.NodeID + " " + node.Type.ToString() + " Is Fired? " + node.IsFired + " activateCount : " + node.ActivationCount);
                 }
                 timeStep++;
@@ -1397,10 +1390,8 @@ namespace NEAT.Networks
                     outputNodeList.Add(node);
                 }
             }
-            NetworkConnection conn;
-            foreach (NetworkConnection n in connectionList)
+            foreach (NetworkConnection conn in connectionList)
             {
-                conn = n;
                 conn.DestinationNode.IncomingConnectionList.Add(conn);
             }
 
@@ -1415,17 +1406,14 @@ namespace NEAT.Networks
                     throw new NetworkException("Inputs are disconnected from output.");
                 }
 
-                NetworkNode node;
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     if (node.Type != NetworkNodeType.Sensor)
                     {
                         node.InputSum = 0.0;
                         node.IsFired = false;
-                        foreach (NetworkConnection n2 in node.IncomingConnectionList)
+                        foreach (NetworkConnection conn in node.IncomingConnectionList)
                         {
-                            conn = (NetworkConnection)n2;
                             sum = (conn.Weight * conn.SourceNode.GetActiveOut());
                             if ((conn.SourceNode.IsFired) || (conn.SourceNode.Type == NetworkNodeType.Sensor))
                             {
@@ -1435,9 +1423,8 @@ namespace NEAT.Networks
                         }
                     }
                 }
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     if (node.Type != NetworkNodeType.Sensor)
                     {
                         if (node.IsFired)
@@ -1452,9 +1439,8 @@ namespace NEAT.Networks
                         }
                     }
                 }
-                foreach (NetworkNode n in nodeList)
+                foreach (NetworkNode node in nodeList)
                 {
-                    node = (NetworkNode)n;
                     node.PrintMe();
                 }
                 timeStep++;
