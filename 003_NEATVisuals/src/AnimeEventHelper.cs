@@ -45,12 +45,12 @@ namespace NEATVisuals
 
 
         private T defaultValue;
-        private bool hasDefaulValue;
+        private bool hasDefaultValue;
         public AnimeEventHelper(string property, T defaultValue)
             : this(property)
         {
             this.defaultValue = defaultValue;
-            this.hasDefaulValue = true;
+            this.hasDefaultValue = true;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace NEATVisuals
             }
             else if (this.dependencyObject == null)
             {
-                if (hasDefaulValue)
+                if (hasDefaultValue)
                     return this.defaultValue;
                 else if (this.propertyName.Contains("Canvas"))
                 {
@@ -114,7 +114,7 @@ namespace NEATVisuals
             }
         }
 
-        public DependencyObject DepenedObject
+        public DependencyObject DependentObject
         {
             get
             {
@@ -165,7 +165,7 @@ namespace NEATVisuals
             if (other.VariablePropertyName != this.VariablePropertyName)
                 return 1;
             // The objects are compared by reference, not by value.
-            if (other.DepenedObject != this.dependencyObject)
+            if (other.DependentObject != this.dependencyObject)
                 return 1;
             return 0;
         }

@@ -18,14 +18,14 @@ namespace NEATVisuals
         /// InvalidOperationException if no network has that type. A node with no connection never
         /// becomes a vertex.
         /// </summary>
-        public static MaestroGraph GraphsFromGenome(Genotype gt, GenotypeNetworkType gnt)
+        public static MaestroGraph GraphFromGenome(Genotype gt, GenotypeNetworkType gnt)
         {            
             var nodes = new List<NodeGene>();
                         
 
             var network = gt.GenotypeNetworks.First(x => x.Type == gnt);
 
-            var graph1 = new MaestroGraph();
+            var graph = new MaestroGraph();
 
             foreach (var connection in network.ConnectList)
             {
@@ -36,19 +36,19 @@ namespace NEATVisuals
                 if (!nodes.Contains(connection.Source))
                 {
                     nodes.Add(connection.Source);
-                    graph1.AddVertex(connection.Source);
+                    graph.AddVertex(connection.Source);
                 }
                 
                 if ( !nodes.Contains(connection.Target) )
                 {
                     nodes.Add(connection.Target);
-                    graph1.AddVertex(connection.Target);
+                    graph.AddVertex(connection.Target);
                 }
 
-                graph1.AddEdge(connection);
+                graph.AddEdge(connection);
             }
             
-            return graph1;
+            return graph;
         }
     }
 }

@@ -71,7 +71,7 @@ namespace NEATVisuals
 
         private bool dataBound = false;
         bool collapsed = false;
-        double sani = 0.5;
+        double animationSeconds = 0.5;
         double xsani = 3;
         bool animating = false;
         DateTime evoClose = DateTime.MinValue, keyClose = DateTime.MinValue;
@@ -133,12 +133,11 @@ namespace NEATVisuals
         }
 
         void updateDisplay(bool autoselectFirst = false) {
-            setObjectsVisually(grabEvoltuionObjects(), autoselectFirst);
+            setObjectsVisually(grabEvolutionObjects(), autoselectFirst);
         }
 
-        List<LibraryObject> grabEvoltuionObjects() {
-            var loaded = mem[memKey][semKey].TimelessDataOutputKeys;
-            return loaded.Select(x => new LibraryObject(x)).ToList();
+        List<LibraryObject> grabEvolutionObjects() {
+            return mem[memKey][semKey].TimelessDataOutputKeys.Select(x => new LibraryObject(x)).ToList();
         }
 
         void setObjectsVisually(List<LibraryObject> selectedIndividuals, bool autoselectFirst) {
@@ -240,7 +239,7 @@ namespace NEATVisuals
             collapsed = true;
             bool collapsing = true;
             double top = startHeight, expandedH = startHeight, collapsedH = startHeight;
-            double ani = sani;
+            double ani = animationSeconds;
 
             //hide the others
             foreach (EvoCanvasElement eve in canvasIndividuals) {
@@ -253,7 +252,7 @@ namespace NEATVisuals
                     collapsing = false;
                     focusedElement = eve;
                     //move top
-                    var top_move_anim = new DoubleAnimation(startHeight, new Duration(TimeSpan.FromSeconds(sani)));
+                    var top_move_anim = new DoubleAnimation(startHeight, new Duration(TimeSpan.FromSeconds(animationSeconds)));
                     eve.BeginAnimation(Canvas.TopProperty, top_move_anim);
 
                     expandedH += eve.Height + eveBuffer;
@@ -269,8 +268,8 @@ namespace NEATVisuals
             animating = true;
 
             // animating is cleared only when the height animation completes, so right-clicks stay
-            // blocked for sani seconds.
-            var heightAni = new DoubleAnimation(expandedH, new Duration(TimeSpan.FromSeconds(sani)));
+            // blocked for animationSeconds seconds.
+            var heightAni = new DoubleAnimation(expandedH, new Duration(TimeSpan.FromSeconds(animationSeconds)));
             heightAni.Completed += (s, e) => {
                 animating = false;
             };
@@ -286,7 +285,7 @@ namespace NEATVisuals
                 // the same order as the last layout.
                 top = eveTopLocations[ix];
 
-                var opac_anim = new DoubleAnimation(1.0, new Duration(TimeSpan.FromSeconds(sani)));
+                var opac_anim = new DoubleAnimation(1.0, new Duration(TimeSpan.FromSeconds(animationSeconds)));
                 eve.BeginAnimation(Canvas.OpacityProperty, opac_anim);
 
                 if (eve == sender) {
@@ -302,12 +301,12 @@ namespace NEATVisuals
             }
                 // The target height is the last element's recorded top plus one standard height
                 // and buffer, so it matches the full stacked layout.
-                var heightAni = new DoubleAnimation(top, new Duration(TimeSpan.FromSeconds(sani)));
+                var heightAni = new DoubleAnimation(top, new Duration(TimeSpan.FromSeconds(animationSeconds)));
                 MasterCanvas.BeginAnimation(Canvas.HeightProperty, heightAni);
 
             //scroll to top of element canvas so that the element is further visible
             if(!followExpandingIndividual) {
-                CanvasScoller.ScrollToTop();
+                CanvasScroller.ScrollToTop();
             }
         }
 
@@ -329,10 +328,9 @@ namespace NEATVisuals
                 ensureEnoughEves(genotypeList.Count);
 
                 //create the library objects
-                List<LibraryObject> objecList = new List<LibraryObject>();
+                List<LibraryObject> objectList = new List<LibraryObject>();
                 for (int i = 0; i < mem[memKey][evolution].CurrentPopulation.Count; i++) {
-                    var lo = new LibraryObject(mem[memKey][evolution][i].TimelessOutputKey);
-                    objecList.Add(lo);
+                    objectList.Add(new LibraryObject(mem[memKey][evolution][i].TimelessOutputKey));
                 }
 
                 double top = startHeight;
@@ -343,11 +341,11 @@ namespace NEATVisuals
                 }
 
                 //setting width and size
-                ensureEnoughEves(objecList.Count);
+                ensureEnoughEves(objectList.Count);
                 eveTopLocations.Clear();
 
                 int j = 0;
-                foreach (var l in objecList) {
+                foreach (var l in objectList) {
                     var eve = canvasIndividuals[j++];
                     //set to standard size
                     eve.Height = standardElementHeight;
@@ -377,7 +375,7 @@ namespace NEATVisuals
         }
 
         void animateFocusedElement(EvoCanvasElement eve, int ix) {
-            var top_move_anim = new DoubleAnimation(eveTopLocations[ix], new Duration(TimeSpan.FromSeconds(sani)));
+            var top_move_anim = new DoubleAnimation(eveTopLocations[ix], new Duration(TimeSpan.FromSeconds(animationSeconds)));
             eve.BeginAnimation(Canvas.TopProperty, top_move_anim);
         }
 
@@ -395,10 +393,10 @@ namespace NEATVisuals
                 if(pheno.Fitness == Genotype.LikeFitness)//already someone selected
 					return;
                 // This assumes element i shows genotype i of the first single evolution.
-                var ceo = canvasIndividuals[i];
-                if (ceo.LibraryObject.IsLoaded)
+                var element = canvasIndividuals[i];
+                if (element.LibraryObject.IsLoaded)
                 {
-                    like = ceo;
+                    like = element;
                 }
             }
             if (like != null)
@@ -440,7 +438,7 @@ namespace NEATVisuals
 			if (collapsed)
 				expandEveElements(focusedElement, followExpandingIndividual: false);
 			else
-				CanvasScoller.ScrollToTop();
+				CanvasScroller.ScrollToTop();
 		}
 
         void TextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
@@ -460,7 +458,7 @@ namespace NEATVisuals
                 VisualHelpers.IgnoreMouseForTime(this);
                 flashIndividualDisplays();
                 autoSelectFirst(canvasIndividuals[0].LibraryObject);
-                CanvasScoller.ScrollToTop();
+                CanvasScroller.ScrollToTop();
                 setInstrumentEvolution(memKey);
             }
         }
@@ -531,7 +529,7 @@ namespace NEATVisuals
             // The controls and canvas are taken out of the dock so that the MIDI panel fills the
             // view; closeMidiInputs adds them back.
             ParentDockPanel.Children.Remove(MasterPanel);
-            ParentDockPanel.Children.Remove(CanvasScoller);
+            ParentDockPanel.Children.Remove(CanvasScroller);
 
             //start it up
             MidiInputs.startWithLibrary((MaestroManager.SharedDataManager.temporaryEvolutionSensors(
@@ -544,8 +542,8 @@ namespace NEATVisuals
             if(!ParentDockPanel.Children.Contains(MasterPanel))
                 ParentDockPanel.Children.Add(MasterPanel);
 
-            if(!ParentDockPanel.Children.Contains(CanvasScoller))
-                ParentDockPanel.Children.Add(CanvasScoller);
+            if(!ParentDockPanel.Children.Contains(CanvasScroller))
+                ParentDockPanel.Children.Add(CanvasScroller);
         }
 
         void doneMidiHandle(object sender, EventArgs e) {
@@ -585,11 +583,11 @@ namespace NEATVisuals
 
         private static void baseVolumePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var temp = d as MagicEvolutionCanvas;
+            var canvas = d as MagicEvolutionCanvas;
             // The new value comes from the playback manager rather than e.NewValue; the two match
             // only while the binding from setVolumeBinding is in place.
-            if (temp != null)
-                temp.setVisualVolume(MasterPlaybackManager.SharedPlaybackManager.BaseTrackVolume);
+            if (canvas != null)
+                canvas.setVisualVolume(MasterPlaybackManager.SharedPlaybackManager.BaseTrackVolume);
         }
 
         double maxVol = 3;

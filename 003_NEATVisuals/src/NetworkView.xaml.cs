@@ -181,7 +181,7 @@ namespace NEATVisuals
         {
             if (value is int)
             {
-                return MaestroQuickConvert.GraphsFromGenome(MasterOutputManager.SharedOutputManager.GenotypeFromKey((int)value), (GenotypeNetworkType)parameter);
+                return MaestroQuickConvert.GraphFromGenome(MasterOutputManager.SharedOutputManager.GenotypeFromKey((int)value), (GenotypeNetworkType)parameter);
             }
             else
                 return value;

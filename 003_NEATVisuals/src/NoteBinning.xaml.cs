@@ -68,9 +68,8 @@ namespace NEATVisuals
             if (BinningSettings == null || BinningSettings.BinCount == 0 || BinCanvas.ActualWidth == 0)
                 return;
             double lineWidth = 3;
-            // bh holds the width and bl the height; they are used that way below.
-            double bh = BinCanvas.ActualWidth;
-            double bl = BinCanvas.ActualHeight;
+            double canvasWidth = BinCanvas.ActualWidth;
+            double canvasHeight = BinCanvas.ActualHeight;
 
 
 
@@ -105,9 +104,9 @@ namespace NEATVisuals
                 StrokeThickness = lineWidth,
                 Stroke = linearBrush,
                 X1 = 0,
-                Y1 = bl,
+                Y1 = canvasHeight,
                 X2 = BinCanvas.ActualWidth,
-                Y2 = bl,
+                Y2 = canvasHeight,
             };
             BinCanvas.Children.Add(l);
 
@@ -118,7 +117,7 @@ namespace NEATVisuals
                 X1 = 0,
                 Y1 = 0,
                 X2 = 0,
-                Y2 = bl,
+                Y2 = canvasHeight,
             };
             BinCanvas.Children.Add(l);
 
@@ -130,7 +129,7 @@ namespace NEATVisuals
                 X1 = 0,
                 Y1 = 0,
                 X2 = 0,
-                Y2 = bl,
+                Y2 = canvasHeight,
             };
             BinCanvas.Children.Add(l);
             Canvas.SetLeft(l, BinCanvas.ActualWidth);
@@ -139,7 +138,7 @@ namespace NEATVisuals
 
             for (int i = 0; i < ranges.Count; i++)
             {
-                double recSize = (ranges[i]) * bh;
+                double recSize = (ranges[i]) * canvasWidth;
                 double y = 0;
 
                 // The last bin's right edge is the border, so it gets no divider.
@@ -152,7 +151,7 @@ namespace NEATVisuals
                         X1 = 0,
                         Y1 = 0,
                         X2 = 0,
-                        Y2 = bl,
+                        Y2 = canvasHeight,
                     };
                     LineObjects.Add(l);
                     BinCanvas.Children.Add(l);
@@ -238,7 +237,7 @@ namespace NEATVisuals
             double prevTotal = 1 - BinningSettings.BinProportions[ix];
             double oldProp = BinningSettings.BinProportions[ix];
             BinningSettings.BinProportions[ix] = Math.Max(NoteBinning.MinimumProportion,
-                                        Math.Min((1 - ((double)NoteBinning.MinimumProportion * BinningSettings.BinCount)), oldProp + changeAmount));
+                                        Math.Min((1 - (NoteBinning.MinimumProportion * BinningSettings.BinCount)), oldProp + changeAmount));
             // The clamp may shorten the change, so the amount actually applied is recomputed.
             changeAmount = BinningSettings.BinProportions[ix] - oldProp;
 

@@ -59,7 +59,7 @@ namespace NEATVisuals
             if (endProportion > 1) endProportion = 1;
 
             //note height is based on the value, related to the range, adjusted a little so that all notes show up
-            double noteLevel = ((double)noteEvent.Data.Note - minRange)/((double)range);
+            double noteLevel = (noteEvent.Data.Note - minRange)/range;
             // Maps the note level into 10%..95% of the height, so the lowest note stays above the
             // bottom edge; with height 100 and level 0.5 the height is 52.5.
             NoteHeight = (.10 + noteLevel * .85) * displayHeight;

@@ -146,13 +146,12 @@ namespace NEATVisuals
 
             GeometryGroup gg = addGeometryGroup(Brushes.Maroon, new Pen(Brushes.Maroon, 3), dg);
             double height = ActualImageHeight;
-            double t, ti;
+            double t;
             foreach (double tic in tickPoints)
             {
-                ti = (double)tic;
                 // Example: a tick at 25 with maxValue 100 on a 400-pixel border is drawn at x =
                 // 100. This uses the full ActualWidth, border thickness included.
-                t = ti / maxValue * border.ActualWidth;
+                t = tic / maxValue * border.ActualWidth;
                 gg.Children.Add(new LineGeometry(new Point(t, height), new Point(t, (1 - tickHeight) * height)));
             }
             // The seek line is redrawn on every tick redraw so its height follows the new size.

@@ -125,16 +125,16 @@ namespace NEATVisuals
                 if (MaestroManager.SharedDataManager.MasterMidiTrack != null)
                 {
                     var seq = MaestroManager.SharedDataManager.MasterMidiTrack.MidiSequence;
-                    var seq2 = MaestroManager.SharedDataManager.SaveFullMidiToSequence(seq.Format, seq.Division);
+                    var fullSequence = MaestroManager.SharedDataManager.SaveFullMidiToSequence(seq.Format, seq.Division);
 
-                    if (seq2 == null)
+                    if (fullSequence == null)
                     {
                         MessageBox.Show("Error saving midi!");
                         return;
                     }
                     else
                     {
-                        seq2.Save(filePath + ".mid");
+                        fullSequence.Save(filePath + ".mid");
 
                         var seqIso = MaestroManager.SharedDataManager.SaveIsolatedMidiToSequence(seq.Format, seq.Division);
                         if ( seqIso == null )

@@ -120,8 +120,7 @@ namespace NEATVisuals {
 
 
 
-			// parentWidth is a height value: the panel's vertical space minus the border.
-			double parentWidth = ((double.IsNaN (Height)) ? ActualHeight : Math.Max (Height, ActualHeight)) - (border.BorderThickness.Top + border.BorderThickness.Bottom);
+			double parentHeight = ((double.IsNaN (Height)) ? ActualHeight : Math.Max (Height, ActualHeight)) - (border.BorderThickness.Top + border.BorderThickness.Bottom);
 			// Uses the larger of the set and actual sizes, minus the borders, plus 2 extra pixels
 			// of width.
 			double genoWidth = ((double.IsNaN (Width)) ? ActualWidth : Math.Max (Width, ActualWidth)) - (border.BorderThickness.Left + border.BorderThickness.Right) + 2;
@@ -134,7 +133,7 @@ namespace NEATVisuals {
 			double tickWidth =  1.0 * MasterSettingsManager.TPB / tPlay.midiSettings.TicksPerBeat;
 
 			NoteDisplayTree lDisplay = new NoteDisplayTree (geometryGroup, lilList, displayStartTime
-				, displayEndTime, genoWidth, parentWidth, tickWidth, measureWidth, WhatNetworkSees, DrawNoteText, evKey, minInsPitch, maxInsPitch - minInsPitch);
+				, displayEndTime, genoWidth, parentHeight, tickWidth, measureWidth, WhatNetworkSees, DrawNoteText, evKey, minInsPitch, maxInsPitch - minInsPitch);
 
 			// Keeps the tree so updateCurPlay can move its highlight and the next draw can clear
 			// it.
@@ -291,14 +290,14 @@ namespace NEATVisuals {
 					isDragging = true;
 
 				// Calculate (time per pixel
-				double actStartTimeSpan = TotalTimeToDisplay / MainImage.Width;
+				double timePerPixel = TotalTimeToDisplay / MainImage.Width;
 
 
 				if (libraryData.IsLoaded) {
 					MasterPlaybackManager.SharedPlaybackManager.CurrentPlaceInSong = MasterPlaybackManager.SharedPlaybackManager.CurrentPlaceInSong
-						+ dx * actStartTimeSpan;
+						+ dx * timePerPixel;
 				} else
-                    moveStartingTickAbs(Math.Min(Math.Max(0, CurrentStartTime + dx * actStartTimeSpan), libraryData.TotalObjectTime));
+                    moveStartingTickAbs(Math.Min(Math.Max(0, CurrentStartTime + dx * timePerPixel), libraryData.TotalObjectTime));
 			}
 
 			// Updated even when playback blocks the drag, so the next move does not jump.

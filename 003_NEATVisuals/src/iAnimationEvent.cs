@@ -43,6 +43,6 @@ namespace NEATVisuals
         object getObject(DependencyObject defaultObject);
         string VariablePropertyName { get; }
         string PropertyName { get; }
-        DependencyObject DepenedObject { get; }
+        DependencyObject DependentObject { get; }
     }
 }

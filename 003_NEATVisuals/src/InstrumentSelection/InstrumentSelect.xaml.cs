@@ -72,7 +72,7 @@ namespace NEATVisuals.InstrumentSelection
             MasterPlaybackManager.SharedPlaybackManager.ReloadLibrary = true;
 
             // Set after the instrument is stored so DoneClick listeners see the new selection.
-            this.SelectedIndex = ((InstrumentPanel)sender).InstrumentIndex;
+            this.SelectedIndex = setter.InstrumentIndex;
             if (this.DoneClick != null)
                 this.DoneClick(this, new EventArgs());
         }

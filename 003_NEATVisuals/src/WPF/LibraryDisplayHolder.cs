@@ -84,7 +84,7 @@ namespace NEATVisuals.WPF
             initialStartTime = libraryDisplay.CurrentStartTime;
         }
 
-        double lto = 0;
+        double libraryTickOffset = 0;
 
         /// <summary>
         /// Trims in milliseconds. cursorMove keeps them at 0 or above, but the setters do not
@@ -95,17 +95,17 @@ namespace NEATVisuals.WPF
 
         public double LibraryTickOffset
         {
-            get { return lto; }
+            get { return libraryTickOffset; }
             set
             {
                 // Keeps the trimmed clip inside the timeline. With a 10000 ms timeline, a 3000 ms
                 // clip and 500 ms trimmed, the offset lies between 0 and 7500. A clip longer than
                 // the timeline is forced to 0.
                 double newVal = Math.Max(0, Math.Min(value, maxMilliSecondDisplayCount - libraryData.TotalObjectTime + TotalShortenAmount));
-                lto = newVal;
+                libraryTickOffset = newVal;
                 // Where the untrimmed clip would start: offset 1000 with 200 ms trimmed on the
                 // left gives 800.
-                libraryDisplay.PlayBarOffset = lto - LeftShorten;
+                libraryDisplay.PlayBarOffset = libraryTickOffset - LeftShorten;
                 // Going through the LibraryOffset setter also re-runs updateLibraryDisplayEnd.
                 LibraryOffset = newVal * WidthPerMilliSecond;
             }

@@ -182,20 +182,20 @@ namespace NEATVisuals.WPF
             for (int i = count; i < libraryDataList.Count; i++)
             {
                 LibraryDisplayHolder newDisplayHolder = new LibraryDisplayHolder(maxMillisecondCount, libraryDataList[i], DrawNoteText);
-                newDisplayHolder.OnDrag += new EventHandler(cv_OnDrag);
-                newDisplayHolder.OnShorten += new EventHandler(cv_OnShorten);
+                newDisplayHolder.OnDrag += new EventHandler(holder_OnDrag);
+                newDisplayHolder.OnShorten += new EventHandler(holder_OnShorten);
 
                 bindDisplayWidthAndHeight(newDisplayHolder);
                 displayPanelList.Add(newDisplayHolder);
             }
         }
 
-        void cv_OnShorten(object sender, EventArgs e)
+        void holder_OnShorten(object sender, EventArgs e)
         {
             updateCombinedOutput();
         }
 
-        void cv_OnDrag(object sender, EventArgs e)
+        void holder_OnDrag(object sender, EventArgs e)
         {
             updateCombinedOutput();
         }
@@ -270,7 +270,7 @@ namespace NEATVisuals.WPF
 
             // The number of rows that fit, less one slot. With ActualHeight 600, ItemDisplayHeight
             // 110 and a buffer of 8, 600 / 126 truncates to 4, so 3 rows are shown.
-            int count = (int)Math.Min(libraryDataList.Count, (int)(actHeight / (ItemDisplayHeight + (2 * displayBuffer))) - 1);
+            int count = Math.Min(libraryDataList.Count, (int)(actHeight / (ItemDisplayHeight + (2 * displayBuffer))) - 1);
             if (count == 0) return;
 
             double currentHeight = displayBuffer;
