@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
 using IntervalTreeLib;
 using MaestroLibrary.FunctionEvaluation;
 using MaestroLibrary.MidiImport;
@@ -112,6 +113,21 @@ namespace NEAT.Tests
             // After the change a beat lasts half as long: 384 ticks become 192 at the first tempo.
             Assert.Equal(new long[] { 0, 384, 576, 768 }, all.Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
             Assert.Equal(768, MidiConstants.GetSongLength(flat));
+
+            // The two other flatteners, at division 496, where the 31-tick grid that they snap to
+            // is a 64th note. The simple cleanse merges the tracks. Removing the tempo objects
+            // keeps them apart, and the notes' track, which holds no tempo, still follows the
+            // tempo map; in one track, a dropped tempo's own delta still counts.
+            MidiSequence song = new MidiSequence(1, 496);
+            song.AddTrack(Track(new Tempo(0, 500000), new Tempo(496, 250000)));
+            song.AddTrack(Track(new NoteOn(0, 0, 60, 100), new NoteOff(496, 0, 60, 0),
+                new NoteOn(496, 0, 62, 100), new NoteOff(496, 0, 62, 0)));
+            MidiSequence oneTrack = new MidiSequence(0, 496);
+            oneTrack.AddTrack(Track(new Tempo(0, 500000), new NoteOn(0, 0, 60, 100), new Tempo(496, 250000),
+                new NoteOff(0, 0, 60, 0), new NoteOn(496, 0, 62, 100), new NoteOff(496, 0, 62, 0)));
+            foreach (MidiTrack track in new[] { DecomposedMidiSequence.SimpleCleanseMidi(song).GetTracks()[0],
+                DecomposedMidiSequence.RemoveTempoObjects(song).GetTracks()[1], DecomposedMidiSequence.RemoveTempoObjects(oneTrack).GetTracks()[0] })
+                Assert.Equal(new long[] { 0, 496, 744, 992 }, Absolute(track).Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
         }
 
         // The instrument an output picks by index must have a program (OutputTimelessData) and
@@ -129,7 +145,8 @@ namespace NEAT.Tests
             Assert.Equal(32, GeneratorConfiguration.ProgramIndexFromInstrument("Bass: Acoustic Bass "));
         }
 
-        // Playback settings are saved and read back as MasterSettingsManager does it.
+        // Playback settings are saved and read back as MasterSettingsManager does it, and in
+        // the attribute form of GetXML and FromXML.
         [Fact]
         public void PlaybackSettingsXmlRoundTrip()
         {
@@ -141,28 +158,37 @@ namespace NEAT.Tests
             ps.outTrackSettings.KeyConstraint = "Eb Major";
             ps.outTrackSettings.VolumeThreshold = 0.5;
             ps.binSettings = new BinSettings(new List<double> { 0.25, 0.75 });
+            // A new evolution's settings are a copy of the defaults, switch included.
+            ps.outTrackSettings.AutodetectKey = false;
+            Assert.False(ps.Clone().outTrackSettings.AutodetectKey);
 
             // A decimal-comma culture, as on a German desktop.
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            PlaybackSettings back = PlaybackSettings.DefaultPlaybackSettings();
+            PlaybackSettings back = PlaybackSettings.DefaultPlaybackSettings(), fromAttributes;
             try
             {
                 ReadBack("PlaybackSettings", ps.WriteXml, back.ReadXml);
+                XElement config = new XElement("PlaybackSettings");
+                ps.GetXML(config);
+                fromAttributes = PlaybackSettings.FromXML(config);
             }
             finally
             {
                 CultureInfo.CurrentCulture = culture;
             }
 
-            Assert.Equal(8u, back.midiSettings.NumberOfMeasures);
-            Assert.Equal(120u, back.midiSettings.BeatsPerMinute);
-            Assert.Equal(PitchSilenceTreatment.asTonic, back.baseTrackSettings.SilenceType);
-            Assert.Equal(RhythmSilenceTreatment.spikedRest, back.baseTrackSettings.RhythmSilenceType);
-            Assert.Equal("Eb Major", back.outTrackSettings.KeyConstraint);
-            Assert.Equal(3, back.outTrackSettings.TonicIndex);
-            Assert.Equal(0.5, back.outTrackSettings.VolumeThreshold);
-            Assert.Equal(new List<double> { 0.25, 0.75 }, back.binSettings.BinProportions);
+            foreach (PlaybackSettings read in new[] { back, fromAttributes })
+            {
+                Assert.Equal(8u, read.midiSettings.NumberOfMeasures);
+                Assert.Equal(120u, read.midiSettings.BeatsPerMinute);
+                Assert.Equal(PitchSilenceTreatment.asTonic, read.baseTrackSettings.SilenceType);
+                Assert.Equal(RhythmSilenceTreatment.spikedRest, read.baseTrackSettings.RhythmSilenceType);
+                Assert.Equal("Eb Major", read.outTrackSettings.KeyConstraint);
+                Assert.Equal(3, read.outTrackSettings.TonicIndex);
+                Assert.Equal(0.5, read.outTrackSettings.VolumeThreshold);
+                Assert.Equal(new List<double> { 0.25, 0.75 }, read.binSettings.BinProportions);
+            }
         }
 
         // SetupInitialNetwork asks an output for the nodes of a network by the

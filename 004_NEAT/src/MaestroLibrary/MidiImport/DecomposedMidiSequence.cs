@@ -348,10 +348,12 @@ namespace MaestroLibrary.MidiImport
       // With no Tempo event, lowestTempo stays at -1 and this grid rounds to 0.
       long sixtyFourthNote = (long)Math.Round(lowestTempo / 16000.0);
 
-      List<Interval<MidiEvent, int>> allEventsForAllTracks = new List<Interval<MidiEvent, int>>();
+      List<Interval<MidiEvent, long>> allEventsForAllTracks = new List<Interval<MidiEvent, long>>();
       foreach (MidiTrack mTrack in ms.GetTracks())
       {
         double time = 0.0;
+        // The position is built up span by span, each span scaled by the tempo in force for it.
+        double position = 0.0;
         int l = 0;
         // Indexing element 0 throws when no Tempo exists in the sequence.
         var currentTempo = tempoEventList[l];
@@ -359,14 +361,18 @@ namespace MaestroLibrary.MidiImport
 
         foreach (MidiEvent me in mTrack.Events)
         {
+          double spanStart = time;
           time += me.DeltaTime;
 
           // this is a loop that catches us up to the right tempo if we've skipped one
           while (l < tempoEventList.Count && time >= tempoEventList[l].Start)
           {
+            position += currentTempo.Data * (tempoEventList[l].Start - spanStart);
+            spanStart = tempoEventList[l].Start;
             currentTempo = tempoEventList[l];
             l++;
           }
+          position += currentTempo.Data * (time - spanStart);
           
           if (me is Tempo)
           {
@@ -376,9 +382,8 @@ namespace MaestroLibrary.MidiImport
           }
           else if (me is EndOfTrack) continue;
           MidiEvent clone = me.Clone();
-          // This multiplies ticks by the current tempo value, so the int cast can overflow on long
-          // songs. For example, 5000 ticks at 500000 is already past int.MaxValue.
-          allEventsForAllTracks.Add(new Interval<MidiEvent, int>((int)Math.Round(currentTempo.Data * time), (int)Math.Round(currentTempo.Data * time), clone));
+          // Ticks times tempo pass int.MaxValue early (5000 ticks at 500000), so positions are long.
+          allEventsForAllTracks.Add(new Interval<MidiEvent, long>((long)Math.Round(position), (long)Math.Round(position), clone));
         }
       }
 
@@ -386,18 +391,19 @@ namespace MaestroLibrary.MidiImport
       newtrack.RequireEndOfTrack = true;
       MidiEventCollection mtc = new MidiEventCollection();
 
-      allEventsForAllTracks.ForEach((x) => x.Start = (int)roundToNearestInterval(x.Start, sixtyFourthNote));
+      allEventsForAllTracks.ForEach((x) => x.Start = roundToNearestInterval(x.Start, sixtyFourthNote));
       allEventsForAllTracks.Sort((a, b) => a.Start.CompareTo(b.Start));
       double lastPos = 0;
       double lastPos2 = 0;
 
-      foreach (Interval<MidiEvent, int> allev in allEventsForAllTracks)
+      foreach (Interval<MidiEvent, long> allev in allEventsForAllTracks)
       {
         double pos = (double)allev.Start;
         double pos2 = lastPos2;
         lastPos = (double)allev.Start;
         // The deltas are differences between sorted snapped positions, so they are never negative.
-        allev.Data.DeltaTime = (long)(pos - pos2);
+        // Dividing by the kept tempo turns them back into ticks at that tempo.
+        allev.Data.DeltaTime = (long)Math.Round(pos / lowestTempo) - (long)Math.Round(pos2 / lowestTempo);
         mtc.Add(allev.Data);
         lastPos2 = lastPos;
       }
@@ -419,6 +425,8 @@ namespace MaestroLibrary.MidiImport
     {
       double lowestTempo = -1.0;
       double positionOfLowestTempo = double.MaxValue;
+      // Every track follows the one tempo map, wherever its Tempo events stand.
+      List<KeyValuePair<double, double>> tempos = new List<KeyValuePair<double, double>>();
       foreach (MidiTrack mTrack in ms.GetTracks())
       {
         double time = 0.0;
@@ -427,6 +435,7 @@ namespace MaestroLibrary.MidiImport
           time += me.DeltaTime;
           if (me is Tempo)
           {
+            tempos.Add(new KeyValuePair<double, double>(time, (me as Tempo).Value));
             if (lowestTempo == -1.0 || (lowestTempo != -1.0 && time < positionOfLowestTempo))
             {
               lowestTempo = (me as Tempo).Value;
@@ -436,28 +445,38 @@ namespace MaestroLibrary.MidiImport
         }
       }
 
-      double mult = 1;
+      tempos = tempos.OrderBy((x) => x.Key).ToList();
       long sixtyFourthNote = (long)Math.Round(lowestTempo / 16000.0);
       MidiSequence nms = new MidiSequence(ms.Format, ms.Division);
       foreach (MidiTrack mTrack in ms.GetTracks())
       {
         double time = 0.0;
+        double mult = 1, scaled = 0.0, keptScaled = 0.0;
+        int t = 0;
         List<KeyValuePair<long, MidiEvent>> sorting = new List<KeyValuePair<long, MidiEvent>>();
 
         MidiEventCollection mex = new MidiEventCollection();
         foreach (MidiEvent me in mTrack.Events)
         {
+          double spanStart = time;
           time += me.DeltaTime;
+          // Each span of the delta is stretched by the tempo in force for it over the earliest
+          // tempo. For example, 250000 after 500000 gives 0.5, which halves the ticks after it.
+          for (; t < tempos.Count && tempos[t].Key <= time; t++)
+          {
+            scaled += mult * (tempos[t].Key - spanStart);
+            spanStart = tempos[t].Key;
+            mult = tempos[t].Value / lowestTempo;
+          }
+          scaled += mult * (time - spanStart);
           if (me is Tempo)
           {
-            // The ratio is set before a dropped Tempo is skipped, so it still applies to the
-            // events that follow. For example, 250000 after 500000 gives 0.5, which halves later
-            // deltas.
-            mult = (double)(me as Tempo).Value / lowestTempo;
             if ((me as Tempo).Value != lowestTempo || time != positionOfLowestTempo) continue;
           }
           MidiEvent mee = me.Clone();
-          mee.DeltaTime = (long)Math.Round(mult * mee.DeltaTime);
+          // The delta runs from the last kept event, so a dropped Tempo's delta is not lost.
+          mee.DeltaTime = (long)Math.Round(scaled) - (long)Math.Round(keptScaled);
+          keptScaled = scaled;
           mex.Add(mee);
         }
 
@@ -901,8 +920,7 @@ namespace MaestroLibrary.MidiImport
       }
       if (tempos.Intervals.Count == 0)
       {
-        // The fallback end is SongLength in ticks, not 1 like the other spans.
-        tempos.AddInterval(new Interval<double, double>(0, tempos.SongLength, 500000));
+        tempos.AddInterval(new Interval<double, double>(0, 1, 500000));
       }
       return tempos;
     }

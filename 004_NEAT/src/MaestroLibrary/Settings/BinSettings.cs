@@ -159,9 +159,9 @@ namespace MaestroLibrary.Settings
             for (int i = 0; i < BinProportions.Count; i++)
             {
                 if (i == BinProportions.Count - 1)
-                    propsString = propsString + BinProportions[i];
+                    propsString = propsString + XmlConvert.ToString(BinProportions[i]);
                 else
-                    propsString = propsString + BinProportions[i] + ", ";
+                    propsString = propsString + XmlConvert.ToString(BinProportions[i]) + ", ";
             }
 
             configElement.Add(new XAttribute("BinCount", BinCount.ToString()));
@@ -214,7 +214,7 @@ namespace MaestroLibrary.Settings
             for (int i = 0; i < binCount; i++)
             {
                 binProportions.Add(0.0);
-                binProportions[i] = double.Parse(propsData[i].ToString());
+                binProportions[i] = XmlConvert.ToDouble(propsData[i].ToString());
             }
 
             BinSettings binSettings = new BinSettings(binProportions);

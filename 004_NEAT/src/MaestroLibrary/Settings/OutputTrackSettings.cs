@@ -9,12 +9,11 @@ namespace MaestroLibrary.Settings {
     public class OutputTrackSettings : IXmlSerializable, INotifyPropertyChanged {
 
         /// <summary>
-        /// The copy does not carry AutodetectKey or the cached tonicIndex; these return to their
-        /// defaults of true and -1.
+        /// The copy does not carry the cached tonicIndex; it returns to its default of -1.
         /// </summary>
         public OutputTrackSettings Clone() {
             return new OutputTrackSettings(
-                _globalNetworkVolume,_keyConstraint,_newNoteThreshold,_volumeThreshold, _tonicRelativeInput, rhythmOverridePitch);
+                _globalNetworkVolume,_keyConstraint,_newNoteThreshold,_volumeThreshold, _tonicRelativeInput, rhythmOverridePitch) { AutodetectKey = _autodetectKey };
         }
 
         private double _globalNetworkVolume;
@@ -176,8 +175,8 @@ namespace MaestroLibrary.Settings {
         }
 
         /// <summary>
-        /// Starts from the defaults, so missing attributes keep their default values. Note that
-        /// Double.Parse here is culture-sensitive.
+        /// Starts from the defaults, so missing attributes keep their default values. Doubles are
+        /// read with XmlConvert, as GetXML writes them in any culture.
         /// </summary>
         public static OutputTrackSettings FromXML(XElement configElement) {
 
@@ -185,13 +184,13 @@ namespace MaestroLibrary.Settings {
 
             XAttribute outVol, outThresh, newNoteThresh, key, tonicRelativeInput;
             if ((outVol = configElement.Attribute("GlobalNetworkVolume")) != null)
-                ots.GlobalNetworkVolume = Double.Parse(outVol.Value);
+                ots.GlobalNetworkVolume = XmlConvert.ToDouble(outVol.Value);
 
             if ((outThresh = configElement.Attribute("VolumeThreshold")) != null)
-                ots.VolumeThreshold = Double.Parse(outThresh.Value);
+                ots.VolumeThreshold = XmlConvert.ToDouble(outThresh.Value);
 
             if ((newNoteThresh = configElement.Attribute("NewNoteThreshold")) != null)
-                ots.NewNoteThreshold = Double.Parse(newNoteThresh.Value);
+                ots.NewNoteThreshold = XmlConvert.ToDouble(newNoteThresh.Value);
 
             if ((key = configElement.Attribute("KeyConstraint")) != null)
                 ots.KeyConstraint = key.Value;
