@@ -391,7 +391,7 @@ namespace MaestroLibrary.TimelessData
 
         private double nearestNetworkTick(double start, List<double> notes)
         {           
-            return notes.Min(x => Math.Abs(start - x));
+            return notes.OrderBy(x => Math.Abs(start - x)).First();
             
         }
 
@@ -446,7 +446,7 @@ namespace MaestroLibrary.TimelessData
                 }
                 else if (interval.Start < start)
                 {
-                    intervalToInsert = new Interval<NoteEvent, double>(start, interval.End, interval.Data.Clone());
+                    intervalToInsert = new Interval<NoteEvent, double>(start, Math.Min(interval.End, end), interval.Data.Clone());
 
                     if (interval.uuids != null)
                         intervalToInsert.uuids = new List<string>(interval.uuids);
