@@ -167,6 +167,26 @@ namespace NEAT.Tests
             }
             Assert.Equal(new[] { 11, 12 }, child.NodesList.Where(n => n.NodeType == NetworkNodeType.Sensor).Select(n => n.TimelessID).OrderBy(x => x));
             Assert.True(new Network(child).GetOutputDict().ContainsKey(PitchNodePurpose.Note));
+
+            // A parent without connections takes none away from the fitter one.
+            parent1.ConnectList.Clear();
+            Assert.Equal(parent2.ConnectList.Count, parent1.Mate(MateMethod.MultiPoint, parent2, 0, Genotype.LikeFitness, 8, new bool[2]).ConnectList.Count);
+        }
+
+        // The target of an added connection is never a sensor, also when both ends were first
+        // drawn the same (hidden) node and the target is drawn again.
+        [Fact]
+        public void AddedConnectionsNeverEnterASensor()
+        {
+            InnovationManager im = new InnovationManager();
+            im.SetInnovationId(10000);
+            for (int i = 0; i < 100; i++)
+            {
+                GenotypeNetwork gn = MakeNet(GenotypeNetworkType.Pitch, 0, 1);
+                gn.AddNodeGene(new NodeGene(30, NetworkNodeType.Hidden, NodeActivationType.Sigmoid, 1.0));
+                InternalMutator("AddConnectionMutator", 1.0).Mutate(gn, im, new bool[2]);
+                Assert.DoesNotContain(gn.ConnectList, c => c.OutNode.NodeType == NetworkNodeType.Sensor);
+            }
         }
 
         [Fact]
@@ -183,7 +203,7 @@ namespace NEAT.Tests
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             StringBuilder xml = new StringBuilder();
-            Genotype loaded = new Genotype();
+            Genotype loaded = new Genotype(), fromElement = new Genotype();
             try
             {
                 using (XmlWriter writer = XmlWriter.Create(xml))
@@ -193,6 +213,8 @@ namespace NEAT.Tests
                     reader.MoveToContent();
                     loaded.ReadXml(reader);
                 }
+                // The element form that SavePopulation writes and LoadPopulation reads.
+                fromElement.LoadFromXML(saved.GetXML());
             }
             finally
             {
@@ -201,12 +223,16 @@ namespace NEAT.Tests
 
             Assert.Equal(Genotype.LikeFitness, loaded.Fitness);
             Assert.Equal(saved.GenotypeNetworks.Select(n => n.Type), loaded.GenotypeNetworks.Select(n => n.Type));
+            Assert.Equal(saved.GenotypeNetworks.Select(n => n.Type), fromElement.GenotypeNetworks.Select(n => n.Type));
             for (int i = 0; i < 2; i++)
             {
-                GenotypeNetwork a = saved.GenotypeNetworks[i], b = loaded.GenotypeNetworks[i];
-                Assert.Equal(Snapshot(a), Snapshot(b));
-                Assert.Equal(a.NodesList.Select(n => n.NodeType + "/" + n.Row + "/" + n.TimelessID + "/" + n.PitchNodePurpose),
-                    b.NodesList.Select(n => n.NodeType + "/" + n.Row + "/" + n.TimelessID + "/" + n.PitchNodePurpose));
+                GenotypeNetwork a = saved.GenotypeNetworks[i];
+                foreach (GenotypeNetwork b in new[] { loaded.GenotypeNetworks[i], fromElement.GenotypeNetworks[i] })
+                {
+                    Assert.Equal(Snapshot(a), Snapshot(b));
+                    Assert.Equal(a.NodesList.Select(n => n.NodeType + "/" + n.Row + "/" + n.TimelessID + "/" + n.PitchNodePurpose),
+                        b.NodesList.Select(n => n.NodeType + "/" + n.Row + "/" + n.TimelessID + "/" + n.PitchNodePurpose));
+                }
             }
         }
 

@@ -2248,8 +2248,7 @@ namespace NEAT.Evolution
             foreach (SpeciesRep speciesItem in sRepList)
             {
                 aSpecies = speciesItem;
-                // overallFitness is the sum of species averages. If it is 0, the division above
-                // produces NaN or infinity.
+                // overallFitness is the sum of species averages.
                 overallFitness += aSpecies.GetAverageFitness();
             }
 
@@ -2266,8 +2265,9 @@ namespace NEAT.Evolution
                     // Each species gets a share of populationSize in proportion to its average
                     // fitness, floored. For example, with size 100 and averages 2 and 1, the
                     // shares are 66.67 → 66 and 33.33 → 33. That totals 99, and the correction
-                    // loop below adds the missing one.
-                    aSpecies.NumberToReproduce = this.populationSize * (aSpecies.GetAverageFitness() / overallFitness);
+                    // loop below adds the missing one. While no fitness has been given at all,
+                    // the species share alike.
+                    aSpecies.NumberToReproduce = this.populationSize * (overallFitness == 0 ? 1.0 / sRepList.Count : aSpecies.GetAverageFitness() / overallFitness);
                     aSpecies.NumberToReproduce = Math.Floor(aSpecies.NumberToReproduce);
 
                     total += (int)aSpecies.NumberToReproduce;
@@ -2350,8 +2350,9 @@ namespace NEAT.Evolution
         {
             XDocument configDoc = XDocument.Load(fileName);
 
-            // The file must contain a configuration element, or First throws.
-            XElement root = configDoc.Descendants("configuration").First();
+            // The file must contain the population element that SavePopulation writes, or First
+            // throws.
+            XElement root = configDoc.Descendants("population").First();
 
             Console.WriteLine("Warning! Save/Load currently broken");
 

@@ -224,7 +224,7 @@ namespace NEAT.Genetics
             MaxNodeDepth = int.Parse(element.Attribute("maxDepth").Value);
             genotypeID = int.Parse(element.Attribute("id").Value);
             if(element.Attribute("creationTime")!=null)
-            elapsedTimeCreating = double.Parse(element.Attribute("creationTime").Value);
+            elapsedTimeCreating = XmlConvert.ToDouble(element.Attribute("creationTime").Value);
             // Descendants finds "network" elements at any depth, such as inside a "networks"
             // wrapper as GetXML writes them.
             foreach (System.Xml.Linq.XElement netElement in element.Descendants("network"))
@@ -232,19 +232,20 @@ namespace NEAT.Genetics
                 GenotypeNetwork gn = new GenotypeNetwork((GenotypeNetworkType)Enum.Parse(typeof(GenotypeNetworkType), netElement.Attribute("type").Value), int.Parse(netElement.Attribute("id").Value));
                 foreach (System.Xml.Linq.XElement nodeElement in netElement.Descendants("node"))
                 {
-                                   // Any "node" element aborts the load, so XML written by GetXML,
-                                   // which always writes a nodes element, loads only for a network
-                                   // with no nodes. Nodes are therefore never added, and any
-                                   // connection then fails in First() because NodesList has no
-                                   // match.
-                                   throw (new Exception("Missing row numbers!"));
+                    NodeGene node = new NodeGene(uint.Parse(nodeElement.Attribute("id").Value),
+                        (NetworkNodeType)Enum.Parse(typeof(NetworkNodeType), nodeElement.Attribute("type").Value),
+                        (NodeActivationType)Enum.Parse(typeof(NodeActivationType), nodeElement.Attribute("activationType").Value),
+                        XmlConvert.ToDouble(nodeElement.Attribute("Row").Value));
+                    node.TimelessID = int.Parse(nodeElement.Attribute("TimelessID").Value);
+                    node.PitchNodePurpose = (PitchNodePurpose)Enum.Parse(typeof(PitchNodePurpose), nodeElement.Attribute("pitchNodePurpose").Value);
+                    gn.NodesList.Add(node);
                 }
                 foreach (System.Xml.Linq.XElement connectElement in netElement.Descendants("connection"))
                 {
                     ConnectGene cg = new ConnectGene(
                         gn.NodesList.First(n => n.ID == uint.Parse(connectElement.Attribute("inputNodeId").Value)),
                         gn.NodesList.First(n => n.ID == uint.Parse(connectElement.Attribute("outputNodeId").Value)),
-                        double.Parse(connectElement.Attribute("weight").Value),
+                        XmlConvert.ToDouble(connectElement.Attribute("weight").Value),
                         bool.Parse(connectElement.Attribute("enabled").Value),
                         uint.Parse(connectElement.Attribute("innovationId").Value)
                         );
@@ -258,8 +259,8 @@ namespace NEAT.Genetics
 
         public System.Xml.Linq.XElement GetXML()
         {
-            // Writes neither fitness nor node rows; output of this method cannot round-trip
-            // through ReadXml, which needs the genotypeCounter attribute.
+            // Writes no fitness; output of this method cannot round-trip through ReadXml, which
+            // needs the genotypeCounter attribute.
             XElement genotypeXmlElement = new XElement("genotype", new XAttribute("maxDepth", MaxNodeDepth), new XAttribute("id", genotypeID), new XAttribute("creationTime", elapsedTimeCreating));
             XElement networksXmlElement = new XElement("networks");
             foreach(GenotypeNetwork genotypeNetwork in _genotypeNetworks)
@@ -284,6 +285,7 @@ namespace NEAT.Genetics
                             new XAttribute("id", nodeGene.ID), 
                             new XAttribute("type", nodeGene.NodeType), 
                             new XAttribute("activationType", nodeGene.ActivationType), 
+                            new XAttribute("Row", nodeGene.Row), 
                             new XAttribute("TimelessID", nodeGene.TimelessID), 
                             new XAttribute("pitchNodePurpose", nodeGene.PitchNodePurpose)));
                 }

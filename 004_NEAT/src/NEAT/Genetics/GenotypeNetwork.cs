@@ -119,8 +119,8 @@ namespace NEAT.Genetics
             uint smallest2 = getSmallestConnectionID(gn2.ConnectList);
             uint largest1 = getLargestConnectionID(parent1.ConnectList);
             uint largest2 = getLargestConnectionID(gn2.ConnectList);
-            uint start = (uint)Math.Min((int)smallest1, (int)smallest2);
-            uint end = (uint)Math.Max((int)largest1, (int)largest2);
+            uint start = Math.Min(smallest1, smallest2);
+            uint end = Math.Max(largest1, largest2);
 
             Hashtable connections1 = getConHashTable(parent1.ConnectList);
             Hashtable connections2 = getConHashTable(gn2.ConnectList);
@@ -223,7 +223,7 @@ namespace NEAT.Genetics
             uint smallestNode2 = getSmallestNodeID(g2.NodesList);
             uint largestNode1 = getLargestNodeID(g1.NodesList);
             uint largestNode2 = getLargestNodeID(g2.NodesList);
-            uint nodeStart = (uint)getSmaller((int)smallestNode1, (int)smallestNode2);
+            uint nodeStart = Math.Min(smallestNode1, smallestNode2);
             uint nodeEnd = (uint)getLarger((int)largestNode1, (int)largestNode2);
             // An unmatched ID below the smaller of the two maximum IDs counts as disjoint. One at
             // or above it counts as excess.
@@ -237,7 +237,7 @@ namespace NEAT.Genetics
             double nodeDiff = 0.0;
 
             uint x = nodeStart;
-            for (; x < nodeEnd; x++)
+            for (; x <= nodeEnd; x++)
             {
                 object node1 = nodes1[x];
                 object node2 = nodes2[x];
@@ -262,7 +262,7 @@ namespace NEAT.Genetics
             uint smallestCon2 = getSmallestConnectionID(g2.ConnectList);
             uint largestCon1 = getLargestConnectionID(g1.ConnectList);
             uint largestCon2 = getLargestConnectionID(g2.ConnectList);
-            uint conStart = (uint)getSmaller((int)smallestCon1, (int)smallestCon2);
+            uint conStart = Math.Min(smallestCon1, smallestCon2);
             uint conEnd = (uint)getLarger((int)largestCon1, (int)largestCon2);
             uint conExcessStart = (uint)getSmaller((int)largestCon1, (int)largestCon2);
 
@@ -275,7 +275,7 @@ namespace NEAT.Genetics
             int matching = 0;
 
             x = conStart;
-            for (; x < conEnd; x++)
+            for (; x <= conEnd; x++)
             {
                 object con1 = cons1[x];
                 object con2 = cons2[x];

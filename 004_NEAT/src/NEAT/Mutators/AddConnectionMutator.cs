@@ -67,7 +67,7 @@ namespace NEAT.Mutators {
 					if( rN1 == rN2 ) {
 						var counter = 0;
 						while( counter < 10 && rN1 == rN2 ) {
-							rN2 = gn.GetRandomNodeGene();
+							do rN2 = gn.GetRandomNodeGene(); while( rN2.NodeType == NetworkNodeType.Sensor );
 							counter++;
 						}
 					}
@@ -89,7 +89,7 @@ namespace NEAT.Mutators {
 				if( rN1 == rN2 ) {
 					var counter = 0;
 					while( counter < 10 && rN1 == rN2 ) {
-						rN2 = gn.GetRandomNodeGene();
+						do rN2 = gn.GetRandomNodeGene(); while( rN2.NodeType == NetworkNodeType.Sensor );
 						counter++;
 					}
 				}
