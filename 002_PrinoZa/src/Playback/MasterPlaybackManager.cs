@@ -60,8 +60,6 @@ namespace PrinoZa.Playback
         private static void placeChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MasterPlaybackManager mpm = (MasterPlaybackManager)d;
-            // HandleTickCallback is invoked without a null check, so this throws if nobody has
-            // registered through registerForTimerCallback.
             mpm.setSongTime(MasterMidiPlayer.SharedMidiPlayer.CurrentPlaceInSong, MasterMidiPlayer.SharedMidiPlayer.TotalSongTime);
         }
 
@@ -213,11 +211,11 @@ namespace PrinoZa.Playback
             this.HandleTickCallback -= tickhandling;
         }
         /// <summary>
-        /// Throws if no tick handler is registered.
+        /// Does nothing while no tick handler is registered.
         /// </summary>
         public void setSongTime(double timeInSong, double totalTicks)
         {
-            this.HandleTickCallback(timeInSong, totalTicks);
+            this.HandleTickCallback?.Invoke(timeInSong, totalTicks);
         }
         /// <summary>
         /// seekTime is a fraction of the whole song, for example 0.25 of a 200000 song length seeks

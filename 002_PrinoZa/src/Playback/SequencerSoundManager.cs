@@ -211,9 +211,9 @@ namespace PrinoZa.Playback {
             CurrentPlaceInSong = playforward;
             // Becomes the base that onTimerTick and pauseSound add elapsed ticks to.
             lastPlayedTime = playforward;
-            // A new timer is created each call and earlier timers are not stopped, so repeated
-            // plays add more tick handlers.
+            // A new timer is created each call, and the one before it is stopped.
             NullMethodHandler nmh = new NullMethodHandler(() => {
+                if (timer != null) timer.Stop();
                 timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(60) };
                 timer.Tick += timer_Tick;
                 timer.Start();
