@@ -242,7 +242,7 @@ namespace NEATVisuals
             double ani = animationSeconds;
 
             //hide the others
-            foreach (EvoCanvasElement eve in canvasIndividuals) {
+            foreach (EvoCanvasElement eve in canvasIndividuals.Take(eveTopLocations.Count)) {
                 // collapsedH adds heights up to and including the clicked element, but only
                 // expandedH is used for the canvas height.
                 if(collapsing)
@@ -280,9 +280,9 @@ namespace NEATVisuals
             collapsed = false;
             int ix = 0;
             double top = startHeight;
-            foreach (EvoCanvasElement eve in canvasIndividuals) {
-                // Relies on eveTopLocations having one entry per element in canvasIndividuals, in
-                // the same order as the last layout.
+            // Only the elements of the last layout are on the canvas; eveTopLocations holds one
+            // entry for each of them, in the same order.
+            foreach (EvoCanvasElement eve in canvasIndividuals.Take(eveTopLocations.Count)) {
                 top = eveTopLocations[ix];
 
                 var opac_anim = new DoubleAnimation(1.0, new Duration(TimeSpan.FromSeconds(animationSeconds)));
