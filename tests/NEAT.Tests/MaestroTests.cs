@@ -128,6 +128,11 @@ namespace NEAT.Tests
             foreach (MidiTrack track in new[] { DecomposedMidiSequence.SimpleCleanseMidi(song).GetTracks()[0],
                 DecomposedMidiSequence.RemoveTempoObjects(song).GetTracks()[1], DecomposedMidiSequence.RemoveTempoObjects(oneTrack).GetTracks()[0] })
                 Assert.Equal(new long[] { 0, 496, 744, 992 }, Absolute(track).Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
+            // A song without tempo plays at the MIDI default, so its ticks stay as they are.
+            MidiSequence noTempo = new MidiSequence(0, 496);
+            noTempo.AddTrack(Track(new NoteOn(0, 0, 60, 100), new NoteOff(496, 0, 60, 0)));
+            foreach (MidiSequence flattened in new[] { DecomposedMidiSequence.SimpleCleanseMidi(noTempo), DecomposedMidiSequence.RemoveTempoObjects(noTempo) })
+                Assert.Equal(new long[] { 0, 496 }, Absolute(flattened.GetTracks()[0]).Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
         }
 
         // The instrument an output picks by index must have a program (OutputTimelessData) and

@@ -344,8 +344,13 @@ namespace MaestroLibrary.MidiImport
         }
       }
       tempoEventList.Sort((a, b) => a.Start.CompareTo(b.Start));
+      // With no Tempo event the song plays at the MIDI default of 500000.
+      if (lowestTempo == -1.0)
+      {
+        lowestTempo = 500000;
+        tempoEventList.Add(new Interval<int, int>(0, 0, 500000));
+      }
 
-      // With no Tempo event, lowestTempo stays at -1 and this grid rounds to 0.
       long sixtyFourthNote = (long)Math.Round(lowestTempo / 16000.0);
 
       List<Interval<MidiEvent, long>> allEventsForAllTracks = new List<Interval<MidiEvent, long>>();
@@ -355,7 +360,6 @@ namespace MaestroLibrary.MidiImport
         // The position is built up span by span, each span scaled by the tempo in force for it.
         double position = 0.0;
         int l = 0;
-        // Indexing element 0 throws when no Tempo exists in the sequence.
         var currentTempo = tempoEventList[l];
         l++;        
 
@@ -446,6 +450,8 @@ namespace MaestroLibrary.MidiImport
       }
 
       tempos = tempos.OrderBy((x) => x.Key).ToList();
+      // With no Tempo event the song plays at the MIDI default of 500000.
+      if (lowestTempo == -1.0) lowestTempo = 500000;
       long sixtyFourthNote = (long)Math.Round(lowestTempo / 16000.0);
       MidiSequence nms = new MidiSequence(ms.Format, ms.Division);
       foreach (MidiTrack mTrack in ms.GetTracks())
@@ -1261,18 +1267,11 @@ namespace MaestroLibrary.MidiImport
         if (me is Tempo)
         {
           setOne = true;
-          // Only every other Tempo opens a span. The next Tempo closes it and resets lastTempo.
+          // Each Tempo closes the span of the one before it and opens its own.
           if (lastTempo != -1.0)
-          {
             tit.AddInterval(new Interval<double, double>(lastLastTempo, time / songLength, lastTempo));
-            lastLastTempo = time / songLength;
-            lastTempo = -1.0;
-          }
-          else
-          {
-            lastTempo = (me as Tempo).Value;
-            lastLastTempo = time / songLength;
-          }
+          lastTempo = (me as Tempo).Value;
+          lastLastTempo = time / songLength;
         }
         #endregion
 
@@ -1280,7 +1279,7 @@ namespace MaestroLibrary.MidiImport
         current++;
       }
 
-      // If the last Tempo closed a span, lastTempo is -1 and this adds a span with value -1.
+      // The last Tempo's span lasts to the end.
       if (setOne) tit.AddInterval(new Interval<double, double>(lastLastTempo, 1, lastTempo));
 
       Dictionary<byte, List<EventInfo>> actualResult = new Dictionary<byte, List<EventInfo>>();
