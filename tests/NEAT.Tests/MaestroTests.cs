@@ -131,7 +131,8 @@ namespace NEAT.Tests
             // A song without tempo plays at the MIDI default, so its ticks stay as they are.
             MidiSequence noTempo = new MidiSequence(0, 496);
             noTempo.AddTrack(Track(new NoteOn(0, 0, 60, 100), new NoteOff(496, 0, 60, 0)));
-            foreach (MidiSequence flattened in new[] { DecomposedMidiSequence.SimpleCleanseMidi(noTempo), DecomposedMidiSequence.RemoveTempoObjects(noTempo) })
+            foreach (MidiSequence flattened in new[] { DecomposedMidiSequence.attemptAbsoluteConversion(noTempo),
+                DecomposedMidiSequence.SimpleCleanseMidi(noTempo), DecomposedMidiSequence.RemoveTempoObjects(noTempo) })
                 Assert.Equal(new long[] { 0, 496 }, Absolute(flattened.GetTracks()[0]).Where(x => x.Value is NoteVoiceMidiEvent).Select(x => x.Key));
         }
 

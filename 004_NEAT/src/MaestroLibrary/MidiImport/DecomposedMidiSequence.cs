@@ -113,6 +113,8 @@ namespace MaestroLibrary.MidiImport
       }
       // List.Sort is not stable, so tempos at the same tick can come out in any order.
       tempoEvents.Sort((a, b) => a.Start.CompareTo(b.Start));
+      // With no Tempo event the song plays at the MIDI default of 500000.
+      if (tempoEvents.Count == 0) tempoEvents.Add(new Interval<Tempo, long>(0, 0, new Tempo(0, 500000)));
      
       // cut ends on the last index whose start is 0 or less. If no tempo sits at or before zero,
       // cut stays 0 and the whole list is kept.
